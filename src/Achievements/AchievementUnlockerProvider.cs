@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace Achievements
+{
+    /// <summary>
+    /// Has no members.
+    /// </summary>
+    public class AchievementUnlockerProvider
+    {
+    }
+}

@@ -1,0 +1,11 @@
+using PeglinUtils;
+
+namespace Battle.Enemies
+{
+    /// <summary>
+    /// Behaviour comes entirely from StationaryEnemy.
+    /// </summary>
+    public class SuperSapperBoss : StationaryEnemy
+    {
+    }
+}

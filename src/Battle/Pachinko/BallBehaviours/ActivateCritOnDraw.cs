@@ -1,0 +1,13 @@
+using Battle.Abilities;
+using UnityEngine;
+
+namespace Battle.Pachinko.BallBehaviours
+{
+    /// <summary>
+    /// Marker component checked by name elsewhere; it holds no logic of its own.
+    /// </summary>
+    public class ActivateCritOnDraw : MonoBehaviour
+    {
+        
+    }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace Battle.Pachinko
+{
+    public class NavigationOrb : MonoBehaviour
+    {
+        
+    }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace Battle.Pachinko.Obstacles
+{
+    public class DisableFromPrediction : MonoBehaviour
+    {
+        
+    }
+}

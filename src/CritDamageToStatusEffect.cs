@@ -1,0 +1,21 @@
+using Battle;
+using Battle.Attacks;
+using Battle.StatusEffects;
+using Peg;
+using UnityEngine;
+
+public class CritDamageToStatusEffect : MonoBehaviour
+{
+    /// <summary>
+    /// Both Unity callbacks in this component are empty.
+    /// </summary>
+    private void Start()
+    {
+
+    }
+    // Update is called once per frame
+    void Update()
+    {
+        
+    }
+}

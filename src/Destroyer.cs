@@ -1,0 +1,14 @@
+using UnityEngine;
+
+public class Destroyer : MonoBehaviour
+{
+    void Start()
+    {
+        
+    }
+
+    void Update()
+    {
+        
+    }
+}

@@ -1,0 +1,11 @@
+using Battle;
+using Map;
+using UnityEngine;
+
+
+/// <summary>
+/// Marker component with no behaviour of its own; only its presence matters.
+/// </summary>
+public class NoDamageOnCollideWithBramballVine : MonoBehaviour
+{
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class OpenUrl : MonoBehaviour
+{
+	public string url;
+
+	public void Open()
+	{
+		Application.OpenURL(url);
+	}
+}
