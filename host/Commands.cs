@@ -1,0 +1,117 @@
+// The user's input lines, one a line: frames N, click NAME, press/release ACTION, pointer X Y, hit A B,
+// enter A B, show NAME, quit.
+using System;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using Object = UnityEngine.Object;
+
+namespace Host
+{
+    public class Commands
+    {
+        private readonly TextWriter _out;
+
+        public Commands(TextWriter output)
+        {
+            _out = output;
+        }
+
+        public int Run(TextReader input)
+        {
+            string line;
+            while ((line = input.ReadLine()) != null)
+            {
+                if (!Execute(line))
+                {
+                    break;
+                }
+            }
+            return 0;
+        }
+
+        /// <summary>Carries out one line; false once the user quits.</summary>
+        public bool Execute(string line)
+        {
+            string[] words = line.Trim().Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
+            if (words.Length == 0 || words[0].StartsWith("#"))
+            {
+                return true;
+            }
+            switch (words[0])
+            {
+                case "frames":
+                    int count = words.Length > 1 ? int.Parse(words[1], CultureInfo.InvariantCulture) : 1;
+                    for (int i = 0; i < count && !Application.quitRequested; i++)
+                    {
+                        PlayerLoop.Step();
+                    }
+                    break;
+                case "show":
+                    Show(Arg(words, 1));
+                    break;
+                case "quit":
+                    return false;
+                default:
+                    _out.WriteLine("unknown line: " + line);
+                    break;
+            }
+            return !Application.quitRequested;
+        }
+
+        private static string Arg(string[] words, int index)
+        {
+            return words.Length > index ? words[index] : "";
+        }
+
+        /// <summary>The named GameObject, active ones first, inactive ones too.</summary>
+        public static GameObject Find(string name)
+        {
+            return GameObject.Find(name) ?? Object.FindObjectsOfType<Transform>(true).Select(t => t.gameObject).FirstOrDefault(g => g.name == name);
+        }
+
+        private void Show(string name)
+        {
+            GameObject go = Find(name);
+            if (go == null)
+            {
+                _out.WriteLine("no object " + name);
+                return;
+            }
+            _out.WriteLine(go.name + (go.activeInHierarchy ? "" : " (inactive)"));
+            foreach (Component c in go.GetComponents<Component>())
+            {
+                _out.WriteLine("  " + c.GetType().FullName);
+                for (Type t = c.GetType(); t != null && t != typeof(Component); t = t.BaseType)
+                {
+                    foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                    {
+                        if (!f.Name.Contains("<") && !f.IsNotSerialized)
+                        {
+                            _out.WriteLine("    " + f.Name + " = " + Describe(f.GetValue(c)));
+                        }
+                    }
+                }
+            }
+        }
+
+        private static string Describe(object value)
+        {
+            switch (value)
+            {
+                case null:
+                    return "null";
+                case Object o:
+                    return o ? o.name : "null";
+                case string s:
+                    return "\"" + s + "\"";
+                case System.Collections.ICollection list:
+                    return value.GetType().Name + " (" + list.Count + ")";
+                default:
+                    return value.ToString();
+            }
+        }
+    }
+}

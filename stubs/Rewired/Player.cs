@@ -1,0 +1,350 @@
+// Stand-in for Rewired's Player: the actions' button and axis state that the host sets through ReInput.StandIn
+// (a change shows from the next frame on), its controllers, and input event delegates called once a frame.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+
+namespace Rewired
+{
+    public class Player
+    {
+        private readonly Dictionary<int, ActionState> _states = new Dictionary<int, ActionState>();
+        private readonly List<EventRegistration> _delegates = new List<EventRegistration>();
+
+        internal Player(int id, string name, string descriptiveName)
+        {
+            this.id = id;
+            this.name = name;
+            this.descriptiveName = descriptiveName;
+            controllers = new ControllerHelper();
+        }
+
+        public int id { get; }
+
+        public string name { get; }
+
+        public string descriptiveName { get; }
+
+        public bool isPlaying { get; set; } = true;
+
+        public ControllerHelper controllers { get; }
+
+        private static int Frame => Time.frameCount;
+
+        public bool GetButton(int actionId) => State(actionId).Active(Frame);
+
+        public bool GetButton(string actionName) => GetButton(ActionTable.IdOf(actionName));
+
+        public bool GetButtonDown(int actionId) => State(actionId).Active(Frame) && !State(actionId).Active(Frame - 1);
+
+        public bool GetButtonDown(string actionName) => GetButtonDown(ActionTable.IdOf(actionName));
+
+        public bool GetButtonUp(int actionId) => !State(actionId).Active(Frame) && State(actionId).Active(Frame - 1);
+
+        public bool GetButtonUp(string actionName) => GetButtonUp(ActionTable.IdOf(actionName));
+
+        public bool GetButtonPrev(int actionId) => State(actionId).Active(Frame - 1);
+
+        public bool GetButtonPrev(string actionName) => GetButtonPrev(ActionTable.IdOf(actionName));
+
+        public bool GetNegativeButton(int actionId) => State(actionId).Value(Frame) < 0f;
+
+        public bool GetNegativeButton(string actionName) => GetNegativeButton(ActionTable.IdOf(actionName));
+
+        public bool GetNegativeButtonDown(int actionId) => State(actionId).Value(Frame) < 0f && !(State(actionId).Value(Frame - 1) < 0f);
+
+        public bool GetNegativeButtonDown(string actionName) => GetNegativeButtonDown(ActionTable.IdOf(actionName));
+
+        public bool GetNegativeButtonUp(int actionId) => !(State(actionId).Value(Frame) < 0f) && State(actionId).Value(Frame - 1) < 0f;
+
+        public bool GetNegativeButtonUp(string actionName) => GetNegativeButtonUp(ActionTable.IdOf(actionName));
+
+        public float GetAxis(int actionId) => State(actionId).Value(Frame);
+
+        public float GetAxis(string actionName) => GetAxis(ActionTable.IdOf(actionName));
+
+        public float GetAxisRaw(int actionId) => GetAxis(actionId);
+
+        public float GetAxisRaw(string actionName) => GetAxis(actionName);
+
+        public float GetAxisPrev(int actionId) => State(actionId).Value(Frame - 1);
+
+        public float GetAxisPrev(string actionName) => GetAxisPrev(ActionTable.IdOf(actionName));
+
+        public bool GetAnyButton() => _states.Values.Any(s => s.AnyActive(Frame));
+
+        public bool GetAnyButtonDown() => _states.Values.Any(s => s.AnyActive(Frame) && !s.AnyActive(Frame - 1));
+
+        public bool GetAnyButtonUp() => _states.Values.Any(s => !s.AnyActive(Frame) && s.AnyActive(Frame - 1));
+
+        public void AddInputEventDelegate(Action<InputActionEventData> callback, UpdateLoopType updateLoop)
+        {
+            AddDelegate(callback, updateLoop, InputActionEventType.Update, null);
+        }
+
+        public void AddInputEventDelegate(Action<InputActionEventData> callback, UpdateLoopType updateLoop, int actionId)
+        {
+            AddDelegate(callback, updateLoop, InputActionEventType.Update, actionId);
+        }
+
+        public void AddInputEventDelegate(Action<InputActionEventData> callback, UpdateLoopType updateLoop, string actionName)
+        {
+            AddDelegate(callback, updateLoop, InputActionEventType.Update, ActionTable.IdOf(actionName));
+        }
+
+        public void AddInputEventDelegate(Action<InputActionEventData> callback, UpdateLoopType updateLoop, InputActionEventType eventType)
+        {
+            AddDelegate(callback, updateLoop, eventType, null);
+        }
+
+        public void AddInputEventDelegate(Action<InputActionEventData> callback, UpdateLoopType updateLoop, InputActionEventType eventType, int actionId)
+        {
+            AddDelegate(callback, updateLoop, eventType, actionId);
+        }
+
+        public void AddInputEventDelegate(Action<InputActionEventData> callback, UpdateLoopType updateLoop, InputActionEventType eventType, string actionName)
+        {
+            AddDelegate(callback, updateLoop, eventType, ActionTable.IdOf(actionName));
+        }
+
+        public void RemoveInputEventDelegate(Action<InputActionEventData> callback)
+        {
+            _delegates.RemoveAll(r => r.Callback == callback);
+        }
+
+        public void RemoveInputEventDelegate(Action<InputActionEventData> callback, UpdateLoopType updateLoop, InputActionEventType eventType)
+        {
+            _delegates.RemoveAll(r => r.Callback == callback && r.UpdateLoop == updateLoop && r.EventType == eventType);
+        }
+
+        public void RemoveInputEventDelegate(Action<InputActionEventData> callback, UpdateLoopType updateLoop, InputActionEventType eventType, int actionId)
+        {
+            _delegates.RemoveAll(r => r.Callback == callback && r.UpdateLoop == updateLoop && r.EventType == eventType && r.ActionId == actionId);
+        }
+
+        public void RemoveInputEventDelegate(Action<InputActionEventData> callback, UpdateLoopType updateLoop, InputActionEventType eventType, string actionName)
+        {
+            RemoveInputEventDelegate(callback, updateLoop, eventType, ActionTable.IdOf(actionName));
+        }
+
+        public void ClearInputEventDelegates()
+        {
+            _delegates.Clear();
+        }
+
+        private void AddDelegate(Action<InputActionEventData> callback, UpdateLoopType updateLoop, InputActionEventType eventType, int? actionId)
+        {
+            if (callback != null)
+            {
+                _delegates.Add(new EventRegistration(callback, updateLoop, eventType, actionId));
+            }
+        }
+
+        private ActionState State(int actionId)
+        {
+            if (!_states.TryGetValue(actionId, out ActionState state))
+            {
+                state = new ActionState();
+                _states[actionId] = state;
+            }
+            return state;
+        }
+
+        internal void SetButton(int actionId, bool pressed)
+        {
+            State(actionId).Button.Set(pressed ? 1f : 0f);
+        }
+
+        internal void SetAxis(int actionId, float value)
+        {
+            State(actionId).Axis.Set(value);
+        }
+
+        internal void Clear()
+        {
+            _states.Clear();
+            _delegates.Clear();
+        }
+
+        /// <summary>Called once a frame: each delegate for each of its actions whose event happens this frame.</summary>
+        internal void DispatchEvents()
+        {
+            foreach (EventRegistration registration in _delegates.ToList())
+            {
+                IEnumerable<int> actionIds = registration.ActionId.HasValue
+                    ? new[] { registration.ActionId.Value }
+                    : ActionTable.Actions.Select(a => a.id).Union(_states.Keys).ToList();
+                foreach (int actionId in actionIds)
+                {
+                    if (!_delegates.Contains(registration))
+                    {
+                        break;
+                    }
+                    if (Happens(registration.EventType, actionId))
+                    {
+                        registration.Callback(new InputActionEventData(this, actionId, registration.EventType, registration.UpdateLoop));
+                    }
+                }
+            }
+        }
+
+        private bool Happens(InputActionEventType eventType, int actionId)
+        {
+            ActionState state = State(actionId);
+            float value = state.Value(Frame);
+            float previous = state.Value(Frame - 1);
+            switch (eventType)
+            {
+                case InputActionEventType.Update:
+                    return true;
+                case InputActionEventType.ButtonPressed:
+                    return state.Active(Frame);
+                case InputActionEventType.ButtonJustPressed:
+                    return state.Active(Frame) && !state.Active(Frame - 1);
+                case InputActionEventType.ButtonUnpressed:
+                    return !state.Active(Frame);
+                case InputActionEventType.ButtonJustReleased:
+                case InputActionEventType.ButtonJustUnpressed:
+                    return !state.Active(Frame) && state.Active(Frame - 1);
+                case InputActionEventType.AxisActive:
+                case InputActionEventType.AxisRawActive:
+                    return value != 0f;
+                case InputActionEventType.AxisInactive:
+                case InputActionEventType.AxisRawInactive:
+                    return value == 0f;
+                case InputActionEventType.AxisActiveOrJustInactive:
+                case InputActionEventType.AxisRawActiveOrJustInactive:
+                    return value != 0f || previous != 0f;
+                case InputActionEventType.NegativeButtonPressed:
+                    return value < 0f;
+                case InputActionEventType.NegativeButtonJustPressed:
+                    return value < 0f && !(previous < 0f);
+                case InputActionEventType.NegativeButtonUnpressed:
+                    return !(value < 0f);
+                case InputActionEventType.NegativeButtonJustReleased:
+                    return !(value < 0f) && previous < 0f;
+                default:
+                    return false;
+            }
+        }
+
+        public sealed class ControllerHelper
+        {
+            internal ControllerHelper()
+            {
+            }
+
+            public Keyboard Keyboard => ReInput.controllers.Keyboard;
+
+            public Mouse Mouse => ReInput.controllers.Mouse;
+
+            public bool hasKeyboard => true;
+
+            public bool hasMouse => true;
+
+            /// <summary>Every connected joystick is assigned to every player.</summary>
+            public IList<Joystick> Joysticks => ReInput.controllers.Joysticks;
+
+            public int joystickCount => ReInput.controllers.joystickCount;
+
+            public Controller GetLastActiveController()
+            {
+                return ReInput.controllers.GetLastActiveController();
+            }
+        }
+
+        private sealed class EventRegistration
+        {
+            internal EventRegistration(Action<InputActionEventData> callback, UpdateLoopType updateLoop, InputActionEventType eventType, int? actionId)
+            {
+                Callback = callback;
+                UpdateLoop = updateLoop;
+                EventType = eventType;
+                ActionId = actionId;
+            }
+
+            internal Action<InputActionEventData> Callback { get; }
+
+            internal UpdateLoopType UpdateLoop { get; }
+
+            internal InputActionEventType EventType { get; }
+
+            internal int? ActionId { get; }
+        }
+
+        /// <summary>One action's button and axis, each a track of the values the host set.</summary>
+        private sealed class ActionState
+        {
+            internal readonly Track Button = new Track();
+            internal readonly Track Axis = new Track();
+
+            /// <summary>Held, tapped (pressed and released before the frame), or its axis positive.</summary>
+            internal bool Active(int frame)
+            {
+                return Button.At(frame) != 0f || Button.Touched(frame) || Axis.At(frame) > 0f;
+            }
+
+            /// <summary>Active, or its axis negative (the negative button held).</summary>
+            internal bool AnyActive(int frame)
+            {
+                return Active(frame) || Axis.At(frame) < 0f;
+            }
+
+            /// <summary>The axis's value, or 1 while the button is active.</summary>
+            internal float Value(int frame)
+            {
+                float axis = Axis.At(frame);
+                if (axis != 0f)
+                {
+                    return axis;
+                }
+                return Button.At(frame) != 0f || Button.Touched(frame) ? 1f : 0f;
+            }
+        }
+
+        /// <summary>
+        /// Values set over time: a value set during frame N (or between frames N and N+1) holds from frame N+1 on,
+        /// as the engine samples input at the start of a frame.
+        /// </summary>
+        private sealed class Track
+        {
+            private readonly List<(int frame, float value)> _changes = new List<(int, float)>();
+            private float _settled;
+
+            internal void Set(float value)
+            {
+                int now = Time.frameCount;
+                while (_changes.Count > 0 && _changes[0].frame < now - 1)
+                {
+                    _settled = _changes[0].value;
+                    _changes.RemoveAt(0);
+                }
+                float latest = _changes.Count > 0 ? _changes[_changes.Count - 1].value : _settled;
+                if (value != latest)
+                {
+                    _changes.Add((now + 1, value));
+                }
+            }
+
+            internal float At(int frame)
+            {
+                float value = _settled;
+                foreach ((int changeFrame, float changeValue) in _changes)
+                {
+                    if (changeFrame <= frame)
+                    {
+                        value = changeValue;
+                    }
+                }
+                return value;
+            }
+
+            /// <summary>Whether a non-zero value was set for this frame, even if it was set back to zero.</summary>
+            internal bool Touched(int frame)
+            {
+                return _changes.Any(c => c.frame == frame && c.value != 0f);
+            }
+        }
+    }
+}

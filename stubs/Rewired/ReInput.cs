@@ -1,0 +1,244 @@
+// Stand-in for Rewired's ReInput: the players, the connected controllers (one keyboard and one mouse, joysticks
+// only when the host adds them), the action table, and ReInput.StandIn, through which the host feeds input.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+
+namespace Rewired
+{
+    public static class ReInput
+    {
+        static ReInput()
+        {
+            PlayerLoop.Resetting += () => controllers.Clear();
+        }
+
+        public static bool isReady => true;
+
+        public static PlayerHelper players { get; } = new PlayerHelper();
+
+        public static ControllerHelper controllers { get; } = new ControllerHelper();
+
+        public static MappingHelper mapping { get; } = new MappingHelper();
+
+        public static event Action<ControllerStatusChangedEventArgs> ControllerConnectedEvent;
+
+        public static event Action<ControllerStatusChangedEventArgs> ControllerDisconnectedEvent;
+
+        public sealed class PlayerHelper
+        {
+            internal PlayerHelper()
+            {
+            }
+
+            /// <summary>The game players, without the system player.</summary>
+            public IList<Player> Players => ActionTable.Players.Where(p => p.id != ActionTable.SystemPlayerId).ToList().AsReadOnly();
+
+            /// <summary>The game players and the system player.</summary>
+            public IList<Player> AllPlayers => ActionTable.Players.AsReadOnly();
+
+            public int playerCount => Players.Count;
+
+            public int allPlayerCount => ActionTable.Players.Count;
+
+            /// <summary>The player with this id (0, or 9999999 for the system player); null if there is none.</summary>
+            public Player GetPlayer(int playerId)
+            {
+                return ActionTable.Players.FirstOrDefault(p => p.id == playerId);
+            }
+
+            /// <summary>The player by name or descriptive name ("Player0", "System"), ignoring case.</summary>
+            public Player GetPlayer(string playerName)
+            {
+                return ActionTable.Players.FirstOrDefault(p =>
+                    string.Equals(p.name, playerName, StringComparison.OrdinalIgnoreCase) ||
+                    string.Equals(p.descriptiveName, playerName, StringComparison.OrdinalIgnoreCase));
+            }
+
+            public Player GetSystemPlayer()
+            {
+                return GetPlayer(ActionTable.SystemPlayerId);
+            }
+        }
+
+        public sealed class ControllerHelper
+        {
+            private readonly List<Joystick> _joysticks = new List<Joystick>();
+            private Controller _lastActive;
+            private int _nextJoystickId;
+
+            internal ControllerHelper()
+            {
+                Keyboard = new Keyboard();
+                Mouse = new Mouse();
+                _lastActive = Keyboard;
+            }
+
+            public Keyboard Keyboard { get; }
+
+            public Mouse Mouse { get; }
+
+            public IList<Joystick> Joysticks => _joysticks.ToList().AsReadOnly();
+
+            public int joystickCount => _joysticks.Count;
+
+            public int controllerCount => _joysticks.Count + 2;
+
+            /// <summary>The joystick with this id (ids count from 0 in the order joysticks were added); null if none.</summary>
+            public Joystick GetJoystick(int joystickId)
+            {
+                return _joysticks.FirstOrDefault(j => j.id == joystickId);
+            }
+
+            public Controller GetController(ControllerType controllerType, int controllerId)
+            {
+                switch (controllerType)
+                {
+                    case ControllerType.Keyboard:
+                        return Keyboard;
+                    case ControllerType.Mouse:
+                        return Mouse;
+                    case ControllerType.Joystick:
+                        return GetJoystick(controllerId);
+                    default:
+                        return null;
+                }
+            }
+
+            public Controller GetLastActiveController()
+            {
+                return _lastActive;
+            }
+
+            internal Joystick Add(string name, Guid hardwareTypeGuid, int vibrationMotorCount)
+            {
+                var joystick = new Joystick(_nextJoystickId++, name, hardwareTypeGuid, vibrationMotorCount);
+                _joysticks.Add(joystick);
+                ControllerConnectedEvent?.Invoke(new ControllerStatusChangedEventArgs(joystick));
+                return joystick;
+            }
+
+            internal void Remove(Joystick joystick)
+            {
+                if (!_joysticks.Remove(joystick))
+                {
+                    return;
+                }
+                joystick.isConnected = false;
+                joystick.StopVibration();
+                if (_lastActive == joystick)
+                {
+                    _lastActive = Keyboard;
+                }
+                ControllerDisconnectedEvent?.Invoke(new ControllerStatusChangedEventArgs(joystick));
+            }
+
+            internal void SetLastActive(Controller controller)
+            {
+                _lastActive = controller ?? Keyboard;
+            }
+
+            internal void Clear()
+            {
+                foreach (Joystick joystick in _joysticks)
+                {
+                    joystick.isConnected = false;
+                }
+                _joysticks.Clear();
+                _nextJoystickId = 0;
+                _lastActive = Keyboard;
+            }
+        }
+
+        public sealed class MappingHelper
+        {
+            internal MappingHelper()
+            {
+            }
+
+            /// <summary>The actions that RewiredConsts.Action lists, and those named since.</summary>
+            public IEnumerable<InputAction> Actions => ActionTable.Actions;
+
+            public InputAction GetAction(int actionId)
+            {
+                return ActionTable.Find(actionId);
+            }
+
+            /// <summary>The action by its name or its friendly name, ignoring case; null if unknown.</summary>
+            public InputAction GetAction(string actionName)
+            {
+                return ActionTable.Find(actionName);
+            }
+        }
+
+        /// <summary>
+        /// Not part of Rewired: the host's way to give input. Presses, releases and axis values apply to every
+        /// player (player 0 and the system player) and show from the next frame on: GetButtonDown / GetButtonUp
+        /// during that one frame, GetButton while held, GetAxis the set value (1 while a button is held).
+        /// Actions are named as the code names them: a RewiredConsts.Action constant or its friendly name.
+        /// </summary>
+        public static class StandIn
+        {
+            public static void Press(string action)
+            {
+                Press(ActionTable.IdOf(action));
+            }
+
+            public static void Press(int actionId)
+            {
+                foreach (Player player in ActionTable.Players)
+                {
+                    player.SetButton(actionId, true);
+                }
+            }
+
+            public static void Release(string action)
+            {
+                Release(ActionTable.IdOf(action));
+            }
+
+            public static void Release(int actionId)
+            {
+                foreach (Player player in ActionTable.Players)
+                {
+                    player.SetButton(actionId, false);
+                }
+            }
+
+            public static void SetAxis(string action, float value)
+            {
+                SetAxis(ActionTable.IdOf(action), value);
+            }
+
+            public static void SetAxis(int actionId, float value)
+            {
+                foreach (Player player in ActionTable.Players)
+                {
+                    player.SetAxis(actionId, value);
+                }
+            }
+
+            /// <summary>
+            /// Connects a joystick (raising ControllerConnectedEvent); it is assigned to every player. The hardware
+            /// guid is the model the code may recognise (ReInput.controllers.GetJoystick(0).hardwareTypeGuid).
+            /// </summary>
+            public static Joystick AddJoystick(string name = "Gamepad", Guid hardwareTypeGuid = default, int vibrationMotorCount = 2)
+            {
+                return controllers.Add(name, hardwareTypeGuid, vibrationMotorCount);
+            }
+
+            /// <summary>Disconnects a joystick (raising ControllerDisconnectedEvent).</summary>
+            public static void RemoveJoystick(Joystick joystick)
+            {
+                controllers.Remove(joystick);
+            }
+
+            /// <summary>Makes GetLastActiveController return this controller (null: the keyboard).</summary>
+            public static void SetLastActiveController(Controller controller)
+            {
+                controllers.SetLastActive(controller);
+            }
+        }
+    }
+}
