@@ -5,7 +5,9 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using Rewired;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using Object = UnityEngine.Object;
 
 namespace Host
@@ -49,6 +51,24 @@ namespace Host
                         PlayerLoop.Step();
                     }
                     break;
+                case "click":
+                    Click(Arg(words, 1));
+                    break;
+                case "press":
+                    ReInput.StandIn.Press(Arg(words, 1));
+                    break;
+                case "release":
+                    ReInput.StandIn.Release(Arg(words, 1));
+                    break;
+                case "pointer":
+                    Input.SetMousePosition(new Vector3(Number(Arg(words, 1)), Number(Arg(words, 2)), 0f));
+                    break;
+                case "hit":
+                    Report(PhysicsEvents.Collide(Find(Arg(words, 1)), Find(Arg(words, 2))), line);
+                    break;
+                case "enter":
+                    Report(PhysicsEvents.Trigger(Find(Arg(words, 1)), Find(Arg(words, 2))), line);
+                    break;
                 case "show":
                     Show(Arg(words, 1));
                     break;
@@ -64,6 +84,28 @@ namespace Host
         private static string Arg(string[] words, int index)
         {
             return words.Length > index ? words[index] : "";
+        }
+
+        private static float Number(string word)
+        {
+            return float.Parse(word, CultureInfo.InvariantCulture);
+        }
+
+        private void Report(bool delivered, string line)
+        {
+            if (!delivered)
+            {
+                _out.WriteLine("nothing to deliver: " + line);
+            }
+        }
+
+        private void Click(string name)
+        {
+            GameObject go = GameObject.Find(name);
+            if (go == null || !ExecuteEvents.Execute(go, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler))
+            {
+                _out.WriteLine("nothing to click: " + name);
+            }
         }
 
         /// <summary>The named GameObject, active ones first, inactive ones too.</summary>

@@ -1,7 +1,6 @@
 using RuntimeDebugWidgets.Demo;
 using Loading;
 using UI;
-using UIEffect;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;

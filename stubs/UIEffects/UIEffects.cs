@@ -4,13 +4,8 @@ using UnityEngine;
 
 namespace Coffee.UIEffects
 {
-    /// <summary>Base of the effects: a behaviour on a UI graphic.</summary>
-    public abstract class BaseMeshEffect : MonoBehaviour
-    {
-    }
-
     /// <summary>The tone and color effect; each factor is 0..1.</summary>
-    public class UIEffect : BaseMeshEffect
+    public class UIEffect : MonoBehaviour
     {
         [SerializeField] private float _effectFactor = 1f;
         [SerializeField] private float _colorFactor = 1f;
@@ -28,19 +23,19 @@ namespace Coffee.UIEffects
         }
     }
 
-    public class UIShiny : BaseMeshEffect
+    public class UIShiny : MonoBehaviour
     {
     }
 
-    public class UIShadow : BaseMeshEffect
+    public class UIShadow : MonoBehaviour
     {
     }
 
-    public class UIFlip : BaseMeshEffect
+    public class UIFlip : MonoBehaviour
     {
     }
 
-    public class UIHsvModifier : BaseMeshEffect
+    public class UIHsvModifier : MonoBehaviour
     {
     }
 }
