@@ -80,11 +80,6 @@ namespace DG.Tweening
             TweenManager.Clear();
         }
 
-        public static bool IsTweening(object targetOrId, bool alsoCheckIfIsPlaying = false)
-        {
-            return TweensByTarget(targetOrId, alsoCheckIfIsPlaying) != null;
-        }
-
         /// <summary>The active tweens with this target, or null when there are none.</summary>
         public static List<Tween> TweensByTarget(object target, bool playingOnly = false)
         {
@@ -96,19 +91,6 @@ namespace DG.Tweening
             foreach (Tween t in TweenManager.Tweens)
             {
                 if (t.active && Equals(t.target, target) && (!playingOnly || t.isPlaying))
-                {
-                    (result ??= new List<Tween>()).Add(t);
-                }
-            }
-            return result;
-        }
-
-        public static List<Tween> PlayingTweens()
-        {
-            List<Tween> result = null;
-            foreach (Tween t in TweenManager.Tweens)
-            {
-                if (t.active && t.isPlaying)
                 {
                     (result ??= new List<Tween>()).Add(t);
                 }

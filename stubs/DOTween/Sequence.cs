@@ -30,18 +30,6 @@ namespace DG.Tweening
             return this;
         }
 
-        public Sequence Prepend(Tween t)
-        {
-            if (Adopt(t))
-            {
-                float length = t.SequencedLength;
-                Shift(length);
-                _lastInsertTime = 0f;
-                AddItem(new Item(0f, t, null));
-            }
-            return this;
-        }
-
         public Sequence Join(Tween t)
         {
             if (Adopt(t))

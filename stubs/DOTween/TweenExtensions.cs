@@ -80,15 +80,6 @@ namespace DG.Tweening
             return t;
         }
 
-        public static T SetTarget<T>(this T t, object target) where T : Tween
-        {
-            if (t != null && t.active)
-            {
-                t.target = target;
-            }
-            return t;
-        }
-
         public static T OnStart<T>(this T t, TweenCallback action) where T : Tween
         {
             if (t != null && t.active)
@@ -258,24 +249,10 @@ namespace DG.Tweening
             return t != null && t.active && t.isPlaying;
         }
 
-        public static bool IsComplete(this Tween t)
-        {
-            return t != null && t.active && t.isComplete;
-        }
-
         /// <summary>The length of the tween without its delay; with includeLoops, of all its loops (-1 loops: infinity).</summary>
         public static float Duration(this Tween t, bool includeLoops = true)
         {
             return t == null ? 0f : includeLoops ? t.FullDuration : t.LoopDuration;
-        }
-
-        public static float Elapsed(this Tween t, bool includeLoops = true)
-        {
-            if (t == null)
-            {
-                return 0f;
-            }
-            return includeLoops || t.LoopDuration <= 0f ? t.elapsed : t.elapsed - t.completedLoops * t.LoopDuration;
         }
 
         /// <summary>A yield instruction that a coroutine waits on until the tween completes or is killed.</summary>

@@ -16,11 +16,6 @@ namespace Galaxy.Api
             _id = id;
         }
 
-        public ulong ToUint64()
-        {
-            return _id;
-        }
-
         public override bool Equals(object obj)
         {
             return obj is GalaxyID other && other._id == _id;
@@ -174,7 +169,6 @@ namespace Galaxy.Api
     public class IStats
     {
         private readonly Dictionary<string, uint> _unlockTimes = new Dictionary<string, uint>();
-        private readonly Dictionary<string, int> _intStats = new Dictionary<string, int>();
 
         /// <summary>The listener hears of success on the next ProcessData, or of failure for an unknown or signed-out user.</summary>
         public virtual void RequestUserStatsAndAchievements(GalaxyID userID, IUserStatsAndAchievementsRetrieveListener listener = null)
@@ -212,16 +206,6 @@ namespace Galaxy.Api
             unlockTime = unlocked ? time : 0;
         }
 
-        public virtual void SetStatInt(string name, int value)
-        {
-            _intStats[name] = value;
-        }
-
-        public virtual int GetStatInt(string name)
-        {
-            return _intStats.TryGetValue(name, out int value) ? value : 0;
-        }
-
         /// <summary>Nothing to send: the stats and achievements set are already the kept ones.</summary>
         public virtual void StoreStatsAndAchievements()
         {
@@ -232,8 +216,6 @@ namespace Galaxy.Api
     {
         public enum FailureReason
         {
-            FAILURE_REASON_UNDEFINED,
-            FAILURE_REASON_CONNECTION_FAILURE
         }
 
         public abstract void OnAuthSuccess();
@@ -261,8 +243,7 @@ namespace Galaxy.Api
     {
         public enum FailureReason
         {
-            FAILURE_REASON_UNDEFINED,
-            FAILURE_REASON_CONNECTION_FAILURE
+            FAILURE_REASON_UNDEFINED
         }
 
         public abstract void OnUserStatsAndAchievementsRetrieveSuccess(GalaxyID userID);

@@ -103,11 +103,6 @@ namespace I2.Loc
             return mLanguages.ConvertAll(l => l.Name);
         }
 
-        public List<string> GetLanguagesCode()
-        {
-            return mLanguages.ConvertAll(l => l.Code);
-        }
-
         /// <summary>The term's non-empty translation in the language, if the source has one.</summary>
         public bool TryGetTranslation(string term, out string translation, string language)
         {

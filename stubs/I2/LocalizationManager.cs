@@ -83,11 +83,6 @@ namespace I2.Loc
             }
         }
 
-        public static void RemoveSource(LanguageSourceData Source)
-        {
-            Sources.Remove(Source);
-        }
-
         public static string CurrentLanguage
         {
             get
@@ -181,23 +176,6 @@ namespace I2.Loc
                 }
             }
             return languages;
-        }
-
-        public static List<string> GetAllLanguagesCode(bool allowRegions = true, bool SkipDisabled = true)
-        {
-            var codes = new List<string>();
-            foreach (LanguageSourceData source in Sources)
-            {
-                foreach (string code in source.GetLanguagesCode())
-                {
-                    string c = allowRegions || code == null ? code : code.Split('-')[0];
-                    if (!string.IsNullOrEmpty(c) && !codes.Contains(c))
-                    {
-                        codes.Add(c);
-                    }
-                }
-            }
-            return codes;
         }
 
         /// <summary>The language's code, or "" when no source has the language.</summary>

@@ -17,8 +17,7 @@ namespace Peglin.OdinSerializer
 {
     public enum DataFormat
     {
-        Binary = 0,
-        JSON = 1
+        Binary = 0
     }
 
     public static class SerializationUtility

@@ -52,9 +52,6 @@ namespace PixelCrushers.DialogueSystem
 
         public Transform conversant { get; private set; }
 
-        /// <summary>Whether the response menu is waiting for a choice.</summary>
-        public bool isWaitingForResponse => isActive && _menuShowing;
-
         private static float now => Time.unscaledTime;
 
         internal void Begin(Conversation conversation, Transform actorTransform, Transform conversantTransform)

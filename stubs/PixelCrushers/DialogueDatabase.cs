@@ -39,13 +39,6 @@ namespace PixelCrushers.DialogueSystem
             return database;
         }
 
-        public static DialogueDatabase FromTextAsset(TextAsset textAsset)
-        {
-            DialogueDatabase database = FromJson(textAsset.text);
-            database.name = textAsset.name;
-            return database;
-        }
-
         public static DialogueDatabase FromJson(string json)
         {
             var database = CreateInstance<DialogueDatabase>();

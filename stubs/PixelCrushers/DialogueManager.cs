@@ -74,10 +74,6 @@ namespace PixelCrushers.DialogueSystem
             }
         }
 
-        public static ConversationController conversationController => hasInstance ? instance.conversationController : null;
-
-        public static bool isConversationActive => hasInstance && instance.isConversationActive;
-
         public static string lastConversationStarted { get; internal set; } = "";
 
         internal static void Register(DialogueSystemController controller)
@@ -136,14 +132,6 @@ namespace PixelCrushers.DialogueSystem
             instance.StartConversation(title, actor, conversant);
         }
 
-        public static void StopConversation()
-        {
-            if (hasInstance)
-            {
-                instance.StopConversation();
-            }
-        }
-
         /// <summary>Checks the current line's links again (their conditions may read changed variables) and refreshes the response menu.</summary>
         public static void UpdateResponses()
         {
@@ -174,8 +162,6 @@ namespace PixelCrushers.DialogueSystem
         private bool _databaseAdded;
 
         public ConversationController conversationController => _conversationController ?? (_conversationController = new ConversationController(this));
-
-        public bool isConversationActive => conversationController.isActive;
 
         public DialogueDatabase masterDatabase => DialogueManager.masterDatabase;
 
@@ -233,14 +219,6 @@ namespace PixelCrushers.DialogueSystem
             }
             DialogueManager.lastConversationStarted = title;
             conversationController.Begin(conversation, actor != null ? actor : transform, conversant != null ? conversant : transform);
-        }
-
-        public void StopConversation()
-        {
-            if (conversationController.isActive)
-            {
-                conversationController.Close();
-            }
         }
     }
 }

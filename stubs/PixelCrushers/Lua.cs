@@ -26,12 +26,6 @@ namespace PixelCrushers.DialogueSystem
 
             public bool isNil => _value == null;
 
-            public bool isString => _value is string;
-
-            public bool isNumber => _value is double;
-
-            public bool isBool => _value is bool;
-
             /// <summary>The value as text; nil reads as "nil".</summary>
             public string asString => FormatValue(_value);
 
@@ -39,9 +33,6 @@ namespace PixelCrushers.DialogueSystem
             public int asInt => (int)asDouble;
 
             public float asFloat => (float)asDouble;
-
-            /// <summary>A bool, or a string that reads "true"; anything else is false.</summary>
-            public bool asBool => _value is bool b ? b : string.Equals(asString, "true", StringComparison.OrdinalIgnoreCase);
 
             private double asDouble
             {

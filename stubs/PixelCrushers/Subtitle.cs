@@ -26,11 +26,7 @@ namespace PixelCrushers.DialogueSystem
 
         public string Name { get; private set; }
 
-        public string nameInDatabase => Name;
-
         public bool isPlayer { get; private set; }
-
-        public bool isNPC => !isPlayer;
 
         public Transform transform { get; set; }
     }
@@ -90,8 +86,6 @@ namespace PixelCrushers.DialogueSystem
         public bool hasNPCResponse => npcResponses.Length > 0;
 
         public bool hasPCResponses => pcResponses.Length > 0;
-
-        public bool hasAnyResponses => hasNPCResponse || hasPCResponses;
 
         public Response firstNPCResponse => hasNPCResponse ? npcResponses[0] : null;
     }

@@ -12,8 +12,7 @@ namespace Rewired
     public enum UpdateLoopType
     {
         Update,
-        FixedUpdate,
-        OnGUI
+        FixedUpdate
     }
 
     public enum InputActionEventType
@@ -66,13 +65,7 @@ namespace Rewired
 
         public Player player { get; }
 
-        public int playerId => player.id;
-
         public int actionId { get; }
-
-        public string actionName => ActionTable.Find(actionId)?.name;
-
-        public string actionDescriptiveName => ActionTable.Find(actionId)?.descriptiveName;
 
         public InputActionEventType eventType { get; }
 
@@ -84,11 +77,7 @@ namespace Rewired
 
         public bool GetButtonUp() => player.GetButtonUp(actionId);
 
-        public bool GetNegativeButton() => player.GetNegativeButton(actionId);
-
         public float GetAxis() => player.GetAxis(actionId);
-
-        public float GetAxisRaw() => player.GetAxisRaw(actionId);
 
         public float GetAxisPrev() => player.GetAxisPrev(actionId);
     }

@@ -1,5 +1,5 @@
-// Stand-in for Rewired's controllers: Controller and its kinds (Keyboard, Mouse, Joystick with vibration,
-// CustomController), ControllerType and the connection event arguments.
+// Stand-in for Rewired's controllers: Controller and its kinds (Keyboard, Mouse, Joystick with vibration),
+// ControllerType and the connection event arguments.
 using System;
 using UnityEngine;
 
@@ -27,8 +27,6 @@ namespace Rewired
 
         public string name { get; }
 
-        public string hardwareName => name;
-
         public ControllerType type { get; }
 
         /// <summary>Identifies the hardware model (Guid.Empty for the keyboard and mouse).</summary>
@@ -49,13 +47,6 @@ namespace Rewired
     public sealed class Mouse : Controller
     {
         internal Mouse() : base(0, "Mouse", ControllerType.Mouse, Guid.Empty)
-        {
-        }
-    }
-
-    public sealed class CustomController : Controller
-    {
-        internal CustomController(int id, string name) : base(id, name, ControllerType.Custom, Guid.Empty)
         {
         }
     }
@@ -92,16 +83,6 @@ namespace Rewired
             _motorEnds[motorIndex] = duration > 0f ? Time.unscaledTime + duration : float.PositiveInfinity;
         }
 
-        /// <summary>The motor's current level: 0 once its duration has passed.</summary>
-        public float GetVibration(int motorIndex)
-        {
-            if (motorIndex < 0 || motorIndex >= _motorLevels.Length || Time.unscaledTime >= _motorEnds[motorIndex])
-            {
-                return 0f;
-            }
-            return _motorLevels[motorIndex];
-        }
-
         public void StopVibration()
         {
             Array.Clear(_motorLevels, 0, _motorLevels.Length);
@@ -119,8 +100,6 @@ namespace Rewired
         public Controller controller { get; }
 
         public string name => controller.name;
-
-        public int controllerId => controller.id;
 
         public ControllerType controllerType => controller.type;
     }

@@ -44,27 +44,9 @@ namespace Rewired
 
         public bool GetButtonUp(string actionName) => GetButtonUp(ActionTable.IdOf(actionName));
 
-        public bool GetButtonPrev(int actionId) => State(actionId).Active(Frame - 1);
-
-        public bool GetButtonPrev(string actionName) => GetButtonPrev(ActionTable.IdOf(actionName));
-
-        public bool GetNegativeButton(int actionId) => State(actionId).Value(Frame) < 0f;
-
-        public bool GetNegativeButton(string actionName) => GetNegativeButton(ActionTable.IdOf(actionName));
-
-        public bool GetNegativeButtonDown(int actionId) => State(actionId).Value(Frame) < 0f && !(State(actionId).Value(Frame - 1) < 0f);
-
-        public bool GetNegativeButtonDown(string actionName) => GetNegativeButtonDown(ActionTable.IdOf(actionName));
-
-        public bool GetNegativeButtonUp(int actionId) => !(State(actionId).Value(Frame) < 0f) && State(actionId).Value(Frame - 1) < 0f;
-
-        public bool GetNegativeButtonUp(string actionName) => GetNegativeButtonUp(ActionTable.IdOf(actionName));
-
         public float GetAxis(int actionId) => State(actionId).Value(Frame);
 
         public float GetAxis(string actionName) => GetAxis(ActionTable.IdOf(actionName));
-
-        public float GetAxisRaw(int actionId) => GetAxis(actionId);
 
         public float GetAxisRaw(string actionName) => GetAxis(actionName);
 
@@ -72,74 +54,7 @@ namespace Rewired
 
         public float GetAxisPrev(string actionName) => GetAxisPrev(ActionTable.IdOf(actionName));
 
-        public bool GetAnyButton() => _states.Values.Any(s => s.AnyActive(Frame));
-
         public bool GetAnyButtonDown() => _states.Values.Any(s => s.AnyActive(Frame) && !s.AnyActive(Frame - 1));
-
-        public bool GetAnyButtonUp() => _states.Values.Any(s => !s.AnyActive(Frame) && s.AnyActive(Frame - 1));
-
-        public void AddInputEventDelegate(Action<InputActionEventData> callback, UpdateLoopType updateLoop)
-        {
-            AddDelegate(callback, updateLoop, InputActionEventType.Update, null);
-        }
-
-        public void AddInputEventDelegate(Action<InputActionEventData> callback, UpdateLoopType updateLoop, int actionId)
-        {
-            AddDelegate(callback, updateLoop, InputActionEventType.Update, actionId);
-        }
-
-        public void AddInputEventDelegate(Action<InputActionEventData> callback, UpdateLoopType updateLoop, string actionName)
-        {
-            AddDelegate(callback, updateLoop, InputActionEventType.Update, ActionTable.IdOf(actionName));
-        }
-
-        public void AddInputEventDelegate(Action<InputActionEventData> callback, UpdateLoopType updateLoop, InputActionEventType eventType)
-        {
-            AddDelegate(callback, updateLoop, eventType, null);
-        }
-
-        public void AddInputEventDelegate(Action<InputActionEventData> callback, UpdateLoopType updateLoop, InputActionEventType eventType, int actionId)
-        {
-            AddDelegate(callback, updateLoop, eventType, actionId);
-        }
-
-        public void AddInputEventDelegate(Action<InputActionEventData> callback, UpdateLoopType updateLoop, InputActionEventType eventType, string actionName)
-        {
-            AddDelegate(callback, updateLoop, eventType, ActionTable.IdOf(actionName));
-        }
-
-        public void RemoveInputEventDelegate(Action<InputActionEventData> callback)
-        {
-            _delegates.RemoveAll(r => r.Callback == callback);
-        }
-
-        public void RemoveInputEventDelegate(Action<InputActionEventData> callback, UpdateLoopType updateLoop, InputActionEventType eventType)
-        {
-            _delegates.RemoveAll(r => r.Callback == callback && r.UpdateLoop == updateLoop && r.EventType == eventType);
-        }
-
-        public void RemoveInputEventDelegate(Action<InputActionEventData> callback, UpdateLoopType updateLoop, InputActionEventType eventType, int actionId)
-        {
-            _delegates.RemoveAll(r => r.Callback == callback && r.UpdateLoop == updateLoop && r.EventType == eventType && r.ActionId == actionId);
-        }
-
-        public void RemoveInputEventDelegate(Action<InputActionEventData> callback, UpdateLoopType updateLoop, InputActionEventType eventType, string actionName)
-        {
-            RemoveInputEventDelegate(callback, updateLoop, eventType, ActionTable.IdOf(actionName));
-        }
-
-        public void ClearInputEventDelegates()
-        {
-            _delegates.Clear();
-        }
-
-        private void AddDelegate(Action<InputActionEventData> callback, UpdateLoopType updateLoop, InputActionEventType eventType, int? actionId)
-        {
-            if (callback != null)
-            {
-                _delegates.Add(new EventRegistration(callback, updateLoop, eventType, actionId));
-            }
-        }
 
         private ActionState State(int actionId)
         {
@@ -154,11 +69,6 @@ namespace Rewired
         internal void SetButton(int actionId, bool pressed)
         {
             State(actionId).Button.Set(pressed ? 1f : 0f);
-        }
-
-        internal void SetAxis(int actionId, float value)
-        {
-            State(actionId).Axis.Set(value);
         }
 
         internal void Clear()
@@ -239,14 +149,8 @@ namespace Rewired
 
             public Mouse Mouse => ReInput.controllers.Mouse;
 
-            public bool hasKeyboard => true;
-
-            public bool hasMouse => true;
-
             /// <summary>Every connected joystick is assigned to every player.</summary>
             public IList<Joystick> Joysticks => ReInput.controllers.Joysticks;
-
-            public int joystickCount => ReInput.controllers.joystickCount;
 
             public Controller GetLastActiveController()
             {
@@ -256,14 +160,6 @@ namespace Rewired
 
         private sealed class EventRegistration
         {
-            internal EventRegistration(Action<InputActionEventData> callback, UpdateLoopType updateLoop, InputActionEventType eventType, int? actionId)
-            {
-                Callback = callback;
-                UpdateLoop = updateLoop;
-                EventType = eventType;
-                ActionId = actionId;
-            }
-
             internal Action<InputActionEventData> Callback { get; }
 
             internal UpdateLoopType UpdateLoop { get; }

@@ -14,8 +14,6 @@ namespace Rewired
             PlayerLoop.Resetting += () => controllers.Clear();
         }
 
-        public static bool isReady => true;
-
         public static PlayerHelper players { get; } = new PlayerHelper();
 
         public static ControllerHelper controllers { get; } = new ControllerHelper();
@@ -32,16 +30,6 @@ namespace Rewired
             {
             }
 
-            /// <summary>The game players, without the system player.</summary>
-            public IList<Player> Players => ActionTable.Players.Where(p => p.id != ActionTable.SystemPlayerId).ToList().AsReadOnly();
-
-            /// <summary>The game players and the system player.</summary>
-            public IList<Player> AllPlayers => ActionTable.Players.AsReadOnly();
-
-            public int playerCount => Players.Count;
-
-            public int allPlayerCount => ActionTable.Players.Count;
-
             /// <summary>The player with this id (0, or 9999999 for the system player); null if there is none.</summary>
             public Player GetPlayer(int playerId)
             {
@@ -54,11 +42,6 @@ namespace Rewired
                 return ActionTable.Players.FirstOrDefault(p =>
                     string.Equals(p.name, playerName, StringComparison.OrdinalIgnoreCase) ||
                     string.Equals(p.descriptiveName, playerName, StringComparison.OrdinalIgnoreCase));
-            }
-
-            public Player GetSystemPlayer()
-            {
-                return GetPlayer(ActionTable.SystemPlayerId);
             }
         }
 
@@ -81,29 +64,10 @@ namespace Rewired
 
             public IList<Joystick> Joysticks => _joysticks.ToList().AsReadOnly();
 
-            public int joystickCount => _joysticks.Count;
-
-            public int controllerCount => _joysticks.Count + 2;
-
             /// <summary>The joystick with this id (ids count from 0 in the order joysticks were added); null if none.</summary>
             public Joystick GetJoystick(int joystickId)
             {
                 return _joysticks.FirstOrDefault(j => j.id == joystickId);
-            }
-
-            public Controller GetController(ControllerType controllerType, int controllerId)
-            {
-                switch (controllerType)
-                {
-                    case ControllerType.Keyboard:
-                        return Keyboard;
-                    case ControllerType.Mouse:
-                        return Mouse;
-                    case ControllerType.Joystick:
-                        return GetJoystick(controllerId);
-                    default:
-                        return null;
-                }
             }
 
             public Controller GetLastActiveController()
@@ -134,11 +98,6 @@ namespace Rewired
                 ControllerDisconnectedEvent?.Invoke(new ControllerStatusChangedEventArgs(joystick));
             }
 
-            internal void SetLastActive(Controller controller)
-            {
-                _lastActive = controller ?? Keyboard;
-            }
-
             internal void Clear()
             {
                 foreach (Joystick joystick in _joysticks)
@@ -159,17 +118,6 @@ namespace Rewired
 
             /// <summary>The actions that RewiredConsts.Action lists, and those named since.</summary>
             public IEnumerable<InputAction> Actions => ActionTable.Actions;
-
-            public InputAction GetAction(int actionId)
-            {
-                return ActionTable.Find(actionId);
-            }
-
-            /// <summary>The action by its name or its friendly name, ignoring case; null if unknown.</summary>
-            public InputAction GetAction(string actionName)
-            {
-                return ActionTable.Find(actionName);
-            }
         }
 
         /// <summary>
@@ -204,40 +152,6 @@ namespace Rewired
                 {
                     player.SetButton(actionId, false);
                 }
-            }
-
-            public static void SetAxis(string action, float value)
-            {
-                SetAxis(ActionTable.IdOf(action), value);
-            }
-
-            public static void SetAxis(int actionId, float value)
-            {
-                foreach (Player player in ActionTable.Players)
-                {
-                    player.SetAxis(actionId, value);
-                }
-            }
-
-            /// <summary>
-            /// Connects a joystick (raising ControllerConnectedEvent); it is assigned to every player. The hardware
-            /// guid is the model the code may recognise (ReInput.controllers.GetJoystick(0).hardwareTypeGuid).
-            /// </summary>
-            public static Joystick AddJoystick(string name = "Gamepad", Guid hardwareTypeGuid = default, int vibrationMotorCount = 2)
-            {
-                return controllers.Add(name, hardwareTypeGuid, vibrationMotorCount);
-            }
-
-            /// <summary>Disconnects a joystick (raising ControllerDisconnectedEvent).</summary>
-            public static void RemoveJoystick(Joystick joystick)
-            {
-                controllers.Remove(joystick);
-            }
-
-            /// <summary>Makes GetLastActiveController return this controller (null: the keyboard).</summary>
-            public static void SetLastActiveController(Controller controller)
-            {
-                controllers.SetLastActive(controller);
             }
         }
     }

@@ -19,17 +19,6 @@ namespace TMPro
             {
             }
 
-            public OptionData(string text)
-            {
-                m_Text = text;
-            }
-
-            public OptionData(string text, Sprite image)
-            {
-                m_Text = text;
-                m_Image = image;
-            }
-
             public string text
             {
                 get => m_Text;
@@ -52,16 +41,6 @@ namespace TMPro
         [SerializeField] private int m_Value;
         [SerializeField] private List<OptionData> m_Options = new List<OptionData>();
         [SerializeField] private DropdownEvent m_OnValueChanged = new DropdownEvent();
-
-        public TMP_Text captionText
-        {
-            get => m_CaptionText;
-            set
-            {
-                m_CaptionText = value;
-                RefreshShownValue();
-            }
-        }
 
         public List<OptionData> options
         {
@@ -104,28 +83,6 @@ namespace TMPro
             {
                 m_OnValueChanged.Invoke(m_Value);
             }
-        }
-
-        public void AddOptions(List<OptionData> options)
-        {
-            m_Options.AddRange(options);
-            RefreshShownValue();
-        }
-
-        public void AddOptions(List<string> options)
-        {
-            foreach (string option in options)
-            {
-                m_Options.Add(new OptionData(option));
-            }
-            RefreshShownValue();
-        }
-
-        public void ClearOptions()
-        {
-            m_Options.Clear();
-            m_Value = 0;
-            RefreshShownValue();
         }
 
         /// <summary>Shows the selected option's text in the caption.</summary>

@@ -22,10 +22,5 @@ namespace Unity.Mathematics
         {
             return new UnityEngine.Quaternion(q._x, q._y, q._z, q._w);
         }
-
-        public static implicit operator quaternion(UnityEngine.Quaternion q)
-        {
-            return new quaternion(q.x, q.y, q.z, q.w);
-        }
     }
 }

@@ -87,30 +87,6 @@ namespace UnityEngine
 
         public int length => m_Curve.Count;
 
-        public Keyframe this[int index] => m_Curve[index];
-
-        /// <summary>
-        /// Adds a key and returns its index, or -1 when a key already sits at that time.
-        /// </summary>
-        public int AddKey(Keyframe key)
-        {
-            for (int i = 0; i < m_Curve.Count; i++)
-            {
-                if (m_Curve[i].time == key.time)
-                {
-                    return -1;
-                }
-            }
-            m_Curve.Add(key);
-            SortKeys();
-            return m_Curve.IndexOf(key);
-        }
-
-        public int AddKey(float time, float value)
-        {
-            return AddKey(new Keyframe(time, value));
-        }
-
         /// <summary>
         /// The curve's value at time: the end values outside the keys, and between two keys the
         /// cubic Hermite spline given by their values and tangents (a step when a tangent is infinite).
@@ -169,20 +145,6 @@ namespace UnityEngine
             return new AnimationCurve(
                 new Keyframe(timeStart, valueStart, 0f, tangent),
                 new Keyframe(timeEnd, valueEnd, tangent, 0f));
-        }
-
-        /// <summary>
-        /// An S-curve between the two points: flat at both ends.
-        /// </summary>
-        public static AnimationCurve EaseInOut(float timeStart, float valueStart, float timeEnd, float valueEnd)
-        {
-            if (timeStart == timeEnd)
-            {
-                return new AnimationCurve(new Keyframe(timeStart, valueStart));
-            }
-            return new AnimationCurve(
-                new Keyframe(timeStart, valueStart, 0f, 0f),
-                new Keyframe(timeEnd, valueEnd, 0f, 0f));
         }
 
         public static AnimationCurve Constant(float timeStart, float timeEnd, float value)

@@ -7,7 +7,6 @@ namespace UnityEngine
     public enum RuntimePlatform
     {
         OSXPlayer,
-        WindowsPlayer,
         LinuxPlayer,
         WebGLPlayer,
         PS4,

@@ -64,12 +64,6 @@ namespace UnityEngine
             return ViewportToWorldPoint(ScreenToViewportPoint(position));
         }
 
-        public Vector3 WorldToScreenPoint(Vector3 position)
-        {
-            Vector3 v = WorldToViewportPoint(position);
-            return new Vector3(v.x * Screen.width, v.y * Screen.height, v.z);
-        }
-
         public Vector3 ScreenToViewportPoint(Vector3 position)
         {
             return new Vector3(Divide(position.x, Screen.width), Divide(position.y, Screen.height), position.z);
@@ -82,14 +76,6 @@ namespace UnityEngine
             float halfWidth = halfHeight * aspect;
             var local = new Vector3((position.x - 0.5f) * 2f * halfWidth, (position.y - 0.5f) * 2f * halfHeight, position.z);
             return transform.position + transform.rotation * local;
-        }
-
-        public Vector3 WorldToViewportPoint(Vector3 position)
-        {
-            Vector3 local = Quaternion.Inverse(transform.rotation) * (position - transform.position);
-            float halfHeight = _orthographicSize;
-            float halfWidth = halfHeight * aspect;
-            return new Vector3(Divide(local.x, 2f * halfWidth) + 0.5f, Divide(local.y, 2f * halfHeight) + 0.5f, local.z);
         }
 
         private static float Divide(float value, float by)

@@ -24,10 +24,6 @@ namespace UnityEngine
     {
     }
 
-    public sealed class WaitForFixedUpdate : YieldInstruction
-    {
-    }
-
     public abstract class CustomYieldInstruction : IEnumerator
     {
         public abstract bool keepWaiting { get; }
@@ -71,30 +67,6 @@ namespace UnityEngine
                 return false;
             }
         }
-    }
-
-    public class WaitUntil : CustomYieldInstruction
-    {
-        private readonly System.Func<bool> _predicate;
-
-        public WaitUntil(System.Func<bool> predicate)
-        {
-            _predicate = predicate;
-        }
-
-        public override bool keepWaiting => !_predicate();
-    }
-
-    public class WaitWhile : CustomYieldInstruction
-    {
-        private readonly System.Func<bool> _predicate;
-
-        public WaitWhile(System.Func<bool> predicate)
-        {
-            _predicate = predicate;
-        }
-
-        public override bool keepWaiting => _predicate();
     }
 
     public class AsyncOperation : YieldInstruction

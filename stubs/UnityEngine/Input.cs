@@ -48,19 +48,9 @@ namespace UnityEngine
         /// <summary>Any key or mouse button pressed in this frame.</summary>
         public static bool anyKeyDown => KeyDownFrame.Values.Contains(Time.frameCount) || ButtonDownFrame.Contains(Time.frameCount);
 
-        public static bool GetKey(KeyCode key)
-        {
-            return HeldKeys.Contains(key);
-        }
-
         public static bool GetKeyDown(KeyCode key)
         {
             return KeyDownFrame.TryGetValue(key, out int frame) && frame == Time.frameCount;
-        }
-
-        public static bool GetKeyUp(KeyCode key)
-        {
-            return KeyUpFrame.TryGetValue(key, out int frame) && frame == Time.frameCount;
         }
 
         /// <summary>0 left, 1 right, 2 middle.</summary>
@@ -84,49 +74,6 @@ namespace UnityEngine
         public static void SetMousePosition(Vector3 position)
         {
             mousePosition = position;
-        }
-
-        /// <summary>Presses or releases a key; GetKeyDown / GetKeyUp report it during the next frame.</summary>
-        public static void SetKey(KeyCode key, bool down)
-        {
-            if (down && HeldKeys.Add(key))
-            {
-                KeyDownFrame[key] = Time.frameCount + 1;
-            }
-            else if (!down && HeldKeys.Remove(key))
-            {
-                KeyUpFrame[key] = Time.frameCount + 1;
-            }
-        }
-
-        /// <summary>Presses or releases a mouse button (0 left, 1 right, 2 middle); Down / Up show during the next frame.</summary>
-        public static void SetMouseButton(int button, bool down)
-        {
-            if (!ValidButton(button) || HeldButtons[button] == down)
-            {
-                return;
-            }
-            HeldButtons[button] = down;
-            if (down)
-            {
-                ButtonDownFrame[button] = Time.frameCount + 1;
-            }
-            else
-            {
-                ButtonUpFrame[button] = Time.frameCount + 1;
-            }
-        }
-
-        /// <summary>The wheel's movement, reported during the next frame.</summary>
-        public static void SetMouseScrollDelta(Vector2 delta)
-        {
-            _scrollDelta = delta;
-            _scrollFrame = Time.frameCount + 1;
-        }
-
-        public static void SetTouchCount(int count)
-        {
-            touchCount = count;
         }
 
         private static bool ValidButton(int button)

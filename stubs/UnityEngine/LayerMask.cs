@@ -35,18 +35,6 @@ namespace UnityEngine
         }
 
         /// <summary>
-        /// The layer's name, or an empty string for an unused or out-of-range index.
-        /// </summary>
-        public static string LayerToName(int layer)
-        {
-            if (layer < 0 || layer >= LayerNames.Length)
-            {
-                return "";
-            }
-            return LayerNames[layer] ?? "";
-        }
-
-        /// <summary>
         /// The layer's index, or -1 for a name that is not a layer.
         /// </summary>
         public static int NameToLayer(string layerName)

@@ -27,22 +27,6 @@ namespace UnityEngine
             return coroutine;
         }
 
-        public void StopCoroutine(Coroutine routine)
-        {
-            if (routine != null)
-            {
-                routine.Stop();
-            }
-        }
-
-        public void StopCoroutine(IEnumerator routine)
-        {
-            foreach (Coroutine c in PlayerLoop.Coroutines.Where(c => c.Owner == this && c.Runs(routine)).ToList())
-            {
-                c.Stop();
-            }
-        }
-
         public void StopAllCoroutines()
         {
             foreach (Coroutine c in PlayerLoop.Coroutines.Where(c => c.Owner == this).ToList())

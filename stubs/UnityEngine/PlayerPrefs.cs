@@ -97,11 +97,6 @@ namespace UnityEngine
             Set(key, new Entry { Type = 's', StringValue = value ?? "" });
         }
 
-        public static string GetString(string key)
-        {
-            return GetString(key, "");
-        }
-
         /// <summary>
         /// The stored string, or defaultValue when the key is missing or holds another type.
         /// </summary>
@@ -133,15 +128,6 @@ namespace UnityEngine
                 {
                     WriteFile();
                 }
-            }
-        }
-
-        public static void DeleteAll()
-        {
-            lock (Lock)
-            {
-                Entries.Clear();
-                WriteFile();
             }
         }
 

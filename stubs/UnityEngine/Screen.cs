@@ -82,15 +82,6 @@ namespace UnityEngine
         }
 
         /// <summary>
-        /// True in any mode but Windowed; setting true picks the borderless full-screen window.
-        /// </summary>
-        public static bool fullScreen
-        {
-            get => _fullScreenMode != FullScreenMode.Windowed;
-            set => _fullScreenMode = value ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed;
-        }
-
-        /// <summary>
         /// Seconds of inactivity before the device sleeps; only mobile devices use it.
         /// </summary>
         public static int sleepTimeout { get; set; } = -2;

@@ -17,11 +17,6 @@ namespace UnityEngine
             _bytes = Encoding.UTF8.GetBytes(text ?? "");
         }
 
-        public TextAsset(ReadOnlySpan<byte> bytes)
-        {
-            _bytes = bytes.ToArray();
-        }
-
         public string text => Encoding.UTF8.GetString(_bytes);
 
         public byte[] bytes => (byte[])_bytes.Clone();

@@ -17,10 +17,6 @@ namespace UnityEngine
 
         public static float fixedDeltaTime { get; set; } = 0.02f;
 
-        public static float fixedUnscaledDeltaTime => fixedDeltaTime;
-
-        public static float timeSinceLevelLoad => time - PlayerLoop.LevelLoadTime;
-
         public static int frameCount { get; internal set; }
     }
 }

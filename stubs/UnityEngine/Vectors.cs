@@ -55,7 +55,6 @@ namespace UnityEngine
         public static Vector2 down => new Vector2(0f, -1f);
         public static Vector2 left => new Vector2(-1f, 0f);
         public static Vector2 right => new Vector2(1f, 0f);
-        public static Vector2 positiveInfinity => new Vector2(float.PositiveInfinity, float.PositiveInfinity);
         public static Vector2 negativeInfinity => new Vector2(float.NegativeInfinity, float.NegativeInfinity);
 
         public float magnitude => (float)Math.Sqrt(x * x + y * y);
@@ -97,11 +96,6 @@ namespace UnityEngine
         public static Vector2 Lerp(Vector2 a, Vector2 b, float t)
         {
             t = Mathf.Clamp01(t);
-            return new Vector2(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t);
-        }
-
-        public static Vector2 LerpUnclamped(Vector2 a, Vector2 b, float t)
-        {
             return new Vector2(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t);
         }
 
@@ -174,27 +168,12 @@ namespace UnityEngine
             return new Vector2(a.x - b.x, a.y - b.y);
         }
 
-        public static Vector2 operator *(Vector2 a, Vector2 b)
-        {
-            return new Vector2(a.x * b.x, a.y * b.y);
-        }
-
-        public static Vector2 operator /(Vector2 a, Vector2 b)
-        {
-            return new Vector2(a.x / b.x, a.y / b.y);
-        }
-
         public static Vector2 operator -(Vector2 a)
         {
             return new Vector2(-a.x, -a.y);
         }
 
         public static Vector2 operator *(Vector2 a, float d)
-        {
-            return new Vector2(a.x * d, a.y * d);
-        }
-
-        public static Vector2 operator *(float d, Vector2 a)
         {
             return new Vector2(a.x * d, a.y * d);
         }
@@ -292,41 +271,6 @@ namespace UnityEngine
             z = 0f;
         }
 
-        public float this[int index]
-        {
-            get
-            {
-                switch (index)
-                {
-                    case 0:
-                        return x;
-                    case 1:
-                        return y;
-                    case 2:
-                        return z;
-                    default:
-                        throw new IndexOutOfRangeException("Invalid Vector3 index!");
-                }
-            }
-            set
-            {
-                switch (index)
-                {
-                    case 0:
-                        x = value;
-                        break;
-                    case 1:
-                        y = value;
-                        break;
-                    case 2:
-                        z = value;
-                        break;
-                    default:
-                        throw new IndexOutOfRangeException("Invalid Vector3 index!");
-                }
-            }
-        }
-
         public static Vector3 zero => new Vector3(0f, 0f, 0f);
         public static Vector3 one => new Vector3(1f, 1f, 1f);
         public static Vector3 up => new Vector3(0f, 1f, 0f);
@@ -335,7 +279,6 @@ namespace UnityEngine
         public static Vector3 right => new Vector3(1f, 0f, 0f);
         public static Vector3 forward => new Vector3(0f, 0f, 1f);
         public static Vector3 back => new Vector3(0f, 0f, -1f);
-        public static Vector3 positiveInfinity => new Vector3(float.PositiveInfinity, float.PositiveInfinity, float.PositiveInfinity);
         public static Vector3 negativeInfinity => new Vector3(float.NegativeInfinity, float.NegativeInfinity, float.NegativeInfinity);
 
         public float magnitude => (float)Math.Sqrt(x * x + y * y + z * z);
@@ -349,11 +292,6 @@ namespace UnityEngine
             x = newX;
             y = newY;
             z = newZ;
-        }
-
-        public void Normalize()
-        {
-            this = Normalize(this);
         }
 
         /// <summary>
@@ -522,11 +460,6 @@ namespace UnityEngine
             return new Vector3(a.x - b.x, a.y - b.y, a.z - b.z);
         }
 
-        public static Vector3 operator -(Vector3 a)
-        {
-            return new Vector3(-a.x, -a.y, -a.z);
-        }
-
         public static Vector3 operator *(Vector3 a, float d)
         {
             return new Vector3(a.x * d, a.y * d, a.z * d);
@@ -615,62 +548,6 @@ namespace UnityEngine
             this.w = w;
         }
 
-        public Vector4(float x, float y, float z)
-        {
-            this.x = x;
-            this.y = y;
-            this.z = z;
-            w = 0f;
-        }
-
-        public Vector4(float x, float y)
-        {
-            this.x = x;
-            this.y = y;
-            z = 0f;
-            w = 0f;
-        }
-
-        public float this[int index]
-        {
-            get
-            {
-                switch (index)
-                {
-                    case 0:
-                        return x;
-                    case 1:
-                        return y;
-                    case 2:
-                        return z;
-                    case 3:
-                        return w;
-                    default:
-                        throw new IndexOutOfRangeException("Invalid Vector4 index!");
-                }
-            }
-            set
-            {
-                switch (index)
-                {
-                    case 0:
-                        x = value;
-                        break;
-                    case 1:
-                        y = value;
-                        break;
-                    case 2:
-                        z = value;
-                        break;
-                    case 3:
-                        w = value;
-                        break;
-                    default:
-                        throw new IndexOutOfRangeException("Invalid Vector4 index!");
-                }
-            }
-        }
-
         public static Vector4 zero => new Vector4(0f, 0f, 0f, 0f);
         public static Vector4 one => new Vector4(1f, 1f, 1f, 1f);
 
@@ -678,34 +555,9 @@ namespace UnityEngine
 
         public float sqrMagnitude => x * x + y * y + z * z + w * w;
 
-        public static Vector4 operator +(Vector4 a, Vector4 b)
-        {
-            return new Vector4(a.x + b.x, a.y + b.y, a.z + b.z, a.w + b.w);
-        }
-
         public static Vector4 operator -(Vector4 a, Vector4 b)
         {
             return new Vector4(a.x - b.x, a.y - b.y, a.z - b.z, a.w - b.w);
-        }
-
-        public static Vector4 operator -(Vector4 a)
-        {
-            return new Vector4(-a.x, -a.y, -a.z, -a.w);
-        }
-
-        public static Vector4 operator *(Vector4 a, float d)
-        {
-            return new Vector4(a.x * d, a.y * d, a.z * d, a.w * d);
-        }
-
-        public static Vector4 operator *(float d, Vector4 a)
-        {
-            return new Vector4(a.x * d, a.y * d, a.z * d, a.w * d);
-        }
-
-        public static Vector4 operator /(Vector4 a, float d)
-        {
-            return new Vector4(a.x / d, a.y / d, a.z / d, a.w / d);
         }
 
         public static bool operator ==(Vector4 lhs, Vector4 rhs)
@@ -716,26 +568,6 @@ namespace UnityEngine
         public static bool operator !=(Vector4 lhs, Vector4 rhs)
         {
             return !(lhs == rhs);
-        }
-
-        public static implicit operator Vector4(Vector3 v)
-        {
-            return new Vector4(v.x, v.y, v.z, 0f);
-        }
-
-        public static implicit operator Vector3(Vector4 v)
-        {
-            return new Vector3(v.x, v.y, v.z);
-        }
-
-        public static implicit operator Vector4(Vector2 v)
-        {
-            return new Vector4(v.x, v.y, 0f, 0f);
-        }
-
-        public static implicit operator Vector2(Vector4 v)
-        {
-            return new Vector2(v.x, v.y);
         }
 
         public override bool Equals(object other)
@@ -772,36 +604,6 @@ namespace UnityEngine
             this.y = y;
         }
 
-        public int this[int index]
-        {
-            get
-            {
-                switch (index)
-                {
-                    case 0:
-                        return x;
-                    case 1:
-                        return y;
-                    default:
-                        throw new IndexOutOfRangeException("Invalid Vector2Int index addressed: " + index + "!");
-                }
-            }
-            set
-            {
-                switch (index)
-                {
-                    case 0:
-                        x = value;
-                        break;
-                    case 1:
-                        y = value;
-                        break;
-                    default:
-                        throw new IndexOutOfRangeException("Invalid Vector2Int index addressed: " + index + "!");
-                }
-            }
-        }
-
         public static Vector2Int zero => new Vector2Int(0, 0);
         public static Vector2Int one => new Vector2Int(1, 1);
         public static Vector2Int up => new Vector2Int(0, 1);
@@ -834,31 +636,6 @@ namespace UnityEngine
             return new Vector2Int(a.x - b.x, a.y - b.y);
         }
 
-        public static Vector2Int operator -(Vector2Int v)
-        {
-            return new Vector2Int(-v.x, -v.y);
-        }
-
-        public static Vector2Int operator *(Vector2Int a, Vector2Int b)
-        {
-            return new Vector2Int(a.x * b.x, a.y * b.y);
-        }
-
-        public static Vector2Int operator *(int a, Vector2Int b)
-        {
-            return new Vector2Int(a * b.x, a * b.y);
-        }
-
-        public static Vector2Int operator *(Vector2Int a, int b)
-        {
-            return new Vector2Int(a.x * b, a.y * b);
-        }
-
-        public static Vector2Int operator /(Vector2Int a, int b)
-        {
-            return new Vector2Int(a.x / b, a.y / b);
-        }
-
         public static bool operator ==(Vector2Int lhs, Vector2Int rhs)
         {
             return lhs.x == rhs.x && lhs.y == rhs.y;
@@ -872,11 +649,6 @@ namespace UnityEngine
         public static implicit operator Vector2(Vector2Int v)
         {
             return new Vector2(v.x, v.y);
-        }
-
-        public static explicit operator Vector3Int(Vector2Int v)
-        {
-            return new Vector3Int(v.x, v.y, 0);
         }
 
         public override bool Equals(object other)
@@ -915,48 +687,6 @@ namespace UnityEngine
             this.z = z;
         }
 
-        public Vector3Int(int x, int y)
-        {
-            this.x = x;
-            this.y = y;
-            z = 0;
-        }
-
-        public int this[int index]
-        {
-            get
-            {
-                switch (index)
-                {
-                    case 0:
-                        return x;
-                    case 1:
-                        return y;
-                    case 2:
-                        return z;
-                    default:
-                        throw new IndexOutOfRangeException("Invalid Vector3Int index addressed: " + index + "!");
-                }
-            }
-            set
-            {
-                switch (index)
-                {
-                    case 0:
-                        x = value;
-                        break;
-                    case 1:
-                        y = value;
-                        break;
-                    case 2:
-                        z = value;
-                        break;
-                    default:
-                        throw new IndexOutOfRangeException("Invalid Vector3Int index addressed: " + index + "!");
-                }
-            }
-        }
-
         public static Vector3Int zero => new Vector3Int(0, 0, 0);
         public static Vector3Int one => new Vector3Int(1, 1, 1);
         public static Vector3Int up => new Vector3Int(0, 1, 0);
@@ -982,39 +712,9 @@ namespace UnityEngine
             return (a - b).magnitude;
         }
 
-        public static Vector3Int operator +(Vector3Int a, Vector3Int b)
-        {
-            return new Vector3Int(a.x + b.x, a.y + b.y, a.z + b.z);
-        }
-
         public static Vector3Int operator -(Vector3Int a, Vector3Int b)
         {
             return new Vector3Int(a.x - b.x, a.y - b.y, a.z - b.z);
-        }
-
-        public static Vector3Int operator -(Vector3Int v)
-        {
-            return new Vector3Int(-v.x, -v.y, -v.z);
-        }
-
-        public static Vector3Int operator *(Vector3Int a, Vector3Int b)
-        {
-            return new Vector3Int(a.x * b.x, a.y * b.y, a.z * b.z);
-        }
-
-        public static Vector3Int operator *(Vector3Int a, int b)
-        {
-            return new Vector3Int(a.x * b, a.y * b, a.z * b);
-        }
-
-        public static Vector3Int operator *(int a, Vector3Int b)
-        {
-            return new Vector3Int(a * b.x, a * b.y, a * b.z);
-        }
-
-        public static Vector3Int operator /(Vector3Int a, int b)
-        {
-            return new Vector3Int(a.x / b, a.y / b, a.z / b);
         }
 
         public static bool operator ==(Vector3Int lhs, Vector3Int rhs)
@@ -1025,16 +725,6 @@ namespace UnityEngine
         public static bool operator !=(Vector3Int lhs, Vector3Int rhs)
         {
             return !(lhs == rhs);
-        }
-
-        public static implicit operator Vector3(Vector3Int v)
-        {
-            return new Vector3(v.x, v.y, v.z);
-        }
-
-        public static explicit operator Vector2Int(Vector3Int v)
-        {
-            return new Vector2Int(v.x, v.y);
         }
 
         public override bool Equals(object other)

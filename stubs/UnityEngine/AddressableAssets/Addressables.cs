@@ -73,15 +73,6 @@ namespace UnityEngine.AddressableAssets
             });
         }
 
-        public static AsyncOperationHandle<SceneInstance> UnloadSceneAsync(SceneInstance scene, bool autoReleaseHandle = true)
-        {
-            return Start<SceneInstance>(op =>
-            {
-                SceneManager.Unload(scene.Scene._handle);
-                op.Succeed(scene);
-            });
-        }
-
         /// <summary>Releases the operation: its handle is no longer valid.</summary>
         public static void Release(AsyncOperationHandle handle)
         {

@@ -54,16 +54,6 @@ namespace UnityEngine.AddressableAssets
                 .ToList();
         }
 
-        /// <summary>The live assets whose string key passes the test, in the order added.</summary>
-        internal static List<Object> FindByKey(System.Func<string, bool> test)
-        {
-            return Entries
-                .Where(e => e.Asset && e.Key is string key && test(key))
-                .Select(e => e.Asset)
-                .Distinct()
-                .ToList();
-        }
-
         private static void MakePrefab(GameObject go)
         {
             PlayerLoop.GameObjects.Remove(go);

@@ -20,8 +20,6 @@ namespace UnityEngine.AddressableAssets
             _assetGuid = guid ?? "";
         }
 
-        public virtual string AssetGUID => _assetGuid;
-
         public virtual object RuntimeKey => _assetGuid;
 
         public virtual AsyncOperationHandle<TObject> LoadAssetAsync<TObject>()
@@ -54,16 +52,10 @@ namespace UnityEngine.AddressableAssets
     [Serializable]
     public class AssetReferenceT<TObject> : AssetReference where TObject : Object
     {
-        public AssetReferenceT(string guid) : base(guid)
-        {
-        }
     }
 
     [Serializable]
     public class AssetReferenceGameObject : AssetReferenceT<GameObject>
     {
-        public AssetReferenceGameObject(string guid) : base(guid)
-        {
-        }
     }
 }

@@ -36,8 +36,6 @@ namespace UnityEngine.EventSystems
             _eventSystem = eventSystem;
         }
 
-        public BaseInputModule currentInputModule => _eventSystem != null ? _eventSystem.currentInputModule : null;
-
         public GameObject selectedObject
         {
             get => _eventSystem != null ? _eventSystem.currentSelectedGameObject : null;
@@ -69,10 +67,6 @@ namespace UnityEngine.EventSystems
         public Vector2 position { get; set; }
 
         public Vector2 delta { get; set; }
-
-        public GameObject pointerEnter { get; set; }
-
-        public GameObject pointerPress { get; set; }
     }
 
     public class AxisEventData : BaseEventData

@@ -41,8 +41,6 @@ namespace UnityEngine.EventSystems
 
         public bool alreadySelecting => _selectionGuard;
 
-        public BaseInputModule currentInputModule => _currentInputModule;
-
         public void SetSelectedGameObject(GameObject selected)
         {
             SetSelectedGameObject(selected, new BaseEventData(this));

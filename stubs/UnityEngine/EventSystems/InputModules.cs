@@ -43,28 +43,4 @@ namespace UnityEngine.EventSystems
     public abstract class PointerInputModule : BaseInputModule
     {
     }
-
-    public class StandaloneInputModule : PointerInputModule
-    {
-        /// <summary>Selects the event system's first selected object when nothing is selected yet.</summary>
-        public override void ActivateModule()
-        {
-            base.ActivateModule();
-            EventSystem system = eventSystem;
-            if (system == null)
-            {
-                return;
-            }
-            GameObject toSelect = system.currentSelectedGameObject;
-            if (toSelect == null)
-            {
-                toSelect = system.firstSelectedGameObject;
-            }
-            system.SetSelectedGameObject(toSelect, GetBaseEventData());
-        }
-
-        public override void Process()
-        {
-        }
-    }
 }

@@ -86,8 +86,6 @@ namespace UnityEngine
         public AnimatorControllerParameter[] parameters =>
             _runtimeAnimatorController != null ? _runtimeAnimatorController.parameters.ToArray() : new AnimatorControllerParameter[0];
 
-        public int parameterCount => parameters.Length;
-
         /// <summary>The engine's hash of a name (CRC-32 of its UTF-8 bytes).</summary>
         public static int StringToHash(string name)
         {
@@ -181,16 +179,6 @@ namespace UnityEngine
             _ints[id] = value;
         }
 
-        public int GetInteger(string name)
-        {
-            return GetInteger(StringToHash(name));
-        }
-
-        public int GetInteger(int id)
-        {
-            return _ints.TryGetValue(id, out int value) ? value : Declared(id)?.defaultInt ?? 0;
-        }
-
         private AnimatorControllerParameter Declared(int id)
         {
             return _runtimeAnimatorController?.parameters.Find(p => p.nameHash == id);
@@ -230,9 +218,6 @@ namespace UnityEngine
         {
             return false;
         }
-
-        /// <summary>The name of the state played, for inspection ("" before any).</summary>
-        public string CurrentStateName => HashNames.TryGetValue(_stateHash, out string n) ? n : "";
 
         private float StateLength(int stateHash)
         {
@@ -312,8 +297,6 @@ namespace UnityEngine
         public bool defaultBool { get; set; }
 
         public float defaultFloat { get; set; }
-
-        public int defaultInt { get; set; }
     }
 
     public enum AnimatorControllerParameterType

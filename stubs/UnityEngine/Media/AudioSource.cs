@@ -11,7 +11,6 @@ namespace UnityEngine
         [SerializeField] private float _volume = 1f;
         [SerializeField] private float _pitch = 1f;
         [SerializeField] private bool _loop;
-        [SerializeField] private bool _mute;
         [SerializeField] private bool _playOnAwake = true;
         [SerializeField] private AudioMixerGroup _outputAudioMixerGroup;
 
@@ -51,18 +50,6 @@ namespace UnityEngine
                     _endTime = EndTime(_clip, _startTime, value);
                 }
             }
-        }
-
-        public bool mute
-        {
-            get => _mute;
-            set => _mute = value;
-        }
-
-        public bool playOnAwake
-        {
-            get => _playOnAwake;
-            set => _playOnAwake = value;
         }
 
         public AudioMixerGroup outputAudioMixerGroup

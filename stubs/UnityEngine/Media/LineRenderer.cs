@@ -8,7 +8,6 @@ namespace UnityEngine
         [SerializeField] private Color _endColor = Color.white;
         [SerializeField] private float _startWidth = 1f;
         [SerializeField] private float _endWidth = 1f;
-        [SerializeField] private float _widthMultiplier = 1f;
         [SerializeField] private bool _useWorldSpace = true;
         [SerializeField] private bool _loop;
 
@@ -41,18 +40,6 @@ namespace UnityEngine
         {
             get => _endWidth;
             set => _endWidth = value;
-        }
-
-        public float widthMultiplier
-        {
-            get => _widthMultiplier;
-            set => _widthMultiplier = value;
-        }
-
-        public bool useWorldSpace
-        {
-            get => _useWorldSpace;
-            set => _useWorldSpace = value;
         }
 
         public bool loop

@@ -21,12 +21,6 @@ namespace UnityEngine
             name = "Default-Material";
         }
 
-        public Material(Shader shader)
-        {
-            _shader = shader;
-            name = shader != null ? shader.name : "";
-        }
-
         /// <summary>A copy of the material: its shader, properties and keywords.</summary>
         public Material(Material source)
         {
@@ -34,22 +28,10 @@ namespace UnityEngine
             CopyPropertiesFromMaterial(source);
         }
 
-        public Shader shader
-        {
-            get => _shader;
-            set => _shader = value;
-        }
-
         public Color color
         {
             get => GetColor(ColorProperty);
             set => SetColor(ColorProperty, value);
-        }
-
-        public Texture mainTexture
-        {
-            get => GetTexture(MainTexProperty);
-            set => SetTexture(MainTexProperty, value);
         }
 
         public Vector2 mainTextureOffset
@@ -85,13 +67,6 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>True for a property that has been set, and for the color and main texture that sprite shaders have.</summary>
-        public bool HasProperty(string name)
-        {
-            return name == ColorProperty || name == MainTexProperty
-                || _floats.ContainsKey(name) || _colors.ContainsKey(name) || _textures.ContainsKey(name);
-        }
-
         public void SetFloat(string name, float value)
         {
             _floats[name] = value;
@@ -117,16 +92,6 @@ namespace UnityEngine
             return name == ColorProperty ? Color.white : new Color(0f, 0f, 0f, 0f);
         }
 
-        public void SetTexture(string name, Texture value)
-        {
-            _textures[name] = value;
-        }
-
-        public Texture GetTexture(string name)
-        {
-            return _textures.TryGetValue(name, out Texture value) ? value : null;
-        }
-
         public void SetTextureOffset(string name, Vector2 value)
         {
             _textureOffsets[name] = value;
@@ -145,21 +110,6 @@ namespace UnityEngine
         public Vector2 GetTextureScale(string name)
         {
             return _textureScales.TryGetValue(name, out Vector2 value) ? value : Vector2.one;
-        }
-
-        public void EnableKeyword(string keyword)
-        {
-            _keywords.Add(keyword);
-        }
-
-        public void DisableKeyword(string keyword)
-        {
-            _keywords.Remove(keyword);
-        }
-
-        public bool IsKeywordEnabled(string keyword)
-        {
-            return _keywords.Contains(keyword);
         }
     }
 

@@ -67,14 +67,6 @@ namespace UnityEngine
             }
         }
 
-        public int vertexCount => _vertices.Length;
-
-        public int[] triangles
-        {
-            get => (int[])_triangles.Clone();
-            set => _triangles = value == null ? new int[0] : (int[])value.Clone();
-        }
-
         public Bounds bounds
         {
             get => _bounds;

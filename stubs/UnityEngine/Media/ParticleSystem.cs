@@ -19,13 +19,6 @@ namespace UnityEngine
 
         public bool isPlaying => _playing && !_paused;
 
-        public bool isPaused => _paused;
-
-        public bool isStopped => !_playing && !_paused;
-
-        /// <summary>The particles emitted with Emit since the last Clear; particles do not die here.</summary>
-        public int particleCount => _particleCount;
-
         public void Play(bool withChildren = true)
         {
             ForEach(withChildren, ps =>
@@ -52,11 +45,6 @@ namespace UnityEngine
         public void Clear(bool withChildren = true)
         {
             ForEach(withChildren, ps => ps._particleCount = 0);
-        }
-
-        public void Emit(int count)
-        {
-            _particleCount += Mathf.Max(0, count);
         }
 
         private void ForEach(bool withChildren, Action<ParticleSystem> action)
@@ -102,12 +90,6 @@ namespace UnityEngine
             {
                 get => _system._startColor;
                 set => _system._startColor = value;
-            }
-
-            public bool playOnAwake
-            {
-                get => _system._playOnAwake;
-                set => _system._playOnAwake = value;
             }
         }
 

@@ -36,18 +36,6 @@ namespace UnityEngine
             set => _flipX = value;
         }
 
-        public bool flipY
-        {
-            get => _flipY;
-            set => _flipY = value;
-        }
-
-        public SpriteDrawMode drawMode
-        {
-            get => _drawMode;
-            set => _drawMode = value;
-        }
-
         /// <summary>The drawn size in local units: the sprite's own size in Simple mode, the set size otherwise.</summary>
         public Vector2 size
         {
@@ -80,15 +68,12 @@ namespace UnityEngine
 
     public enum SpriteDrawMode
     {
-        Simple,
-        Sliced,
-        Tiled
+        Simple
     }
 
     public enum SpriteMaskInteraction
     {
         None,
-        VisibleInsideMask,
-        VisibleOutsideMask
+        VisibleInsideMask
     }
 }

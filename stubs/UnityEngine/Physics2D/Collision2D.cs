@@ -20,8 +20,6 @@ namespace UnityEngine
 
         public Rigidbody2D rigidbody => collider.attachedRigidbody;
 
-        public Rigidbody2D otherRigidbody => otherCollider.attachedRigidbody;
-
         /// <summary>The incoming body's GameObject, else the incoming collider's.</summary>
         public GameObject gameObject => rigidbody != null ? rigidbody.gameObject : collider.gameObject;
 

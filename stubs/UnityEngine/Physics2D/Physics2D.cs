@@ -175,11 +175,6 @@ namespace UnityEngine
         public float distance => _distance;
 
         public float fraction => _fraction;
-
-        public static implicit operator bool(RaycastHit2D hit)
-        {
-            return hit._collider != null;
-        }
     }
 
     /// <summary>Filters contact results; the stand-in filters by trigger involvement only.</summary>

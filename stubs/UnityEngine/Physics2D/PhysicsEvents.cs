@@ -13,30 +13,10 @@ namespace UnityEngine
             return SendCollision(a, b, "OnCollisionEnter2D");
         }
 
-        public static bool CollideStay(Collider2D a, Collider2D b)
-        {
-            return SendCollision(a, b, "OnCollisionStay2D");
-        }
-
-        public static bool CollideExit(Collider2D a, Collider2D b)
-        {
-            return SendCollision(a, b, "OnCollisionExit2D");
-        }
-
         /// <summary>a entered the trigger: both get OnTriggerEnter2D with the other's collider. False if either is not live.</summary>
         public static bool Trigger(Collider2D a, Collider2D trigger)
         {
             return SendTrigger(a, trigger, "OnTriggerEnter2D");
-        }
-
-        public static bool TriggerStay(Collider2D a, Collider2D trigger)
-        {
-            return SendTrigger(a, trigger, "OnTriggerStay2D");
-        }
-
-        public static bool TriggerExit(Collider2D a, Collider2D trigger)
-        {
-            return SendTrigger(a, trigger, "OnTriggerExit2D");
         }
 
         /// <summary>The forms by GameObject use each one's first live solid collider (in it or its children).</summary>
@@ -45,30 +25,10 @@ namespace UnityEngine
             return Collide(FindCollider(a, false), FindCollider(b, false));
         }
 
-        public static bool CollideStay(GameObject a, GameObject b)
-        {
-            return CollideStay(FindCollider(a, false), FindCollider(b, false));
-        }
-
-        public static bool CollideExit(GameObject a, GameObject b)
-        {
-            return CollideExit(FindCollider(a, false), FindCollider(b, false));
-        }
-
         /// <summary>The forms by GameObject use a's first live collider and the trigger object's first live trigger collider.</summary>
         public static bool Trigger(GameObject a, GameObject trigger)
         {
             return Trigger(FindCollider(a, false), FindCollider(trigger, true));
-        }
-
-        public static bool TriggerStay(GameObject a, GameObject trigger)
-        {
-            return TriggerStay(FindCollider(a, false), FindCollider(trigger, true));
-        }
-
-        public static bool TriggerExit(GameObject a, GameObject trigger)
-        {
-            return TriggerExit(FindCollider(a, false), FindCollider(trigger, true));
         }
 
         /// <summary>The first live collider of the object or its children, preferring a trigger or a solid one as asked.</summary>

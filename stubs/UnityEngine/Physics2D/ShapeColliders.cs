@@ -71,28 +71,6 @@ namespace UnityEngine
             return new[] { new Shape2D(_points.Select(p => WorldPoint(p + offset)).ToArray(), true, 0f) };
         }
     }
-
-    public class EdgeCollider2D : Collider2D
-    {
-        private Vector2[] _points = { new Vector2(-0.5f, 0f), new Vector2(0.5f, 0f) };
-
-        /// <summary>The line's points, in the collider's local space.</summary>
-        public Vector2[] points
-        {
-            get => (Vector2[])_points.Clone();
-            set => _points = value == null ? Array.Empty<Vector2>() : (Vector2[])value.Clone();
-        }
-
-        /// <summary>The open polyline through the points: its segments.</summary>
-        internal override Shape2D[] WorldShapes()
-        {
-            if (_points.Length == 0)
-            {
-                return Array.Empty<Shape2D>();
-            }
-            return new[] { new Shape2D(_points.Select(p => WorldPoint(p + offset)).ToArray(), false, 0f) };
-        }
-    }
 }
 
 namespace UnityEngine.Tilemaps

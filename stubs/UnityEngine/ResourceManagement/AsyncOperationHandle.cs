@@ -151,10 +151,6 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
 
         public AsyncOperationStatus Status => Op?.Status ?? AsyncOperationStatus.None;
 
-        public bool IsDone => Op != null && Op.IsDone;
-
-        public float PercentComplete => IsDone ? 1f : 0f;
-
         public bool IsValid()
         {
             return Op != null && !Op.Released;
@@ -165,11 +161,6 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
         {
             Op?.Complete();
             return Result;
-        }
-
-        public static implicit operator AsyncOperationHandle(AsyncOperationHandle<TObject> handle)
-        {
-            return new AsyncOperationHandle(handle.Op);
         }
 
         object IEnumerator.Current => Result;
@@ -188,11 +179,6 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
     {
         internal readonly AsyncOp Op;
 
-        internal AsyncOperationHandle(AsyncOp op)
-        {
-            Op = op;
-        }
-
         public event Action<AsyncOperationHandle> Completed
         {
             add
@@ -209,10 +195,6 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
         public object Result => Op?.Result;
 
         public AsyncOperationStatus Status => Op?.Status ?? AsyncOperationStatus.None;
-
-        public bool IsDone => Op != null && Op.IsDone;
-
-        public float PercentComplete => IsDone ? 1f : 0f;
 
         public bool IsValid()
         {

@@ -13,8 +13,6 @@ namespace UnityEngine.SceneManagement
 
         public string name => SceneManager.Record(_handle)?.Name;
 
-        public int buildIndex => SceneManager.Record(_handle)?.BuildIndex ?? -1;
-
         public bool isLoaded
         {
             get

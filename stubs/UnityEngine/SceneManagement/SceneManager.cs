@@ -18,8 +18,7 @@ namespace UnityEngine.SceneManagement
     public enum LocalPhysicsMode
     {
         None,
-        Physics2D,
-        Physics3D
+        Physics2D
     }
 
     public struct CreateSceneParameters
@@ -58,33 +57,9 @@ namespace UnityEngine.SceneManagement
 
         public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
 
-        public static int sceneCount
-        {
-            get
-            {
-                EnsureActive();
-                return LoadedScenes.Count;
-            }
-        }
-
         public static Scene GetActiveScene()
         {
             return new Scene(EnsureActive());
-        }
-
-        public static bool SetActiveScene(Scene scene)
-        {
-            if (!scene.isLoaded || scene._handle == DontDestroyOnLoadHandle)
-            {
-                return false;
-            }
-            _active = scene._handle;
-            return true;
-        }
-
-        public static Scene GetSceneByName(string name)
-        {
-            return new Scene(LoadedScenes.FirstOrDefault(h => Records[h].Name == name));
         }
 
         /// <summary>Creates an empty loaded scene beside the others; it does not become active.</summary>
@@ -151,28 +126,6 @@ namespace UnityEngine.SceneManagement
                 }
             }
             Deferred.NextFrame(Run);
-            return operation;
-        }
-
-        public static AsyncOperation UnloadSceneAsync(string sceneName)
-        {
-            return UnloadSceneAsync(GetSceneByName(sceneName));
-        }
-
-        /// <summary>Destroys the scene's objects in the next frame; the last loaded scene cannot be unloaded.</summary>
-        public static AsyncOperation UnloadSceneAsync(Scene scene)
-        {
-            if (!scene.IsValid() || scene._handle == DontDestroyOnLoadHandle || LoadedScenes.Count <= 1)
-            {
-                Debug.LogWarning("Unloading the last loaded scene or an invalid scene is not supported.");
-                return null;
-            }
-            var operation = new AsyncOperation();
-            Deferred.NextFrame(() =>
-            {
-                Unload(scene._handle);
-                operation.Complete();
-            });
             return operation;
         }
 
@@ -308,26 +261,6 @@ namespace UnityEngine.SceneManagement
                 {
                     Debug.LogException(e);
                 }
-            }
-        }
-
-        internal static void Unload(int handle)
-        {
-            SceneRecord record = Record(handle);
-            if (record == null || !record.Valid)
-            {
-                return;
-            }
-            foreach (GameObject go in RootsOf(handle))
-            {
-                go.DestroyNow();
-            }
-            record.Valid = false;
-            record.Loaded = false;
-            LoadedScenes.Remove(handle);
-            if (_active == handle)
-            {
-                _active = LoadedScenes.FirstOrDefault(h => Records[h].Loaded);
             }
         }
 

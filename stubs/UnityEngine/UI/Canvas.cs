@@ -4,8 +4,6 @@ namespace UnityEngine
 {
     public enum RenderMode
     {
-        ScreenSpaceOverlay = 0,
-        ScreenSpaceCamera = 1,
         WorldSpace = 2
     }
 
@@ -55,9 +53,5 @@ namespace UnityEngine
             get => _interactable;
             set => _interactable = value;
         }
-    }
-
-    public sealed class CanvasRenderer : Component
-    {
     }
 }

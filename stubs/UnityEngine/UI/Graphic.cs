@@ -8,7 +8,6 @@ namespace UnityEngine.UI
     {
         protected Color m_Color = Color.white;
         protected Material m_Material;
-        private bool _raycastTarget = true;
 
         public virtual Color color
         {
@@ -22,42 +21,10 @@ namespace UnityEngine.UI
             set => m_Material = value;
         }
 
-        public virtual bool raycastTarget
-        {
-            get => _raycastTarget;
-            set => _raycastTarget = value;
-        }
-
         public RectTransform rectTransform => transform as RectTransform;
-
-        public virtual void SetAllDirty()
-        {
-            SetLayoutDirty();
-            SetVerticesDirty();
-            SetMaterialDirty();
-        }
-
-        public virtual void SetLayoutDirty()
-        {
-        }
-
-        public virtual void SetVerticesDirty()
-        {
-        }
-
-        public virtual void SetMaterialDirty()
-        {
-        }
     }
 
     public abstract class MaskableGraphic : Graphic
     {
-        private bool _maskable = true;
-
-        public bool maskable
-        {
-            get => _maskable;
-            set => _maskable = value;
-        }
     }
 }

@@ -11,28 +11,6 @@ namespace UnityEngine
         private Vector2 _sizeDelta = new Vector2(100f, 100f);
         private Vector2 _pivot = new Vector2(0.5f, 0.5f);
 
-        public Vector2 anchorMin
-        {
-            get => _anchorMin;
-            set
-            {
-                Vector2 anchored = anchoredPosition;
-                _anchorMin = value;
-                anchoredPosition = anchored;
-            }
-        }
-
-        public Vector2 anchorMax
-        {
-            get => _anchorMax;
-            set
-            {
-                Vector2 anchored = anchoredPosition;
-                _anchorMax = value;
-                anchoredPosition = anchored;
-            }
-        }
-
         public Vector2 pivot
         {
             get => _pivot;

@@ -12,7 +12,6 @@ namespace UnityEngine.UI
         {
             None,
             ColorTint,
-            SpriteSwap,
             Animation
         }
 
@@ -34,12 +33,6 @@ namespace UnityEngine.UI
         {
             get => _transition;
             set => _transition = value;
-        }
-
-        public Graphic targetGraphic
-        {
-            get => _targetGraphic;
-            set => _targetGraphic = value;
         }
 
         public Image image
@@ -65,12 +58,6 @@ namespace UnityEngine.UI
                 }
             }
         }
-
-        protected bool isPointerInside => _isPointerInside;
-
-        protected bool isPointerDown => _isPointerDown;
-
-        protected bool hasSelection => _hasSelection;
 
         protected override void Awake()
         {

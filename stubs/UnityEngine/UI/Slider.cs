@@ -50,19 +50,6 @@ namespace UnityEngine.UI
             }
         }
 
-        public bool wholeNumbers
-        {
-            get => _wholeNumbers;
-            set
-            {
-                if (_wholeNumbers != value)
-                {
-                    _wholeNumbers = value;
-                    Set(m_Value, true);
-                }
-            }
-        }
-
         public virtual float value
         {
             get => _wholeNumbers ? Mathf.Round(m_Value) : m_Value;

@@ -178,28 +178,5 @@ namespace UnityEngine.UI
         {
             return _toggles.Any(t => t.isOn);
         }
-
-        public IEnumerable<Toggle> ActiveToggles()
-        {
-            return _toggles.Where(t => t.isOn);
-        }
-
-        public void SetAllTogglesOff(bool sendCallback = true)
-        {
-            bool oldAllowSwitchOff = _allowSwitchOff;
-            _allowSwitchOff = true;
-            foreach (Toggle toggle in _toggles.ToList())
-            {
-                if (sendCallback)
-                {
-                    toggle.isOn = false;
-                }
-                else
-                {
-                    toggle.SetIsOnWithoutNotify(false);
-                }
-            }
-            _allowSwitchOff = oldAllowSwitchOff;
-        }
     }
 }

@@ -21,11 +21,6 @@ namespace UnityEngine.Animations
             };
         }
 
-        public AnimationClip GetAnimationClip()
-        {
-            return clip;
-        }
-
         public bool IsValid()
         {
             return _graph.IsValid();
@@ -49,11 +44,6 @@ namespace UnityEngine.Animations
         public static AnimationPlayableOutput Create(PlayableGraph graph, string name, Animator target)
         {
             return new AnimationPlayableOutput { _graph = graph, target = target };
-        }
-
-        public bool IsOutputValid()
-        {
-            return _graph.IsValid();
         }
 
         public void SetSourcePlayable<V>(V value) where V : struct, IPlayable

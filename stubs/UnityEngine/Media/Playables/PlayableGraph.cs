@@ -4,9 +4,7 @@ namespace UnityEngine.Playables
 {
     public enum DirectorUpdateMode
     {
-        DSPClock,
         GameTime,
-        UnscaledGameTime,
         Manual
     }
 

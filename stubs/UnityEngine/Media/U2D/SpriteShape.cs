@@ -7,9 +7,7 @@ namespace UnityEngine.U2D
 {
     public enum ShapeTangentMode
     {
-        Linear,
-        Continuous,
-        Broken
+        Linear
     }
 
     [Serializable]
@@ -50,11 +48,6 @@ namespace UnityEngine.U2D
         public void InsertPointAt(int index, Vector3 point)
         {
             m_ControlPoints.Insert(index, new SplineControlPoint { position = point });
-        }
-
-        public void RemovePointAt(int index)
-        {
-            m_ControlPoints.RemoveAt(index);
         }
 
         public Vector3 GetPosition(int index)
