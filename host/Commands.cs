@@ -55,10 +55,8 @@ namespace Host
                     Click(Arg(words, 1));
                     break;
                 case "press":
-                    ReInput.StandIn.Press(Arg(words, 1));
-                    break;
                 case "release":
-                    ReInput.StandIn.Release(Arg(words, 1));
+                    Press(Arg(words, 1), words[0] == "press");
                     break;
                 case "pointer":
                     Input.SetMousePosition(new Vector3(Number(Arg(words, 1)), Number(Arg(words, 2)), 0f));
@@ -89,6 +87,23 @@ namespace Host
         private static float Number(string word)
         {
             return float.Parse(word, CultureInfo.InvariantCulture);
+        }
+
+        /// <summary>A key or mouse button (KeyCode names: Space, F6, Mouse0 ...) goes to Input, an action to Rewired.</summary>
+        private static void Press(string name, bool down)
+        {
+            if (Enum.TryParse(name, out KeyCode key) && Enum.IsDefined(typeof(KeyCode), key))
+            {
+                Input.SetKey(key, down);
+            }
+            else if (down)
+            {
+                ReInput.StandIn.Press(name);
+            }
+            else
+            {
+                ReInput.StandIn.Release(name);
+            }
         }
 
         private void Report(bool delivered, string line)

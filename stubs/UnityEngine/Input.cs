@@ -1,5 +1,7 @@
-// Stand-in for Unity's Input (mouse, keys, touches): it reports the state that the start sets through the
-// Set* methods. A press or release shows as Down / Up during the next frame only.
+// Stand-in for Unity's Input (pointer, mouse buttons, keys): it reports the state that the start sets through
+// the Set* methods; a press or release shows as Down / Up during the next frame only. There is no wheel and no
+// touch screen. Each frame the collider under the pointer gets OnMouseEnter / OnMouseOver / OnMouseExit, and
+// OnMouseDown / OnMouseUp / OnMouseUpAsButton for the left button, as the engine sends them.
 using System.Collections.Generic;
 using System.Linq;
 
@@ -14,7 +16,10 @@ namespace UnityEngine
         DownArrow = 274,
         F5 = 286,
         F6 = 287,
-        F7 = 288
+        F7 = 288,
+        Mouse0 = 323,
+        Mouse1 = 324,
+        Mouse2 = 325
     }
 
     public static class Input
@@ -22,31 +27,28 @@ namespace UnityEngine
         private static readonly HashSet<KeyCode> HeldKeys = new HashSet<KeyCode>();
         private static readonly Dictionary<KeyCode, int> KeyDownFrame = new Dictionary<KeyCode, int>();
         private static readonly Dictionary<KeyCode, int> KeyUpFrame = new Dictionary<KeyCode, int>();
-        private static readonly bool[] HeldButtons = new bool[3];
-        private static readonly int[] ButtonDownFrame = { -1, -1, -1 };
-        private static readonly int[] ButtonUpFrame = { -1, -1, -1 };
-        private static Vector2 _scrollDelta;
-        private static int _scrollFrame = -1;
+        private static GameObject _hovered;
+        private static GameObject _pressed;
 
         static Input()
         {
             PlayerLoop.Resetting += Clear;
+            PlayerLoop.Ticked += SendMouseMessages;
         }
 
         public static Vector3 mousePosition { get; private set; }
 
         public static bool multiTouchEnabled { get; set; } = true;
 
-        public static int touchCount { get; private set; }
+        public static int touchCount => 0;
 
-        /// <summary>The wheel's movement during this frame.</summary>
-        public static Vector2 mouseScrollDelta => _scrollFrame == Time.frameCount ? _scrollDelta : Vector2.zero;
+        public static Vector2 mouseScrollDelta => Vector2.zero;
 
         /// <summary>Any key or mouse button held.</summary>
-        public static bool anyKey => HeldKeys.Count > 0 || HeldButtons.Any(b => b);
+        public static bool anyKey => HeldKeys.Count > 0;
 
         /// <summary>Any key or mouse button pressed in this frame.</summary>
-        public static bool anyKeyDown => KeyDownFrame.Values.Contains(Time.frameCount) || ButtonDownFrame.Contains(Time.frameCount);
+        public static bool anyKeyDown => KeyDownFrame.Values.Contains(Time.frameCount);
 
         public static bool GetKeyDown(KeyCode key)
         {
@@ -56,17 +58,17 @@ namespace UnityEngine
         /// <summary>0 left, 1 right, 2 middle.</summary>
         public static bool GetMouseButton(int button)
         {
-            return ValidButton(button) && HeldButtons[button];
+            return HeldKeys.Contains(KeyCode.Mouse0 + button);
         }
 
         public static bool GetMouseButtonDown(int button)
         {
-            return ValidButton(button) && ButtonDownFrame[button] == Time.frameCount;
+            return GetKeyDown(KeyCode.Mouse0 + button);
         }
 
         public static bool GetMouseButtonUp(int button)
         {
-            return ValidButton(button) && ButtonUpFrame[button] == Time.frameCount;
+            return KeyUpFrame.TryGetValue(KeyCode.Mouse0 + button, out int frame) && frame == Time.frameCount;
         }
 
         // The start's input, stand-in only.
@@ -76,9 +78,59 @@ namespace UnityEngine
             mousePosition = position;
         }
 
-        private static bool ValidButton(int button)
+        public static void SetKey(KeyCode key, bool down)
         {
-            return button >= 0 && button < HeldButtons.Length;
+            if (down && HeldKeys.Add(key))
+            {
+                KeyDownFrame[key] = Time.frameCount + 1;
+            }
+            else if (!down && HeldKeys.Remove(key))
+            {
+                KeyUpFrame[key] = Time.frameCount + 1;
+            }
+        }
+
+        private static void SendMouseMessages()
+        {
+            Camera camera = Camera.main;
+            Collider2D hit = camera == null ? null : Physics2D.OverlapPoint(camera.ScreenToWorldPoint(mousePosition), ~(1 << 2));
+            GameObject over = hit != null ? hit.gameObject : null;
+            if (_hovered != over)
+            {
+                Send(_hovered, "OnMouseExit");
+                Send(over, "OnMouseEnter");
+                _hovered = over;
+            }
+            Send(over, "OnMouseOver");
+            if (GetMouseButtonDown(0))
+            {
+                _pressed = over;
+                Send(over, "OnMouseDown");
+            }
+            if (GetMouseButtonUp(0))
+            {
+                Send(_pressed, "OnMouseUp");
+                if (_pressed != null && _pressed == over)
+                {
+                    Send(over, "OnMouseUpAsButton");
+                }
+                _pressed = null;
+            }
+        }
+
+        private static void Send(GameObject target, string message)
+        {
+            if (target == null)
+            {
+                return;
+            }
+            foreach (MonoBehaviour mb in target.GetComponents<MonoBehaviour>())
+            {
+                if (mb.isActiveAndEnabled)
+                {
+                    Messages.Send(mb, message);
+                }
+            }
         }
 
         private static void Clear()
@@ -86,15 +138,9 @@ namespace UnityEngine
             HeldKeys.Clear();
             KeyDownFrame.Clear();
             KeyUpFrame.Clear();
-            for (int i = 0; i < HeldButtons.Length; i++)
-            {
-                HeldButtons[i] = false;
-                ButtonDownFrame[i] = -1;
-                ButtonUpFrame[i] = -1;
-            }
-            _scrollFrame = -1;
             mousePosition = Vector3.zero;
-            touchCount = 0;
+            _hovered = null;
+            _pressed = null;
         }
     }
 }
