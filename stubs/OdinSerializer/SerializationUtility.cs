@@ -1,4 +1,4 @@
-// Stand-in for the Odin serializer that Peglin embeds (Peglin.OdinSerializer): SerializeValue / DeserializeValue
+// Stand-in for the Odin serializer that the game embeds (namespace Peglin.OdinSerializer): SerializeValue / DeserializeValue
 // round-trip a value's Unity-serialized fields (public or [SerializeField], not [NonSerialized]), keeping each
 // object's concrete type and shared references, as Odin does. The writing is handed on to Json.NET: Binary is BSON
 // (Newtonsoft.Json.Bson), JSON is JSON text. Unity objects held by the data are written as null (out of scope).

@@ -1,4 +1,4 @@
-// Stand-in for Odin's SerializedScriptableObject (Peglin.OdinSerializer): a ScriptableObject whose fields Odin
+// Stand-in for Odin's SerializedScriptableObject (namespace Peglin.OdinSerializer): a ScriptableObject whose fields Odin
 // serializes; the engine stand-in keeps assets in memory, so it is a plain ScriptableObject.
 using UnityEngine;
 

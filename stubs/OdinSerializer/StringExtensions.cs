@@ -1,4 +1,4 @@
-// Stand-in for Odin's string utilities (Peglin.OdinSerializer.Utilities): the extension methods src calls.
+// Stand-in for Odin's string utilities (namespace Peglin.OdinSerializer.Utilities): the extension methods src calls.
 namespace Peglin.OdinSerializer.Utilities
 {
     public static class StringExtensions

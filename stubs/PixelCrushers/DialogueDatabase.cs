@@ -3,7 +3,7 @@
 //   { "variables": { "upgradeCost": 20, "met": false, "name": "text" },
 //     "conversations": [ { "title": "Scenario/Name", "entries": [
 //       { "id": 0, "links": [1] },                                  <- the START entry (the first, or id 0)
-//       { "id": 1, "speaker": "Peglin", "text": "A line.", "sequence": "SendMessage(Method,arg,ObjectName); WaitForMessage(Done)",
+//       { "id": 1, "speaker": "Hero", "text": "A line.", "sequence": "SendMessage(Method,arg,ObjectName); WaitForMessage(Done)",
 //         "script": "Variable[\"x\"] = 1", "condition": "Variable[\"x\"] == 1",
 //         "onExecute": [ { "target": "NameOfAssetOrGameObject", "method": "HealPlayer", "arg": "5" } ], "links": [2, 3] },
 //       { "id": 2, "player": true, "text": "A response", "menuText": "Button text (defaults to text)", "links": [] } ] } ] }
