@@ -1,5 +1,5 @@
-// Stand-in for Rewired's actions: InputAction, the input event types and data, and the action and player
-// tables, read from the game's RewiredConsts classes (their constants and Rewired.Dev attributes).
+// Stand-in for Rewired's actions: InputAction, and the action and player tables read from the game's RewiredConsts
+// classes (their constants and Rewired.Dev attributes).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -9,32 +9,6 @@ using UnityEngine;
 
 namespace Rewired
 {
-    public enum UpdateLoopType
-    {
-        Update,
-        FixedUpdate
-    }
-
-    public enum InputActionEventType
-    {
-        Update,
-        ButtonPressed,
-        ButtonJustPressed,
-        ButtonUnpressed,
-        ButtonJustReleased,
-        ButtonJustUnpressed,
-        AxisActive,
-        AxisInactive,
-        AxisActiveOrJustInactive,
-        AxisRawActive,
-        AxisRawInactive,
-        AxisRawActiveOrJustInactive,
-        NegativeButtonPressed,
-        NegativeButtonJustPressed,
-        NegativeButtonUnpressed,
-        NegativeButtonJustReleased
-    }
-
     public sealed class InputAction
     {
         internal InputAction(int id, string name, string descriptiveName)
@@ -51,35 +25,6 @@ namespace Rewired
 
         /// <summary>The attribute's friendlyName.</summary>
         public string descriptiveName { get; }
-    }
-
-    public struct InputActionEventData
-    {
-        internal InputActionEventData(Player player, int actionId, InputActionEventType eventType, UpdateLoopType updateLoop)
-        {
-            this.player = player;
-            this.actionId = actionId;
-            this.eventType = eventType;
-            this.updateLoop = updateLoop;
-        }
-
-        public Player player { get; }
-
-        public int actionId { get; }
-
-        public InputActionEventType eventType { get; }
-
-        public UpdateLoopType updateLoop { get; }
-
-        public bool GetButton() => player.GetButton(actionId);
-
-        public bool GetButtonDown() => player.GetButtonDown(actionId);
-
-        public bool GetButtonUp() => player.GetButtonUp(actionId);
-
-        public float GetAxis() => player.GetAxis(actionId);
-
-        public float GetAxisPrev() => player.GetAxisPrev(actionId);
     }
 
     /// <summary>
@@ -100,7 +45,6 @@ namespace Rewired
 
         static ActionTable()
         {
-            PlayerLoop.Ticked += OnTicked;
             PlayerLoop.Resetting += OnResetting;
         }
 
@@ -258,14 +202,6 @@ namespace Rewired
         {
             return name.StartsWith("System", StringComparison.Ordinal) || name.StartsWith("Microsoft", StringComparison.Ordinal) ||
                    name == "netstandard" || name == "mscorlib";
-        }
-
-        private static void OnTicked()
-        {
-            foreach (Player player in Players.ToList())
-            {
-                player.DispatchEvents();
-            }
         }
 
         private static void OnResetting()

@@ -1,5 +1,5 @@
 // Stand-in for Rewired's Player: the actions' button and axis state that the host sets through ReInput.StandIn
-// (a change shows from the next frame on), its controllers, and input event delegates called once a frame.
+// (a change shows from the next frame on), and its controllers.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -10,7 +10,6 @@ namespace Rewired
     public class Player
     {
         private readonly Dictionary<int, ActionState> _states = new Dictionary<int, ActionState>();
-        private readonly List<EventRegistration> _delegates = new List<EventRegistration>();
 
         internal Player(int id, string name, string descriptiveName)
         {
@@ -74,69 +73,6 @@ namespace Rewired
         internal void Clear()
         {
             _states.Clear();
-            _delegates.Clear();
-        }
-
-        /// <summary>Called once a frame: each delegate for each of its actions whose event happens this frame.</summary>
-        internal void DispatchEvents()
-        {
-            foreach (EventRegistration registration in _delegates.ToList())
-            {
-                IEnumerable<int> actionIds = registration.ActionId.HasValue
-                    ? new[] { registration.ActionId.Value }
-                    : ActionTable.Actions.Select(a => a.id).Union(_states.Keys).ToList();
-                foreach (int actionId in actionIds)
-                {
-                    if (!_delegates.Contains(registration))
-                    {
-                        break;
-                    }
-                    if (Happens(registration.EventType, actionId))
-                    {
-                        registration.Callback(new InputActionEventData(this, actionId, registration.EventType, registration.UpdateLoop));
-                    }
-                }
-            }
-        }
-
-        private bool Happens(InputActionEventType eventType, int actionId)
-        {
-            ActionState state = State(actionId);
-            float value = state.Value(Frame);
-            float previous = state.Value(Frame - 1);
-            switch (eventType)
-            {
-                case InputActionEventType.Update:
-                    return true;
-                case InputActionEventType.ButtonPressed:
-                    return state.Active(Frame);
-                case InputActionEventType.ButtonJustPressed:
-                    return state.Active(Frame) && !state.Active(Frame - 1);
-                case InputActionEventType.ButtonUnpressed:
-                    return !state.Active(Frame);
-                case InputActionEventType.ButtonJustReleased:
-                case InputActionEventType.ButtonJustUnpressed:
-                    return !state.Active(Frame) && state.Active(Frame - 1);
-                case InputActionEventType.AxisActive:
-                case InputActionEventType.AxisRawActive:
-                    return value != 0f;
-                case InputActionEventType.AxisInactive:
-                case InputActionEventType.AxisRawInactive:
-                    return value == 0f;
-                case InputActionEventType.AxisActiveOrJustInactive:
-                case InputActionEventType.AxisRawActiveOrJustInactive:
-                    return value != 0f || previous != 0f;
-                case InputActionEventType.NegativeButtonPressed:
-                    return value < 0f;
-                case InputActionEventType.NegativeButtonJustPressed:
-                    return value < 0f && !(previous < 0f);
-                case InputActionEventType.NegativeButtonUnpressed:
-                    return !(value < 0f);
-                case InputActionEventType.NegativeButtonJustReleased:
-                    return !(value < 0f) && previous < 0f;
-                default:
-                    return false;
-            }
         }
 
         public sealed class ControllerHelper
@@ -156,17 +92,6 @@ namespace Rewired
             {
                 return ReInput.controllers.GetLastActiveController();
             }
-        }
-
-        private sealed class EventRegistration
-        {
-            internal Action<InputActionEventData> Callback { get; }
-
-            internal UpdateLoopType UpdateLoop { get; }
-
-            internal InputActionEventType EventType { get; }
-
-            internal int? ActionId { get; }
         }
 
         /// <summary>One action's button and axis, each a track of the values the host set.</summary>

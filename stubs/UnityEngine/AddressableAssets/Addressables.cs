@@ -73,15 +73,6 @@ namespace UnityEngine.AddressableAssets
             });
         }
 
-        /// <summary>Releases the operation: its handle is no longer valid.</summary>
-        public static void Release(AsyncOperationHandle handle)
-        {
-            if (handle.Op != null)
-            {
-                handle.Op.Released = true;
-            }
-        }
-
         internal static AsyncOperationHandle<TObject> Start<TObject>(Action<AsyncOp> work)
         {
             return new AsyncOperationHandle<TObject>(new AsyncOp(work));

@@ -1,4 +1,4 @@
-// Stand-in for Unity Addressables' AsyncOperationHandle, AsyncOperationHandle<TObject> and AsyncOperationStatus:
+// Stand-in for Unity Addressables' AsyncOperationHandle<TObject> and AsyncOperationStatus:
 // an operation completes in the next player-loop frame (at once on WaitForCompletion), calls its Completed
 // handlers, and can be yielded in a coroutine.
 using System;
@@ -33,7 +33,6 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
 
         internal AsyncOperationStatus Status { get; private set; }
 
-        internal bool Released { get; set; }
 
         internal bool IsDone => Status != AsyncOperationStatus.None;
 
@@ -153,55 +152,11 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
 
         public bool IsValid()
         {
-            return Op != null && !Op.Released;
+            return Op != null;
         }
 
         /// <summary>Completes the operation at once and returns its result (default when it failed).</summary>
         public TObject WaitForCompletion()
-        {
-            Op?.Complete();
-            return Result;
-        }
-
-        object IEnumerator.Current => Result;
-
-        bool IEnumerator.MoveNext()
-        {
-            return Op != null && Op.KeepWaiting();
-        }
-
-        void IEnumerator.Reset()
-        {
-        }
-    }
-
-    public struct AsyncOperationHandle : IEnumerator
-    {
-        internal readonly AsyncOp Op;
-
-        public event Action<AsyncOperationHandle> Completed
-        {
-            add
-            {
-                AsyncOperationHandle self = this;
-                Op?.AddCompleted(value, () => value(self));
-            }
-            remove
-            {
-                Op?.RemoveCompleted(value);
-            }
-        }
-
-        public object Result => Op?.Result;
-
-        public AsyncOperationStatus Status => Op?.Status ?? AsyncOperationStatus.None;
-
-        public bool IsValid()
-        {
-            return Op != null && !Op.Released;
-        }
-
-        public object WaitForCompletion()
         {
             Op?.Complete();
             return Result;
