@@ -395,7 +395,7 @@ public class BattleController : MonoBehaviour
         // Setup waits a frame so that player components found under _playerTransform exist first.
         yield return PeglinUtils.WaitObjectAllocator.waitForEndOfFrame;
 
-        _predictionManager.Initialize(_pegLayoutParent, _pegBoard, _relicManager);
+        _predictionManager.Initialize(_pegLayoutParent, _pegBoard, _relicManager, false);
         
         _playerHealthController = _playerTransform.GetComponentInChildren<PlayerHealthController>();
         _playerHealthController.OnPlayerSelfDamageHealthLost += HandlePlayerSelfDamageHealthLost;
@@ -1412,8 +1412,8 @@ public class BattleController : MonoBehaviour
 
     private bool HasOrbBeenDrawn()
     {
-        // A drawn ball is one that is not yet fired: state NONE or AIMING.
-        return _activePachinkoBall != null && (_activePachinkoBall.GetComponent<PachinkoBall>().CurrentState == PachinkoBall.FireballState.NONE
+        // A drawn ball is one that is not yet fired: state WAITING or AIMING.
+        return _activePachinkoBall != null && (_activePachinkoBall.GetComponent<PachinkoBall>().CurrentState == PachinkoBall.FireballState.WAITING
             || _activePachinkoBall.GetComponent<PachinkoBall>().CurrentState == PachinkoBall.FireballState.AIMING);
 
     }
@@ -1724,7 +1724,7 @@ public class BattleController : MonoBehaviour
 
         // Shake scales with enemy count and the base bomb damage, not the damage actually dealt.
         _screenShaker.BulkDamageScreenShake(_enemyManager.Enemies.Count * _baseBombDamage * (BombScreenshakeMod));
-        ControllerVibration.DoVibration(.7f, .1f, .2f, .05f, sustain: true);
+        ControllerVibration.DoVibration(.7f, .1f, .2f, .05f);
 
         if (bomb.isRigged)
         {

@@ -1,7 +1,6 @@
 using Battle;
 using Battle.Attacks;
 using Battle.StatusEffects;
-using Peg;
 using UnityEngine;
 
 public class CritDamageToStatusEffect : MonoBehaviour

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Battle;
 using Battle.Attacks;
 using Battle.Attacks.AttackModifications;
-using Battle.Attacks.Interfaces;
 using Battle.Pachinko;
 using Battle.Pachinko.BallBehaviours;
 using ClassSystem;
@@ -11,7 +10,6 @@ using Map;
 using Peglin.Achievements;
 using Peglin.ClassSystem;
 using PeglinUI;
-using PeglinUI.SecretSeeds.SeedManager;
 using PeglinUtils;
 using Relics;
 using Saving;
@@ -24,7 +22,6 @@ using System;
 using Loading;
 using MoreMountains.Tools;
 using NaughtyAttributes;
-using PeglinUI.StaticContainer;
 using UnityEngine.AddressableAssets;
 using UnityEngine.ResourceManagement.AsyncOperations;
 using System.Linq;
@@ -858,7 +855,7 @@ public class DeckManager : ScriptableObject
             var attackOnNewOrb = newOrb.GetComponent<Attack>();
             attackOnNewOrb.SetInstanceId();
 
-            this.completeDeck.Add(newOrb);
+            completeDeck.Add(newOrb);
             this.RemoveSpecifiedOrbFromDeck(toUpgrade);
             if (StaticGameData.CurrentRunStats != null)
             {
@@ -923,7 +920,7 @@ public class DeckManager : ScriptableObject
 
     public void RemoveHalfOrbs()
     {
-        var numToRemove = Mathf.FloorToInt(this.completeDeck.Count * 0.50f);
+        var numToRemove = Mathf.FloorToInt(completeDeck.Count * 0.50f);
 
         for (var i = 0; i < numToRemove; i++)
         {
@@ -1553,7 +1550,7 @@ public class DeckManager : ScriptableObject
 
         if (StaticGameData.classLoadouts != null)
         {
-            foreach (LoadoutManager.ClassLoadoutPairs pair in StaticGameData.classLoadouts)
+            foreach (PeglinUI.LoadoutManager.ClassLoadoutPairs pair in StaticGameData.classLoadouts)
             {
                 if (pair.Class == loadedData.Class)
                 {

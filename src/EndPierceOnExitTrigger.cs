@@ -1,6 +1,4 @@
 using Battle;
-using Battle.LevelGenerators;
-using UI.PegEditor;
 using UnityEngine;
 
 /// <summary>

@@ -6,7 +6,6 @@ using Loading;
 using PeglinUI;
 using PeglinUI.ControllerSupport;
 using PeglinUI.PostBattle;
-using PeglinUI.Util;
 using PeglinUtils;
 using Relics;
 using Rewired.Integration.UnityUI;
@@ -206,7 +205,7 @@ public class GameInit : MonoBehaviour
             _chosenIndex = chosenIndex;
             _upgradeConfirmationRelic.gameObject.SetActive(true);
             //Don't need to set the last selected object here
-            _upgradeConfirmationRelic.Populate(_chosenRelics[chosenIndex]);
+            _upgradeConfirmationRelic.Populate(_chosenRelics[chosenIndex], 0);
 
             _upgradeConfirmationRelic.GetComponent<SubMenuControllerConnection>().setActiveOnReturn = _chooseRelicIcons[chosenIndex].transform.parent.gameObject;
         }

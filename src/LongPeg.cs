@@ -1146,9 +1146,9 @@ public class LongPeg : Peg, Battle.PegBehaviour.IDummiablePegTypeChanger
 			ApplySlimeToPeg(SlimeType.HealSlime);
 		}
 
-		// The random slime relic only applies while the current slime is below VioletSlime, and
+		// The random slime relic only applies while the current slime is below the first prime slime (LightningSlime), and
 		// only if no other slime landed this hit.
-		if (slimeType < SlimeType.VioletSlime &&
+		if (slimeType < SlimeType.LightningSlime &&
 		    relicManager.AttemptUseRelic(Relics.RelicEffect.RANDOM_SLIME_ON_PEGS_HIT) && !_hit && !_slimedThisHit)
 		{
 			SlimeType randomSlimeType = Relics.RelicManager.GetRandomPrimeSlimeType();

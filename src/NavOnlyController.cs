@@ -63,7 +63,7 @@ public class NavOnlyController : MonoBehaviour
     {
         _ball = Instantiate(_navigationOrb, _ballStartTransform.position, Quaternion.identity);
         _predictionManager = FindObjectOfType<PredictionManager>();
-        _ball.GetComponent<PachinkoBall>().Init(_relicManager, prevAim, _predictionManager);
+        _ball.GetComponent<PachinkoBall>().Init(_relicManager, prevAim, _predictionManager, null);
         // The first orb is counted here, while extra orbs are counted through the created event.
         _remainingPachinkoBalls += 1;
     }

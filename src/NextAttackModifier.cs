@@ -31,8 +31,8 @@ public class StatsBuffAttackModifier : NextAttackModifier
         // Without an Attack on this object, the previous damage values stay as they were.
         if (attack != null)
         {
-            modifier.baseDamageModification = attack.GetModifiedDamagePerPeg(Attack.DamagePerPegModifier.Base);
-            modifier.critDamageModification = attack.GetModifiedDamagePerPeg(Attack.DamagePerPegModifier.Crits);
+            modifier.baseDamageModification = attack.GetModifiedDamagePerPeg();
+            modifier.critDamageModification = attack.GetModifiedDamagePerPeg(1);
         }
 
         attackModifier = modifier;

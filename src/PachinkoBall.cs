@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using Battle;
 using PeglinUI.ControllerSupport;
-using PeglinUI.FTUE;
 using Rewired;
 using UnityEngine;
 using MoreMountains;

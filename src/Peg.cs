@@ -5,7 +5,6 @@ using Battle;
 using Battle.PegBehaviour;
 using Battle.Pachinko;
 using Battle.Pachinko.BallBehaviours;
-using Battle.Pachinko.BallBehaviours.Statuses;
 using Battle.Pachinko.Obstacles;
 using Battle.StatusEffects;
 using DG.Tweening;

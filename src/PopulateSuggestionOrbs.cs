@@ -9,7 +9,6 @@ using PeglinUI.ControllerSupport;
 using PeglinUI.PostBattle;
 using Rewired.Integration.UnityUI;
 using UI;
-using UI.SimpleHover;
 using UnityEngine;
 using UnityEngine.UI;
 

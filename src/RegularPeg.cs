@@ -1009,9 +1009,9 @@ public class RegularPeg : Peg
             ApplySlimeToPeg(SlimeType.HealSlime);
         }
 
-        // Random slime only applies below PrimeSpectre in enum order, and only when no slime was
+        // Random slime only applies below the first prime slime (LightningSlime) in enum order, and only when no slime was
         // already applied on this hit.
-        if ((int)slimeType < (int)SlimeType.PrimeSpectre &&
+        if ((int)slimeType < (int)SlimeType.LightningSlime &&
             relicManager.AttemptUseRelic(RelicEffect.RANDOM_SLIME_ON_PEGS_HIT) && !_slimedThisHit)
         {
             var slimeToApply = RelicManager.GetRandomPrimeSlimeType();

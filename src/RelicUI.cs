@@ -8,7 +8,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using DG.Tweening;
 using UI;
-using UI.SimpleHover;
 
 public class RelicUI : MonoBehaviour
 {

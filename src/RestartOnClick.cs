@@ -1,7 +1,7 @@
 using System;
 using DG.Tweening;
 using Loading;
-using SaveManager;
+using static SaveManager;
 using ToolBox.Serialization;
 using UnityEngine;
 using UnityEngine.Events;
@@ -68,7 +68,7 @@ public class RestartOnClick : MonoBehaviour
     private void OnEnable()
     {
         // Get saved map controller data
-        if (SaveManager.SaveManager.Instance.HasRunSaveData())
+        if (SaveManager.Instance.HasRunSaveData())
         {
             // The map data is read on every enable, so a save made while disabled is picked up.
             // With no run save it keeps its previous value.
@@ -78,7 +78,7 @@ public class RestartOnClick : MonoBehaviour
 
     public void DeleteSaveAndLoadScene()
     {
-        SaveManager.SaveManager.RequestDelete();
+        SaveManager.RequestDelete();
         ButtonClicked();
     }
 
@@ -136,7 +136,7 @@ public class RestartOnClick : MonoBehaviour
 
     private void StartNewGame()
     {
-        SaveManager.SaveManager.RequestDelete();
+        SaveManager.RequestDelete();
         SetUpNewGameOnLoadMapData();
         Load();
     }

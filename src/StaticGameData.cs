@@ -1,14 +1,10 @@
 using System;
 using Battle.Enemies;
-using Battle.Launcher;
-using Battle.Orbs;
-using Battle.StatusEffects.CastEffects;
 using DG.Tweening;
 using Loading;
 using Map;
 using Peglin.ClassSystem;
 using PeglinUI;
-using PeglinUI.CustomRun;
 using Relics;
 using Sirenix.Utilities;
 using Stats;

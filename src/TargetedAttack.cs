@@ -9,7 +9,6 @@ using Relics;
 using I2.Loc;
 using UnityEngine;
 using UnityEngine.Serialization;
-using Battle.Attacks.Interfaces;
 using Battle.StatusEffects;
 
 /// <summary>

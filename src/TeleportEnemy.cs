@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using Battle.Enemies;
 using Battle.StatusEffects;
 using MoreMountains.Tools;
-using PeglinUI.Utility;
 using UnityEngine;
 
 public class TeleportEnemy : Enemy

@@ -109,7 +109,7 @@ public class TooltipManager : MonoBehaviour
         }
     }
 
-    public void ShowTooltipStatusEffect(StatusEffects.StatusEffectType effect, Vector3 position, Vector3 offset, bool isOnPlayer, bool followMousePos = false)
+    public void ShowTooltipStatusEffect(Battle.StatusEffects.StatusEffectType effect, Vector3 position, Vector3 offset, bool isOnPlayer, bool followMousePos = false)
     {
         _tooltipStatusEffects.Initialize(effect, isOnPlayer);
         SetupTooltip(_tooltipStatusEffects, position, offset, followMousePos);

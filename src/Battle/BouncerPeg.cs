@@ -1,10 +1,9 @@
 using DG.Tweening;
-using Peglin.Relics;
+using Relics;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Serialization;
 using MoreMountains.Feedbacks;
-using Peglin.Scenarios;
 
 namespace Battle
 {

@@ -9,13 +9,10 @@ using Battle.StatusEffects;
 using Cruciball;
 using DG.Tweening;
 using Loading;
-using Menus.SplashScreen;
 using MoreMountains.Tools;
 using NaughtyAttributes;
 using Peglin.Achievements;
 using Peglin.ClassSystem;
-using Peglin.Saving;
-using PeglinUtils.Extensions;
 using PeglinUtils.Locators;
 using Relics;
 using Saving;
@@ -495,7 +492,7 @@ namespace Battle{
             public void ApplyStatusEffect(StatusEffect statusEffect, bool allowKnockOnEffects = true, bool ignoreStats = false)
             {
                 //STOP ADDING/SETTING ANYTHING TO NULL!!!!!!!!!!!!!!!!
-                if (statusEffect.EffectType == StatusEffectType.NULL || statusEffect.Intensity <= 0)
+                if (statusEffect.EffectType == StatusEffectType.None || statusEffect.Intensity <= 0)
                 {
                     return;
                 }
@@ -1932,9 +1929,9 @@ namespace Battle{
                     // own melee hit including Strength, so with modifier 2, melee 5 and Strength 3
                     // it deals 16.
                     float damageToUse = adjacentDeathDamage.flatDamage > 0f ? adjacentDeathDamage.flatDamage : adjacentDeathDamage.meleeDamageModifier * (DamagePerMeleeAttack + GetDamageBuff());
-                    var slotType = IsFlying ? EnemyManager.SlotType.UPPER : EnemyManager.SlotType.NORMAL;
+                    var slotType = IsFlying ? EnemyManager.SlotType.FLYING : EnemyManager.SlotType.GROUND;
 
-                    List<Enemy> adjacentEnemies = _enemyManager.GetSplashRangeEnemies(this, sideRange: 1, aoeRange: AoeAttack.AoeType.SIDE, enemySlot: slotType).ToList();
+                    List<Enemy> adjacentEnemies = _enemyManager.GetSplashRangeEnemies(this, range: 1, aoeType: AoeAttack.AoeType.SIDE, slotType: slotType).ToList();
 
                     if (adjacentEnemies.Count > 0)
                     {

@@ -558,7 +558,7 @@ namespace Battle
 
                 if (peg != null && peg.SupportsShielding())
                 {
-                    peg.ApplyShielding(true, broken: false);
+                    peg.ApplyShielding(true, startupShield: false);
                     pegsProtected.Add(peg);
                     pegsConverted++;
                 }
@@ -917,7 +917,7 @@ namespace Battle
             {
                 if (peg.slimeType == slimeTypeToRemove)
                 {
-                    peg.RemoveSlime(doFlyingSlimeCoin: true);
+                    peg.RemoveSlime(forceRemoval: true);
                 }
             }
         }

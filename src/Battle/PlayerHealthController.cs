@@ -10,7 +10,6 @@ using Peglin.ClassSystem;
 using PeglinUtils;
 using ToolBox.Serialization;
 using UnityEngine;
-using Log = Saving.Log;
 using Random = UnityEngine.Random;
 
 namespace Battle

@@ -2,7 +2,6 @@ using System.Collections;
 using Battle.PegBehaviour;
 using Cruciball;
 using DG.Tweening;
-using Loaders;
 using Map;
 using PeglinUI.PostBattle;
 using Relics;

@@ -40,7 +40,7 @@ namespace Cruciball
             }
         }
 
-        public CruciballManagerSaveData(int level, Class cls) : base(autoSave: true, saveType: DataSerializer.SaveType.RUN)
+        public CruciballManagerSaveData(int level, Class cls) : base(deleteOnLose: true, saveType: DataSerializer.SaveType.RUN)
         {
             _cruciballLevel = level;
             _class = (int)cls;

@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Globalization;
 using TMPro;
-using Peglin.Battle.UI;
 using DG.Tweening;
 using UnityEngine;
 using UnityEngine.UI;

@@ -45,7 +45,8 @@ namespace Data
         {
             GROUND,
             STATIONARY,
-            FLYING
+            FLYING,
+            ALL
         }
         public WaveData[] waveData;
         public WaveType waveType = WaveType.GROUND;

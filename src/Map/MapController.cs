@@ -4,8 +4,6 @@ using Map.MinimapView;
 using NaughtyAttributes;
 using Peglin.Achievements;
 using Peglin.ClassSystem;
-using Peglin.Saving;
-using PeglinUI.CombatLog;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -29,7 +27,6 @@ using Cruciball;
 using I2.Loc;
 using Scenarios;
 using ToolBox.Serialization;
-using static PeglinUtils.StringUtils;
 using static PeglinUtils.ListExtensions;
 
 namespace Map
@@ -1479,8 +1476,8 @@ namespace Map
                     typeToReturn = tuplePegMinigameData.Item2;
                     break;
                 default:
-                    SeededUnknownNodeData unknownNodeData = node.seededNodeData as SeededUnknownNodeData;
-                    var randomScenarioNode = GetRandomScenario(node, unknownNodeData);
+                    SeededUnknownNodeData seededUnknownNodeData = node.seededNodeData as SeededUnknownNodeData;
+                    var randomScenarioNode = GetRandomScenario(node, seededUnknownNodeData);
                     randomData = randomScenarioNode.Item1;
                     typeToReturn = randomScenarioNode.Item2;
 
@@ -2034,7 +2031,7 @@ namespace Map
             _cruciballManager.SaveCruciballData();
             _secretSeedManager.SaveSecretSeedData();
             
-            PersistentPlayerData.Instance.SavePersistentData();
+            PersistentPlayerData.Instance.SavePersistentData(true);
             
             SaveManager.SaveRun();
         }

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using MapDataBattle = Map.Data.MapDataBattle;
+using MapDataBattle = Data.MapDataBattle;
 
 //An instance of SeededMapNodeData holds random data we generated when the map is seeded.
 //This is used for guaranteeing battles, scenarios, shops, etc are deterministically the same every run.

@@ -1,5 +1,4 @@
 using I2.Loc;
-using PeglinUtils.ScriptableObjects;
 using UnityEngine;
 
 namespace PeglinLocalization

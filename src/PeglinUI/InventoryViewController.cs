@@ -91,7 +91,7 @@ namespace PeglinUI
             if ( type == UpgradeOption.UpgradeType.INSPECT_ORB_FOR_UPGRADE )
             {
                 GameObject backButton = _rewiredEventSystem != null ? _rewiredEventSystem.currentSelectedGameObject : inventoryGridPopulator.firstObject;
-                UpgradeConfirmationPanel toSet;
+                MonoBehaviour toSet;
 
                 switch( _state )
                 {

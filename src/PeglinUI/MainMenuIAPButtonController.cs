@@ -30,7 +30,7 @@ namespace PeglinUI
         {
             IAPManager.FullGamePurchased = true;
             UpdatePurchaseButtonVisible();
-            PersistentPlayerData.Instance.SavePersistentData();
+            PersistentPlayerData.Instance.SavePersistentData(true);
         }
         
         public void PurchaseFailed( Product product, PurchaseFailureDescription failureDescription )

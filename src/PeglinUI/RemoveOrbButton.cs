@@ -1,6 +1,5 @@
 using Currency;
 using IngameDebugConsole;
-using Peglin.StatusEffects;
 using Relics;
 using DG.Tweening;
 using Scenarios.Shop;

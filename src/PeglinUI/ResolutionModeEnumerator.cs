@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using PeglinUI.ControllerSupport;
-using UI.Localization;
 using UnityEngine;
 using TMPro;
 using Rewired;

@@ -1,4 +1,3 @@
-using Rumble;
 using UnityEngine;
 
 namespace PeglinUI

@@ -19,5 +19,11 @@ namespace PeglinUtils
                 list[n] = value;
             }
         }
+
+        /// <summary>The element at the index, or at the nearest end of the list when the index is outside it.</summary>
+        public static T GetFromLengthSafeIndex<T>(this IList<T> list, int index)
+        {
+            return list[UnityEngine.Mathf.Clamp(index, 0, list.Count - 1)];
+        }
     }
 }

@@ -11,7 +11,7 @@ namespace PeglinUtils
         /// Walks up the parent chain. An ancestor at any depth gives true, while passing the same
         /// transform as both gives false.
         /// </summary>
-        public static bool IsTransformAChildOfTransformRecursive(Transform child, Transform parent)
+        public static bool IsTransformAChildOfTransformRecursive(this Transform child, Transform parent)
         {
             if (child.parent == null)
                 return false;

@@ -899,7 +899,7 @@ namespace Relics
             }
             // A relic with effect None is not tracked, but it is still recorded in the run stats
             // and announced below.
-            if (relic.effect != RelicEffect.None)
+            if (relic.effect != RelicEffect.NONE)
             {
                 if (_ownedRelics.ContainsKey(relic.effect))
                 {
@@ -1096,7 +1096,7 @@ namespace Relics
                 Reset();
             }
 
-            if (relic.effect != RelicEffect.None)
+            if (relic.effect != RelicEffect.NONE)
             {
                 if (_ownedRelics.ContainsKey(relic.effect))
                 {
@@ -1543,8 +1543,8 @@ namespace Relics
             List<RelicSaveObject> ownedRelicSaveObjects = new List<RelicSaveObject>();
             foreach (var key in _ownedRelics.Keys)
             {
-                var saveObject = new RelicSaveObject((int)key, _orderOfRelicsObtained[key]);
-                ownedRelicSaveObjects.Add(saveObject);
+                var relicSaveObject = new RelicSaveObject((int)key, _orderOfRelicsObtained[key]);
+                ownedRelicSaveObjects.Add(relicSaveObject);
             }
 
             var relicCountdowns = CreateRelicCountdownsForSave();

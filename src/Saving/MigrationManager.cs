@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Stats.PermanentStats;
+using static Stats.PermanentStats;
 using ToolBox.Serialization;
 using UnityEngine;
 

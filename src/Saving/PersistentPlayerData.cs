@@ -335,15 +335,15 @@ namespace Saving
                 int cruciballLevel = CruciballLevels[(Peglin.ClassSystem.Class)i];
                 if (cruciballLevel >= 5)
                 {
-                    AchievementManager.Instance.UnlockAchievement(AchievementData.AchievementId.REACH_CRUCIBALL_5, firePopup: true);
+                    AchievementManager.Instance.UnlockAchievement(AchievementData.AchievementId.REACH_CRUCIBALL_5, updatePlayerData: true);
                 }
                 if (cruciballLevel >= 10)
                 {
-                    AchievementManager.Instance.UnlockAchievement(AchievementData.AchievementId.REACH_CRUCIBALL_10, firePopup: true);
+                    AchievementManager.Instance.UnlockAchievement(AchievementData.AchievementId.REACH_CRUCIBALL_10, updatePlayerData: true);
                 }
                 if (cruciballLevel >= 15)
                 {
-                    AchievementManager.Instance.UnlockAchievement(AchievementData.AchievementId.REACH_CRUCIBALL_15, firePopup: true);
+                    AchievementManager.Instance.UnlockAchievement(AchievementData.AchievementId.REACH_CRUCIBALL_15, updatePlayerData: true);
                 }
             }
         }

@@ -137,7 +137,7 @@ namespace Scenarios
         public void ShowRelicDetails(GameObject clickedButton, Relic relic)
         {
             upgradeConfirmationRelic.gameObject.SetActive(true);
-            upgradeConfirmationRelic.Populate(relic);
+            upgradeConfirmationRelic.Populate(relic, 0);
             upgradeConfirmationRelic.GetComponent<SubMenuControllerConnection>().setActiveOnReturn = clickedButton;
             // Staged so ACCEPT_RELIC adds the relic last inspected, not one passed with the click.
             _stagedRelic = relic;

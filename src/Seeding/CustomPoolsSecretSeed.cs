@@ -1,5 +1,5 @@
 using PeglinUtils;
-using PachinkoBall;
+using OrbRarity = PachinkoBall.OrbRarity;
 using UnityEngine;
 using System.Collections.Generic;
 using System.Linq;

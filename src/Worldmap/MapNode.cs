@@ -1,7 +1,6 @@
 using System.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using Globals;
 using Map;
 using DG.Tweening;
 using ToolBox.Serialization;
@@ -195,13 +194,13 @@ namespace Worldmap
         private bool _isPreviewingMap = false;
         private void OnEnable()
         {
-            MinimapView.MapPreviewOpenClose.onMapPreviewToggled += ToggleIsPreviewingMap;
+            Map.MinimapView.MapPreviewOpenClose.onMapPreviewToggled += ToggleIsPreviewingMap;
             SceneManager.sceneLoaded += OnSceneLoaded;
         }
 
         private void OnDisable()
         {
-            MinimapView.MapPreviewOpenClose.onMapPreviewToggled -= ToggleIsPreviewingMap;
+            Map.MinimapView.MapPreviewOpenClose.onMapPreviewToggled -= ToggleIsPreviewingMap;
             SceneManager.sceneLoaded -= OnSceneLoaded;
         }
 
@@ -729,7 +728,7 @@ namespace Worldmap
             if (DataSerializer.HasKey(this.gameObject.name, DataSerializer.SaveType.RUN))
             {
                 
-                MapNodeSaveData _saveData = (MapNodeSaveData)DataSerializer.Load<ToolBox.Serialization.SaveObjectData>(this.gameObject.name, DataSerializer.SaveType.RUN);
+                MapNodeSaveData _saveData = (MapNodeSaveData)DataSerializer.Load<SaveObjectData>(this.gameObject.name, DataSerializer.SaveType.RUN);
 
                 // A null here is only logged, and the next line then throws.
                 if(_saveData == null)

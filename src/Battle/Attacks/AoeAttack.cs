@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using Battle.Attacks.AttackBehaviours;
 using Battle.Enemies;
 using Battle.StatusEffects;
@@ -16,7 +17,8 @@ namespace Battle.Attacks
         public enum AoeType
         {
             SIDE,
-            BEHIND
+            BEHIND,
+            BOTH
         }
 
         public void CopyFromTargetedAttack(TargetedAttack attack)
@@ -79,7 +81,7 @@ namespace Battle.Attacks
 
             // Splash damage uses the range, AoE type and slot filter, and every enemy it returns
             // gets the full hit damage, on-hit behaviours and status effects.
-            List<Enemy> inRangeEnemies = _attackManager.enemyManager.GetSplashRangeEnemies(_target, range, aoeType, slotTypes);
+            List<Enemy> inRangeEnemies = _attackManager.enemyManager.GetSplashRangeEnemies(_target, range, aoeType, slotTypes).ToList();
             foreach (Enemy enemy in inRangeEnemies)
             {
                 if (enemy == null)

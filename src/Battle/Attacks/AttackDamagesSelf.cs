@@ -1,5 +1,4 @@
 using System.Globalization;
-using Battle.Attacks.Interfaces;
 using I2.Loc;
 using UnityEngine;
 

@@ -1,4 +1,3 @@
-using Battle.Attacks.Interfaces;
 using Battle.Enemies;
 using Battle.StatusEffects;
 using UnityEngine;

@@ -1,5 +1,4 @@
 using Battle.Attacks.AttackBehaviours;
-using Battle.Attacks.Interfaces;
 using Battle.Enemies;
 using Battle.StatusEffects;
 using Cruciball;
@@ -212,7 +211,7 @@ namespace Battle.Attacks
 
             foreach (StatusEffect st in GetStatusEffects(_critCount))
             {
-                if (st.EffectType != StatusEffectType.NONE)
+                if (st.EffectType != StatusEffectType.None)
                 {
                     enemy.ApplyStatusEffect(st, true, false);
                 }

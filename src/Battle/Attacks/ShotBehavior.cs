@@ -1,7 +1,6 @@
 using UnityEngine;
 using Relics;
 using Currency;
-using Globals;
 using Battle.Attacks.DamageModifiers;
 using Battle.Enemies;
 using Battle.StatusEffects;

@@ -1,7 +1,6 @@
 using Battle.Attacks.AttackBehaviours;
 using UnityEngine;
 using Battle.StatusEffects;
-using Globals;
 using Battle.Enemies;
 
 namespace Battle.Attacks
@@ -59,7 +58,7 @@ namespace Battle.Attacks
                 }
 
                 // The effects are rebuilt for each enemy, so every enemy gets its own instances.
-                StatusEffect[] effectsList = GetStatusEffects(_critCount);
+                StatusEffect[] effectsList = GetStatusEffects(_critCount).ToArray();
 
                 foreach (StatusEffect effect in effectsList)
                 {

@@ -1,4 +1,3 @@
-using Peglin.SoundManager;
 using UnityEngine;
 
 namespace Battle.Attacks

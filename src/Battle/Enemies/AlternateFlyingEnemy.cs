@@ -26,13 +26,13 @@ namespace Battle.Enemies
             // stuck as moving.
             isMoving = false;
 
-            if (HasEffect(StatusEffects.StatusEffectType.Thorned))
+            if (HasEffect(Battle.StatusEffects.StatusEffectType.Thorned))
             {
                 PlayThornedAnimation();
                 return;
             }
 
-            if (HasEffect(StatusEffects.StatusEffectType.Stunned))
+            if (HasEffect(Battle.StatusEffects.StatusEffectType.Stunned))
             {
                 PlayStunnedAnimation();
                 return;

@@ -1,10 +1,9 @@
 namespace Battle.Enemies
 {
     using System.Collections;
-    using StatusEffects;
+    using Battle.StatusEffects;
     using UnityEngine;
     using DG.Tweening;
-    using Peglin.Config.Scriptables;
     using PeglinUtils;
     using MoreMountains.Tools;
 
@@ -41,7 +40,7 @@ namespace Battle.Enemies
         public override void Attack(int range, Vector3 targetPos)
         {
             // If enemy has a status effect that stops them from acting, end the action
-            if (HasEffect(StatusEffects.StatusEffectType.Stunned))
+            if (HasEffect(Battle.StatusEffects.StatusEffectType.Stunned))
             {
                 PlayStunnedAnimation();
                 return;

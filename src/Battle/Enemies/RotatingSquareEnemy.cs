@@ -94,12 +94,12 @@ namespace Battle.Enemies
             isMoving = false;
 
             // If enemy has a status effect that stops them from acting, end the action
-            if (HasEffect(StatusEffects.StatusEffectType.Thorned))
+            if (HasEffect(Battle.StatusEffects.StatusEffectType.Thorned))
             {
                 PlayThornedAnimation();
                 return;
             }
-            else if (HasEffect(StatusEffects.StatusEffectType.Stunned))
+            else if (HasEffect(Battle.StatusEffects.StatusEffectType.Stunned))
             {
                 PlayStunnedAnimation();
                 return;

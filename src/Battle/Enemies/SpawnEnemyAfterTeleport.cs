@@ -3,7 +3,7 @@ namespace Battle.Enemies
     using System.Collections;
     using PeglinUtils;
     using UnityEngine;
-    using StatusEffects;
+    using Battle.StatusEffects;
 
     [RequireComponent(typeof(TeleportEnemy))]
     public class SpawnEnemyAfterTeleport : MonoBehaviour

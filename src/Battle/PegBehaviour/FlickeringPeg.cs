@@ -73,8 +73,8 @@ namespace Battle.PegBehaviour
             if (!_isDummy && _spriteRenderer != null)
             {
                 var peg = GetComponent<Peg>();
-                // Slimed pegs do not flicker; only pegs with Normal slime start the sequence.
-                if (peg != null && peg.slimeType == Peg.SlimeType.Normal)
+                // Slimed pegs do not flicker; only pegs with no slime start the sequence.
+                if (peg != null && peg.slimeType == Peg.SlimeType.None)
                 {
                     StartFlickerSequence();
                 }

@@ -1,5 +1,4 @@
 using Battle.Pachinko.Obstacles;
-using Battle.Pachinko.Stage;
 using UnityEngine;
 
 namespace Battle.PegBehaviour

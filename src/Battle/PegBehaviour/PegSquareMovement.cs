@@ -1,4 +1,3 @@
-using Battle.Pachinko.Stage;
 using DG.Tweening;
 using System;
 using UnityEngine;

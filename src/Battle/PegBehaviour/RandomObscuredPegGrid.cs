@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Battle.Pachinko.Stage;
 using UnityEngine;
 
 namespace Battle.PegBehaviour

@@ -117,7 +117,7 @@ namespace Battle.PegBehaviour
             //Not happy about this, but I don't want to handle which orb to add pegs to from here
             if (Application.IsPlaying(gameObject))
             {
-                Battle.BattleController battleController = GameObject.FindWithTag("GameController")?.GetComponent<BattleController>();
+                BattleController battleController = GameObject.FindWithTag("GameController")?.GetComponent<BattleController>();
                 //Could technically never find battle controller, Solution to this is something like Manager Locator
                 if (battleController != null)
                 {

@@ -4,8 +4,6 @@ using PeglinUtils;
 using Rewired;
 using UnityEngine.UI;
 using UnityEngine;
-using Param = PeglinLocalization.StringTable.Param;
-using Table = PeglinLocalization.StringTable.Table;
 
 namespace Map.MinimapView
 {

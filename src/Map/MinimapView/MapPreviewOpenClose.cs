@@ -1,5 +1,4 @@
 using System.Collections;
-using PeglinUI.MapV2;
 using Rewired.Integration.UnityUI;
 using UnityEngine;
 using UnityEngine.SceneManagement;

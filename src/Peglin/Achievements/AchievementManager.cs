@@ -1,5 +1,5 @@
 using UnityEngine;
-using Peglin.Saving;
+using Saving;
 
 namespace Peglin.Achievements
 {

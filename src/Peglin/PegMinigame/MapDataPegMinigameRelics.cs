@@ -1,4 +1,4 @@
-using Peglin.Relics;
+using Relics;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

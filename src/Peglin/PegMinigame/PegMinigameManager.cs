@@ -1,8 +1,8 @@
 using DG.Tweening;
 using Loading;
 using Loading.Pegboards;
-using Peglin.Relics;
-using Peglin.Scenarios;
+using Relics;
+using Scenarios;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,5 +1,4 @@
-using Peglin.LocalizationSerializable;
-using Peglin.Relics;
+using Relics;
 using UnityEngine;
 
 namespace Peglin.PegMinigame

@@ -1,4 +1,3 @@
-using PeglinUI.CompendiumAndJournal;
 using PeglinUI.MainMenu;
 using UnityEngine;
 using UnityEngine.UI;

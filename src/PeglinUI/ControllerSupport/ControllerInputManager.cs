@@ -2,7 +2,6 @@ using ClassSystem;
 using DevionGames.UIWidgets;
 using I2.Loc;
 using Loading;
-using PeglinUI.CompendiumAndJournal;
 using PeglinUI.Encirclepedia;
 using PeglinUI.MainMenu;
 using Rewired;

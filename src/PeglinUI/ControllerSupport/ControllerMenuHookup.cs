@@ -1,7 +1,6 @@
 using DevionGames.UIWidgets;
 using PeglinUI.ControllerSupport;
 using Rewired;
-using PeglinUI.DevionDropdown;
 using UI;
 using UnityEngine;
 using UnityEngine.UI;

@@ -25,11 +25,11 @@ namespace PeglinUI.Encirclepedia
             // Fetched lazily, so UpdateInfo works even when called before OnEnable.
             if(text == null) text = GetComponent<TextMeshProUGUI>();
             var info = database.GetProgression();
-            text.text = $"{info.completed}/{info.total}";
+            text.text = $"{info.unlocked}/{info.total}";
             
             // The background stays gray until every achievement is done, e.g. 12/40 is gray and
             // 40/40 is not.
-            backgroundGrayscale.enabled = info.completed < info.total;
+            backgroundGrayscale.enabled = info.unlocked < info.total;
         }
     }
 }

@@ -4,7 +4,6 @@ using PeglinUI.ControllerSupport;
 using Loading;
 using PeglinUI.Encirclepedia;
 using PeglinUI.LoadoutManager;
-using ToolBox.Pools;
 using ToolBox.Serialization;
 using UnityEngine;
 using UnityEngine.EventSystems;

@@ -3,14 +3,10 @@ using PeglinUI.Encirclepedia;
 using Saving;
 using Sirenix.Serialization;
 using TMPro;
-using UI.Encirclepedia;
 using UnityEngine.UI;
 using UnityEngine;
-using Backgrounds.EmeraldHollow.Scripts;
 using DG.Tweening;
 using Peglin.ClassSystem;
-using Quality;
-using ToolBox.Localization;
 using Image = UnityEngine.UI.Image;
 
 namespace PeglinUI.Encirclepedia

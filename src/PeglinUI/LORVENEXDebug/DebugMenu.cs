@@ -5,7 +5,6 @@ using Battle;
 using Cruciball;
 using DevionGames.InventorySystem;
 using Map;
-using Map.Nodes;
 using Peglin.ClassSystem;
 using PeglinDebug;
 using Relics;
@@ -14,7 +13,6 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using Random = UnityEngine.Random;
-using Orb = Orbs.Orb;
 
 namespace PeglinUI.LORVENEXDebug
 {

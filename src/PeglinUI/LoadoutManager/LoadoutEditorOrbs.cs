@@ -137,7 +137,7 @@ namespace PeglinUI.LoadoutManager
 			{
 				GameObject gameObject = Object.Instantiate(orbCatalogIconPrefab, orbCatalogContainer.transform);
 				LoadoutIcon componentInChildren = gameObject.GetComponentInChildren<LoadoutIcon>();
-				componentInChildren.InitializeOrb(orb);
+				componentInChildren.InitializeOrb(orb, 0);
 				componentInChildren.OnOrbIconClicked += AddToStartingOrbs;
 				componentInChildren.SetupTooltipEventsOrb();
 				list.Add(gameObject);
@@ -164,7 +164,7 @@ namespace PeglinUI.LoadoutManager
 				component.OnDeleteButtonClicked += DeleteOrbItem;
 				list.Add(component.gameObject);
 			}
-			startingOrbsCarousel.Initialize(list, startSelected: false);
+			startingOrbsCarousel.Initialize(list);
 		}
 
 		public void SaveOrbLoadout()

@@ -144,7 +144,7 @@ namespace PeglinUI.LoadoutManager
 			relicLibraryCarousel.SelectFirstVisibleObject();
 			// The starting carousel starts empty. Entries are added one at a time by the loop
 			// below.
-			startingRelicsCarousel.Initialize(null, startSelected: false);
+			startingRelicsCarousel.Initialize(null);
 			// Each relic must appear in one of the pools above, or the _iconDict lookup in
 			// AddRelicToLoadout throws. Duplicate entries in the list are skipped.
 			foreach (Relic item4 in startingRelics)
@@ -204,7 +204,7 @@ namespace PeglinUI.LoadoutManager
 				_selectableObjectContainer.selectableObject = component.gameObject;
 			}
 			startingRelicsCarousel.AddElement(component.gameObject);
-			_iconDict[relic].SetUsed(used: true);
+			_iconDict[relic].SetUsed(on: true);
 		}
 
 		/// <summary>
@@ -214,7 +214,7 @@ namespace PeglinUI.LoadoutManager
 		{
 			relicItem.OnDeleteButtonClicked -= RemoveRelicFromLoadout;
 			selectedStartingRelics.Remove(relic);
-			_iconDict[relic].SetUsed(used: false);
+			_iconDict[relic].SetUsed(on: false);
 			// Focus moves the same way as in the orb list. It goes to the previous sibling, or to
 			// the next one if the deleted row was first, or to null if it was the only row.
 			if (EventSystem.current.currentSelectedGameObject == relicItem.gameObject)

@@ -5,8 +5,6 @@ using Peglin.ClassSystem;
 using Saving;
 using PeglinUI.LoadoutManager;
 using PeglinUtils;
-using UI.LoadoutManager;
-using UI.MainMenu;
 using UnityEngine;
 using UnityEngine.UI;
 

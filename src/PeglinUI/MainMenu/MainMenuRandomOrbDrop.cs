@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Battle;
 using Battle.PegBehaviour;
 using Peglin.ClassSystem;
-using UI.MainMenu;
 using UnityEngine;
 
 namespace PeglinUI.MainMenu

@@ -8,7 +8,7 @@ using Peglin.Achievements;
 using Rewired;
 using Rewired.Integration.UnityUI;
 using Saving;
-using SaveManager;
+using static SaveManager;
 using Stats;
 using ToolBox.Serialization;
 using UnityEngine;
@@ -121,7 +121,7 @@ namespace PeglinUI.MainMenu
         {
             // Run save presence decides both which button shows and whether map and stats are
             // loaded here.
-            var hasRunSave = SaveManager.SaveManager.Instance.HasRunSaveData();
+            var hasRunSave = SaveManager.Instance.HasRunSaveData();
 
             // if has run save data, continue game is active, else, play button is active
             if (hasRunSave)
@@ -242,7 +242,7 @@ namespace PeglinUI.MainMenu
         public void ConfirmRunConfigAndStartGame()
         {
             // force new run, no continue saving
-            SaveManager.SaveManager.RequestDelete();
+            SaveManager.RequestDelete();
 
             SetUpNewGameOnLoadMapData();
 

@@ -1,10 +1,7 @@
 using Battle;
 using Battle.Attacks;
-using PeglinUI.OrbInfo;
-using PeglinUI.OrbInfo.OrbConsumable;
 using TMPro;
 using UI.OrbDisplay;
-using UI.OrbInfoWindow;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.Events;

@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using Battle;
 using Battle.Attacks;
-using Battle.Launching;
 using Battle.StatusEffects;
 using Coffee.UIEffects;
 using Currency;
@@ -659,7 +658,7 @@ namespace PeglinUI.PostBattle
             else
             {
                 Debug.LogWarning("No seeded data for relic offer.");
-                orderedRelics = this._relicManager.GetMultipleRelicsOfRarity(relicsToShow, rarity, silent: true);
+                orderedRelics = this._relicManager.GetMultipleRelicsOfRarity(relicsToShow, rarity);
             }
             int index = 0;
             // If there are more icons than offered relics, the extra icons' parents are hidden.

@@ -3,7 +3,6 @@ using Battle.Attacks;
 using Battle.Pachinko;
 using Cruciball;
 using I2.Loc;
-using PeglinUI.DataContainer;
 using Relics;
 using TMPro;
 using UnityEngine;

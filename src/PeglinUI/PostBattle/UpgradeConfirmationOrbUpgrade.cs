@@ -4,7 +4,6 @@ using Battle.Pachinko;
 using Battle.Pachinko.BallBehaviours;
 using Cruciball;
 using I2.Loc;
-using PeglinUI.DataContainer;
 using Relics;
 using TMPro;
 using UnityEngine;

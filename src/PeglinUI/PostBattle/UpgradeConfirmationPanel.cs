@@ -1,7 +1,6 @@
 using Battle.Attacks;
 using I2.Loc;
 using Peglin.PegMinigame;
-using Peglin.Relics;
 using Relics;
 using TMPro;
 using UI;
@@ -106,7 +105,7 @@ namespace PeglinUI.PostBattle
             {
                 newLevelAttack = nextLevelAttackComponent.NextLevelPrefab.GetComponent<Attack>();
             }
-            else if (nextLevelAttackComponent.GetComponent<UnlimitedUpgrades>() != null)
+            else if (nextLevelAttackComponent.GetComponent<Battle.Pachinko.BallBehaviours.UnlimitedUpgrades>() != null)
             {
                 newLevelAttack = attackComponent;
             }

@@ -1,4 +1,3 @@
-using R;
 using Stats;
 using UnityEngine;
 using UnityEngine.Serialization;

@@ -1,6 +1,5 @@
 using DG.Tweening;
 using ClassSystem;
-using Obsolete.Assemball;
 using PeglinUI.LoadoutManager;
 using Relics;
 using Saving;

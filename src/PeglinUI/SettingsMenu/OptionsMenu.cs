@@ -1,5 +1,4 @@
 using PeglinUI.ControllerSupport;
-using R;
 using Rewired;
 using UI;
 using UnityEngine;

@@ -16,7 +16,6 @@ using PeglinUI.ControllerSupport;
 using PeglinUI.PostBattle;
 using LORVENEX;
 using ToolBox.Serialization;
-using UI.Map;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Currency;

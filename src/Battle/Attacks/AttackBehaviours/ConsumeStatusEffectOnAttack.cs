@@ -1,4 +1,3 @@
-using Battle.Attacks.Interfaces;
 using Battle.StatusEffects;
 using UnityEngine;
 

@@ -152,7 +152,7 @@ namespace Battle.Enemies.Behaviours
                 yield return PeglinUtils.WaitObjectAllocator.waitForEndOfFrame;
             }
             // Strength intensity adds to the count, so 3 pegs with Strength 2 asks for 5.
-            List<Peg> pegsDulled = _pegManager.GetPegsToTurnIntoDullPegs(numberOfPegsToDull + _enemy.GetEffectIntensity(StatusEffects.StatusEffectType.Strength), canDullPoppedPegs, _sectionOfPegsToDull);
+            List<Peg> pegsDulled = _pegManager.GetPegsToTurnIntoDullPegs(numberOfPegsToDull + _enemy.GetEffectIntensity(Battle.StatusEffects.StatusEffectType.Strength), canDullPoppedPegs, _sectionOfPegsToDull);
             // Remembered across uses so every peg dulled by this enemy gets an effect when it
             // dies.
             _allDulledPegs.AddRange(pegsDulled);

@@ -1,4 +1,3 @@
-using Battle.Abilities;
 using UnityEngine;
 
 namespace Battle.Pachinko.BallBehaviours

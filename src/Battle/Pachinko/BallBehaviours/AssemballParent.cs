@@ -4,6 +4,7 @@ using Relics;
 using UnityEngine;
 using Battle;
 using Battle.Pachinko;
+using Battle.StatusEffects;
 
 namespace Battle.Pachinko.BallBehaviours
 {

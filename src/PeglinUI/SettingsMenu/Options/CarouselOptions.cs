@@ -1,5 +1,4 @@
 using I2.Loc;
-using PeglinUI.LevelSelect.LevelMap;
 using UI;
 using UnityEngine;
 using UnityEngine.UI;
