@@ -1,7 +1,6 @@
 // The start: plays the engine's part. It sets up the engine stand-in, fills the asset catalogue, builds the
 // first scene and runs the player loop on the user's input lines (see README.md).
 using System;
-using System.IO;
 using UnityEngine;
 
 namespace Host
@@ -18,6 +17,7 @@ namespace Host
         public static void Boot()
         {
             PlayerLoop.Reset();
+            Content.Fill();
             Scenes.BuildFirstScene();
         }
     }

@@ -17,6 +17,11 @@ namespace UnityEngine
             _bytes = Encoding.UTF8.GetBytes(text ?? "");
         }
 
+        public TextAsset(byte[] bytes)
+        {
+            _bytes = (byte[])bytes.Clone();
+        }
+
         public string text => Encoding.UTF8.GetString(_bytes);
 
         public byte[] bytes => (byte[])_bytes.Clone();

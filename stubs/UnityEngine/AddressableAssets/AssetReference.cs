@@ -52,10 +52,24 @@ namespace UnityEngine.AddressableAssets
     [Serializable]
     public class AssetReferenceT<TObject> : AssetReference where TObject : Object
     {
+        public AssetReferenceT()
+        {
+        }
+
+        public AssetReferenceT(string guid) : base(guid)
+        {
+        }
     }
 
     [Serializable]
     public class AssetReferenceGameObject : AssetReferenceT<GameObject>
     {
+        public AssetReferenceGameObject()
+        {
+        }
+
+        public AssetReferenceGameObject(string guid) : base(guid)
+        {
+        }
     }
 }
