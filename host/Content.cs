@@ -17,6 +17,14 @@ namespace Host
 
         public static LoadMapData LoadMapData { get; private set; }
 
+        // The run's shared assets, as one asset file is referenced by several scenes.
+        public static DeckManager DeckManager { get; private set; }
+        public static Relics.RelicManager RelicManager { get; private set; }
+        public static Cruciball.CruciballManager CruciballManager { get; private set; }
+        public static SecretSeedManager SecretSeedManager { get; private set; }
+        public static FloatVariable PlayerHealth { get; private set; }
+        public static FloatVariable PlayerMaxHealth { get; private set; }
+
         /// <summary>The yes/no dialog that menus instantiate when their scene holds none.</summary>
         public static GameObject ModalPanel { get; private set; }
 
@@ -26,8 +34,13 @@ namespace Host
             _prefabs = new GameObject("Prefabs");
             _prefabs.SetActive(false);
             Object.DontDestroyOnLoad(_prefabs);
-            LoadMapData = ScriptableObject.CreateInstance<LoadMapData>();
-            LoadMapData.name = "LoadMapData";
+            LoadMapData = Asset<LoadMapData>("LoadMapData");
+            DeckManager = Asset<DeckManager>("DeckManager");
+            RelicManager = Asset<Relics.RelicManager>("RelicManager");
+            CruciballManager = Asset<Cruciball.CruciballManager>("CruciballManager");
+            SecretSeedManager = Asset<SecretSeedManager>("SecretSeedManager");
+            PlayerHealth = Asset<FloatVariable>("PlayerHealth");
+            PlayerMaxHealth = Asset<FloatVariable>("PlayerMaxHealth");
             ModalPanel = Prefab("ModalPanel", go =>
             {
                 go.AddComponent<RectTransform>();
@@ -68,6 +81,14 @@ namespace Host
             build(go);
             AssetCatalogue.Add(key ?? "prefab:" + name + ":" + go.GetInstanceID(), go, labels);
             return go;
+        }
+
+        /// <summary>A new ScriptableObject asset of that name.</summary>
+        public static T Asset<T>(string name) where T : ScriptableObject
+        {
+            var asset = ScriptableObject.CreateInstance<T>();
+            asset.name = name;
+            return asset;
         }
 
         /// <summary>A child object of a prefab under construction.</summary>
