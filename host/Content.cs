@@ -60,6 +60,7 @@ namespace Host
             AssetCatalogue.Add("Pegboards/Forest1", Pegboard("Forest1"), "Pegboards");
             FillRun();
             FillBattle();
+            FillMap();
             FillRooms();
             FillMenus();
         }
@@ -67,6 +68,7 @@ namespace Host
         // Each part of the game adds its own content in its own file.
         static partial void FillRun();
         static partial void FillBattle();
+        static partial void FillMap();
         static partial void FillRooms();
         static partial void FillMenus();
 
