@@ -50,7 +50,7 @@ namespace Host
                 Scenes.Wire(modal, "_questionText", Scenes.Ui<TMPro.TextMeshProUGUI>("ModalText", go.transform));
             });
 
-            GameObject[] enemies = { Enemy("Slime", 20f, 2f), Enemy("Bat", 12f, 3f) };
+            GameObject[] enemies = { Enemy("Slime", 20f, 2f), Enemy("Bat", 12f, 3f, true) };
             var bestiary = ScriptableObject.CreateInstance<Bestiary>();
             bestiary.name = "Bestiary";
             bestiary.enemyDataList = Array.ConvertAll(enemies, e => EnemyDataFor(e));

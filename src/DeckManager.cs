@@ -396,7 +396,8 @@ public class DeckManager : ScriptableObject
             return;
         }
 
-        if (currentPersist.remainingPersistence >= 0 && currentPersist.remainingPersistence < currentPersist.modifiedPersistLevel)
+        // Only a persistent orb (one with a PersistentOrb) can hold charges; a plain orb has none to clear.
+        if (currentPersist != null && currentPersist.remainingPersistence >= 0 && currentPersist.remainingPersistence < currentPersist.modifiedPersistLevel)
         {
             var orb = shuffledDeck.Pop();
             orb.GetComponent<PersistentOrb>().ResetPersistenceLevel();

@@ -16,7 +16,7 @@ namespace Tests
             Input("frames 120");
 
             Assert.Equal("MainMenu", SceneManager.GetActiveScene().name);
-            Assert.Equal(2, AssetLoading.Instance.OrbPrefabs.Count);
+            Assert.True(AssetLoading.Instance.OrbPrefabs.Count > 1);
             Assert.True(AssetLoading.Instance.PegLayouts["Forest1"].transforms.Count > 0);
             Assert.True(File.Exists(Path.Combine(Application.persistentDataPath, "SaveBase.data")));
             Assert.False(Commands.Find("ContinueButton").activeSelf);

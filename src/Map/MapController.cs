@@ -280,9 +280,11 @@ namespace Map
             // If there's already an existing map, deactivate the created map and destroy it
             if (instance != null)
             {
-                // A second map created by reloading the scene is thrown away. The surviving map's
+                // A second map created by reloading the scene is deactivated at once, so it never
+                // subscribes to the save and scene events, and thrown away. The surviving map's
                 // first child, which was hidden on entering a room scene, is shown again.
                 instance.transform.GetChild(0).gameObject.SetActive(true);
+                gameObject.SetActive(false);
                 Destroy(gameObject);
             }
             else

@@ -70,6 +70,11 @@ namespace Rewired
             State(actionId).Button.Set(pressed ? 1f : 0f);
         }
 
+        internal void SetAxis(int actionId, float value)
+        {
+            State(actionId).Axis.Set(value);
+        }
+
         internal void Clear()
         {
             _states.Clear();

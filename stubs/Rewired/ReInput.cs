@@ -124,12 +124,18 @@ namespace Rewired
         /// Not part of Rewired: the host's way to give input. Presses, releases and axis values apply to every
         /// player (player 0 and the system player) and show from the next frame on: GetButtonDown / GetButtonUp
         /// during that one frame, GetButton while held, GetAxis the set value (1 while a button is held).
-        /// Actions are named as the code names them: a RewiredConsts.Action constant or its friendly name.
+        /// Actions are named as the code names them: a RewiredConsts.Action constant or its friendly name. A name
+        /// with a leading "-" ("-UIHorizontal") is the negative side of that axis: GetAxis gives -1 while it is held.
         /// </summary>
         public static class StandIn
         {
             public static void Press(string action)
             {
+                if (IsNegativeSide(action))
+                {
+                    SetAxis(ActionTable.IdOf(action.Substring(1)), -1f);
+                    return;
+                }
                 Press(ActionTable.IdOf(action));
             }
 
@@ -143,7 +149,25 @@ namespace Rewired
 
             public static void Release(string action)
             {
+                if (IsNegativeSide(action))
+                {
+                    SetAxis(ActionTable.IdOf(action.Substring(1)), 0f);
+                    return;
+                }
                 Release(ActionTable.IdOf(action));
+            }
+
+            private static bool IsNegativeSide(string action)
+            {
+                return action != null && action.Length > 1 && action[0] == '-';
+            }
+
+            private static void SetAxis(int actionId, float value)
+            {
+                foreach (Player player in ActionTable.Players)
+                {
+                    player.SetAxis(actionId, value);
+                }
             }
 
             public static void Release(int actionId)

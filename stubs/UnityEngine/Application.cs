@@ -8,6 +8,8 @@ namespace UnityEngine
     {
         OSXPlayer,
         LinuxPlayer,
+        Android,
+        IPhonePlayer,
         WebGLPlayer,
         PS4,
         XboxOne,
@@ -32,15 +34,16 @@ namespace UnityEngine
         public static event Action quitting;
 
         /// <summary>
-        /// The host is a desktop player.
+        /// The host is a desktop player. Only a test sets another platform, to run the code of that platform, and
+        /// sets the desktop back when it ends.
         /// </summary>
-        public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
+        public static RuntimePlatform platform { get; set; } = RuntimePlatform.LinuxPlayer;
 
         public static bool isEditor => false;
 
         public static bool isPlaying => true;
 
-        public static bool isMobilePlatform => false;
+        public static bool isMobilePlatform => platform == RuntimePlatform.Android || platform == RuntimePlatform.IPhonePlayer;
 
         public static bool isConsolePlatform => false;
 

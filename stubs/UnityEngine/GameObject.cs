@@ -243,7 +243,7 @@ namespace UnityEngine
             var result = new List<T>();
             for (Transform t = _transform; t != null; t = t._parent)
             {
-                if (includeInactive || t.gameObject.activeInHierarchy)
+                if (includeInactive || t.gameObject.ActiveForQueries)
                 {
                     result.AddRange(t.gameObject.GetComponents<T>());
                 }
@@ -251,9 +251,33 @@ namespace UnityEngine
             return result.ToArray();
         }
 
-        private IEnumerable<GameObject> Descendants(bool includeInactive)
+        /// <summary>
+        /// Active for the queries that skip inactive objects (GetComponent(s)InParent): as
+        /// activeInHierarchy, except that a prefab (a catalogue asset, scene handle 0) counts from its own root, as the
+        /// engine sees a prefab asset; the inactive holder that keeps the host's prefabs from running does not hide
+        /// their parts.
+        /// </summary>
+        private bool ActiveForQueries
         {
-            if (!includeInactive && !activeInHierarchy)
+            get
+            {
+                if (_destroyed || !_activeSelf)
+                {
+                    return false;
+                }
+                Transform parent = _transform._parent;
+                return parent == null || (_sceneHandle == 0 && parent.gameObject._sceneHandle != 0) || parent.gameObject.ActiveForQueries;
+            }
+        }
+
+        /// <summary>
+        /// The objects that GetComponent(s)InChildren search: the object asked, whatever its own state or its
+        /// parents' (the game asks a hidden tooltip, or an icon just made in a closed panel, for their parts), then,
+        /// unless includeInactive, only the children that are active themselves, and so on down.
+        /// </summary>
+        private IEnumerable<GameObject> Descendants(bool includeInactive, bool searchRoot = true)
+        {
+            if (!searchRoot && !includeInactive && !_activeSelf)
             {
                 yield break;
             }
@@ -264,7 +288,7 @@ namespace UnityEngine
                 {
                     continue;
                 }
-                foreach (GameObject go in child.gameObject.Descendants(includeInactive))
+                foreach (GameObject go in child.gameObject.Descendants(includeInactive, false))
                 {
                     yield return go;
                 }

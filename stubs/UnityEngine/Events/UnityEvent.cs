@@ -1,5 +1,7 @@
-// Stand-in for UnityEngine.Events: the UnityAction delegates and UnityEvent, which calls its runtime listeners in
-// the order they were added. The listener list is not serialized, so Instantiate does not copy it.
+// Stand-in for UnityEngine.Events: the UnityAction delegates and UnityEvent, which calls its persistent listeners
+// (those a scene or prefab file holds: a target object and a method name, serialized, so Instantiate copies them
+// with the target remapped to the clone), then its runtime listeners in the order they were added. The runtime
+// listener list is not serialized, so Instantiate does not copy it.
 using System;
 using System.Collections.Generic;
 
@@ -19,6 +21,7 @@ namespace UnityEngine.Events
     public abstract class UnityEventBase
     {
         [NonSerialized] private List<Delegate> _calls = new List<Delegate>();
+        [SerializeField] private List<PersistentCall> _persistentCalls = new List<PersistentCall>();
 
         private List<Delegate> Calls => _calls ?? (_calls = new List<Delegate>());
 
@@ -35,15 +38,46 @@ namespace UnityEngine.Events
             Calls.RemoveAll(d => d.Equals(call));
         }
 
-        /// <summary>The listeners as they are when the event is raised; ones added meanwhile wait for the next time.</summary>
-        protected Delegate[] PrepareInvoke()
+        /// <summary>A persistent listener: the call's target must be an engine object (a component or asset).</summary>
+        internal void AddPersistentCall(Delegate call)
         {
-            return Calls.ToArray();
+            if (!(call?.Target is Object target))
+            {
+                throw new ArgumentException("A persistent listener needs a method of an object.", nameof(call));
+            }
+            _persistentCalls.Add(new PersistentCall { target = target, methodName = call.Method.Name, listenerType = call.GetType().AssemblyQualifiedName });
         }
 
+        /// <summary>
+        /// The listeners as they are when the event is raised (persistent ones whose target still lives, then the
+        /// runtime ones); ones added meanwhile wait for the next time.
+        /// </summary>
+        protected Delegate[] PrepareInvoke()
+        {
+            var calls = new List<Delegate>();
+            foreach (PersistentCall persistent in _persistentCalls)
+            {
+                if (persistent.target)
+                {
+                    calls.Add(Delegate.CreateDelegate(Type.GetType(persistent.listenerType), persistent.target, persistent.methodName));
+                }
+            }
+            calls.AddRange(Calls);
+            return calls.ToArray();
+        }
+
+        /// <summary>Removes the runtime listeners; the persistent ones stay, as in the engine.</summary>
         public void RemoveAllListeners()
         {
             Calls.Clear();
+        }
+
+        [Serializable]
+        private sealed class PersistentCall
+        {
+            public Object target;
+            public string methodName;
+            public string listenerType;
         }
     }
 

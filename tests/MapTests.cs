@@ -1,0 +1,143 @@
+using Battle.Enemies;
+using Host;
+using Map;
+using ToolBox.Serialization;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Worldmap;
+using Xunit;
+
+namespace Tests
+{
+    public class MapTests : World
+    {
+        [Fact]
+        public void NewRun_TheMapWalksToTheRootAndOpensItsBattle()
+        {
+            StartRunOnTheMap();
+            Assert.Equal("ForestMap", SceneManager.GetActiveScene().name);
+
+            Input("frames 600");
+
+            Assert.Equal("Battle", SceneManager.GetActiveScene().name);
+            Assert.Equal("Node_Root", StaticGameData.currentNode.name);
+            Assert.Contains(StaticGameData.dataToLoad, Content.ForestEasyBattles);
+            Assert.Same(Content.BattlePegboardFrame, StaticGameData.dataToLoad.pegboardFrame);
+            // The map stays, hidden, with the player standing on the root.
+            Assert.False(MapController.instance.transform.GetChild(0).gameObject.activeSelf);
+            Vector3 player = Commands.Find("Map").transform.Find("Player").position;
+            Assert.Equal(StaticGameData.currentNode.transform.position, player);
+            Assert.True(DataSerializer.HasKey("Node_Root", DataSerializer.SaveType.RUN));
+        }
+
+        [Fact]
+        public void AfterTheBattle_TheMapGoesOnToTheChildThatTheNavigationShotChose_AndSavesIt()
+        {
+            // A seed, as the seed editor sets it, so that the battle draws its orbs in a known order.
+            StartRunOnTheMap("1234567812");
+            Input("frames 600");
+            WinTheBattle();
+            Input("click SkipButton");
+            Input("frames 300");
+            Input("press Confirm");
+            Input("frames 2");
+            Input("release Confirm");
+            Input("frames 2");
+            // The right-hand slot: the root's last child.
+            Input("enter NavigationOrb(Clone) Slot3");
+            Input("frames 300");
+
+            Assert.Equal("ForestMap", SceneManager.GetActiveScene().name);
+            Assert.Single(Object.FindObjectsOfType<MapController>());
+            // The map built again with the scene is thrown away and saves nothing over the run's map.
+            var map = (MapControllerSaveData)DataSerializer.Load<SaveObjectData>(
+                MapControllerSaveData.MAP_CONTROLLER_SAVE_KEY, DataSerializer.SaveType.RUN);
+            Assert.Equal("Node_Root", map.PreviousNodeName);
+            Assert.Equal(1, map.ChosenNextNodeIndex);
+            var child = (MapNodeSaveData)DataSerializer.Load<SaveObjectData>(
+                "Node_1_Scenario", DataSerializer.SaveType.RUN);
+            Assert.Equal(RoomState.NEXT, child.RoomStatus);
+
+            Input("frames 700");
+
+            Assert.Equal("TextScenario", SceneManager.GetActiveScene().name);
+            Assert.Equal("Node_1_Scenario", StaticGameData.currentNode.name);
+            Assert.Contains(StaticGameData.dataToLoad, Content.ForestScenarios);
+        }
+
+        [Fact]
+        public void NextAct_AfterTheForestsWin_TheCastleMapGoesOnWithTheRunsGoldToItsRootsBattle()
+        {
+            StartRunOnTheMap();
+            // Gold won on the forest's way, which the next act keeps.
+            Currency.CurrencyManager.Instance.AddGold(50);
+            int gold = Currency.CurrencyManager.Instance.GoldAmount;
+            // What the boss's node and its battle's win timeline do: the last room is cleared, the win scene opens.
+            StaticGameData.loadNextScene = true;
+            new GameObject("WinTimeline").AddComponent<LoadEndScenes>().LoadWinScene();
+            Input("frames 120");
+            Input("click WinContinueButton");
+            Input("frames 300");
+
+            Assert.Equal("CastleMap", SceneManager.GetActiveScene().name);
+            Assert.Equal(2, MapController.instance.Act);
+            Assert.Equal(gold, Currency.CurrencyManager.Instance.GoldAmount);
+
+            Input("frames 600");
+
+            Assert.Equal("Battle", SceneManager.GetActiveScene().name);
+            Assert.Equal("Node_Root", StaticGameData.currentNode.name);
+            Assert.Equal(Loading.PeglinSceneLoader.Scene.CASTLE_MAP, StaticGameData.activeMapScene);
+        }
+
+        private void StartRunOnTheMap(string seed = null)
+        {
+            Start.Boot();
+            Input("frames 120");
+            Input("click PlayButton");
+            Input("frames 200");
+            if (seed != null)
+            {
+                StaticGameData.currentSeed = seed;
+            }
+            Input("click StartRunButton");
+            Input("frames 120");
+            Input("click SkipRelicButton");
+            Input("frames 300");
+        }
+
+        /// <summary>
+        /// Shots of the starting deck (stones and a spark) into half the board, each shot at every enemy, until none
+        /// is left.
+        /// </summary>
+        private void WinTheBattle()
+        {
+            Input("click TutorialNext");
+            Input("click TutorialFinish");
+            Input("frames 30");
+            for (int shot = 0; shot < 6 && Object.FindObjectsOfType<Enemy>().Length > 0; shot++)
+            {
+                Input("press Confirm");
+                Input("frames 2");
+                Input("release Confirm");
+                Input("frames 2");
+                foreach (string orb in new[] { "StoneOrb(Clone)(Clone)", "SparkOrb(Clone)(Clone)" })
+                {
+                    for (int peg = 0; peg < 10; peg++)
+                    {
+                        Input("hit " + orb + " Peg" + peg / 5 + peg % 5);
+                    }
+                    Input("enter " + orb + " Bottom");
+                }
+                Input("frames 60");
+                foreach (Enemy enemy in Object.FindObjectsOfType<Enemy>())
+                {
+                    Input("enter StoneShot(Clone) " + enemy.name);
+                    Input("enter StoneCritShot(Clone) " + enemy.name);
+                }
+                Input("frames 300");
+            }
+            Assert.Empty(Object.FindObjectsOfType<Enemy>());
+        }
+    }
+}
