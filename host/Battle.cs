@@ -46,7 +46,6 @@ namespace Host
         {
             BattleCamera();
             Canvas canvas = Ui<Canvas>("BattleCanvas", null);
-            new GameObject("SaveManager").AddComponent<SaveManager>();
             AddTooltipManager();
             RunSceneUi(canvas);
             GameObject gameOver = GameOver(canvas);
@@ -132,7 +131,9 @@ namespace Host
             Wire(health, "_damageFloatingTextPrefab", Content.FloatingText);
             Wire(health, "_lootTextPrefab", Content.FloatingText);
             Wire(health, "_healthText", Ui<TextMeshProUGUI>("PlayerHealthText", playerCanvas.transform));
-            Wire(health, "_barScript", slider.gameObject.AddComponent<UpdateSlider>());
+            var bar = slider.gameObject.AddComponent<UpdateSlider>();
+            Wire(bar, "_slider", slider);
+            Wire(health, "_barScript", bar);
             Wire(health, "_sfxSource", go.AddComponent<AudioSource>());
             Wire(health, "_playerSfx", Content.PlayerSfx);
             var heal = new GameObject("HealParticles");
@@ -496,15 +497,16 @@ namespace Host
             return confirmation;
         }
 
-        /// <summary>The win timeline: played after the navigation shot (or at the last room); its end loads the map.</summary>
+        /// <summary>
+        /// The win timeline: played after the navigation shot (or after the last room's battle); its end hands on to
+        /// the map, which loads itself again (a battle) or the act's win scene (the boss).
+        /// </summary>
         private static GameObject WinTimeline()
         {
             var timeline = new GameObject("WinTimeline");
             timeline.SetActive(false);
-            var navigation = timeline.AddComponent<NavOnlyController>();
-            Wire(navigation, "_relicManager", Content.RelicManager);
-            Wire(navigation, "_navigationOrb", Content.NavigationOrb);
-            ClipEvents(timeline, null, (1.5f, nameof(NavOnlyController.LoadSelectedScene)));
+            timeline.AddComponent<LoadEndScenes>();
+            ClipEvents(timeline, null, (1.5f, nameof(LoadEndScenes.LoadWinScene)));
             return timeline;
         }
 

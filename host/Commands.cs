@@ -116,16 +116,22 @@ namespace Host
 
         private void Click(string name)
         {
-            GameObject go = GameObject.Find(name);
+            GameObject go = name.Contains('#') ? Find(name) : GameObject.Find(name);
             if (go == null || !ExecuteEvents.Execute(go, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler))
             {
                 _out.WriteLine("nothing to click: " + name);
             }
         }
 
-        /// <summary>The named GameObject, active ones first, inactive ones too.</summary>
+        /// <summary>The named GameObject, active ones first, inactive ones too; NAME#N is the Nth of that name, oldest first.</summary>
         public static GameObject Find(string name)
         {
+            int hash = name.LastIndexOf('#');
+            if (hash > 0 && int.TryParse(name.Substring(hash + 1), out int n))
+            {
+                return Object.FindObjectsOfType<Transform>(true).Select(t => t.gameObject).Where(g => g.name == name.Substring(0, hash))
+                    .OrderBy(g => g.GetInstanceID()).ElementAtOrDefault(n - 1);
+            }
             return GameObject.Find(name) ?? Object.FindObjectsOfType<Transform>(true).Select(t => t.gameObject).FirstOrDefault(g => g.name == name);
         }
 

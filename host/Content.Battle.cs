@@ -309,7 +309,7 @@ namespace Host
                 Slider slider = Scenes.Ui<Slider>("HealthBar", canvas.transform);
                 slider.value = 1f;
                 enemy.HealthBarObj = slider.gameObject;
-                slider.gameObject.AddComponent<UpdateSlider>();
+                Scenes.Wire(slider.gameObject.AddComponent<UpdateSlider>(), "_slider", slider);
                 Scenes.Wire(enemy, "_healthText", Scenes.Ui<TextMeshProUGUI>("HealthText", slider.transform));
                 var floating = Object.Instantiate(FloatingText, canvas.transform);
                 floating.name = "FloatingText";

@@ -35,7 +35,6 @@ namespace Host
             camera.transform.position = new Vector3(0f, 6f, -10f);
             Canvas canvas = Ui<Canvas>("MapUI", null);
             RunSceneUi(canvas);
-            Inactive<SaveManager>("SaveManager", null).gameObject.SetActive(true);
 
             MapController map = Inactive<MapController>("MapController", null);
             // The first child is what the controller hides while a room scene is open: the nodes and the player.

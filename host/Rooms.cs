@@ -246,8 +246,7 @@ namespace Host
             hud.SetActive(true);
 
             GameObject bar = RoomObject("HealthBar", canvas.transform);
-            bar.AddComponent<Slider>();
-            bar.AddComponent<UpdateSlider>();
+            Wire(bar.AddComponent<UpdateSlider>(), "_slider", bar.AddComponent<Slider>());
             var health = bar.AddComponent<PlayerScenarioHealthBar>();
             health.playerHealth = Content.PlayerHealth;
             health.playerMaxHealth = Content.PlayerMaxHealth;

@@ -1,6 +1,5 @@
 // The run's end: the run summary (the unlocks, the run's statistics, the way back to the main menu), the win
 // scenes that lead to it, and the persistent UI's achievement popup.
-using ClassSystem;
 using Loading;
 using PeglinUI;
 using PeglinUI.LoadoutManager;

@@ -143,17 +143,10 @@ namespace Tests
             Assert.True(Object.FindObjectOfType<CruciballLevelSelector>().cruciballToggleButton.enabled);
         }
 
-        // The game keeps these in statics across scenes; each test starts from a desktop release player.
+        // The engine's platform outlives the test; the next test starts on the desktop.
         void IDisposable.Dispose()
         {
             Application.platform = RuntimePlatform.LinuxPlayer;
-            ReleaseDemoManager.ReleaseDemoActive = false;
-            IAPManager.FullGamePurchased = false;
-            IAPManager.PlatformRequiresIAPUnlock = false;
-            foreach (var c in PersistentPlayerData.Instance.CruciballLevels.Keys.ToList())
-            {
-                PersistentPlayerData.Instance.CruciballLevels[c] = -1;
-            }
             Dispose();
         }
     }

@@ -24,16 +24,6 @@ namespace Tests
     /// <summary>The run's end, played from the start: a run lost, its summary, unlocks and achievements, a run saved and continued.</summary>
     public class RunEndTests : World
     {
-        public RunEndTests()
-        {
-            // As a new start of the program has them: the player's persistent data read again from the save, the
-            // achievements all locked until it is, achievements on, no run's stats.
-            typeof(PersistentPlayerData).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-            AchievementData.Achievements.Clear();
-            AchievementManager.AchievementsOn = true;
-            StaticGameData.CurrentRunStats = null;
-        }
-
         /// <summary>A new run, its first relic skipped (a relic may change the damage or the health), to its first battle.</summary>
         private void ToFirstBattle()
         {

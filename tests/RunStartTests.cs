@@ -11,15 +11,8 @@ using Xunit;
 
 namespace Tests
 {
-    public class RunStartTests : World, IDisposable
+    public class RunStartTests : World
     {
-        /// <summary>The run started here stays in the game's static state: it must not count as abandoned in a later test.</summary>
-        void IDisposable.Dispose()
-        {
-            StaticGameData.CurrentRunStats = null;
-            Dispose();
-        }
-
         [Fact]
         public void NewRun_PickARelic_GoesToTheMapWithTheRelicTheClassDeckAndASavedRun()
         {
