@@ -101,6 +101,7 @@ namespace Tests
             int deck = Deck;
             int relics = Relics;
             int orbCost = int.Parse(Offer("OrbOffers").GetComponent<ShopItem>().goldText.text);
+            StaticGameData.CurrentRunStats = new Stats.RunStats();
 
             Input("click ShopCanvas/OrbOffers/ShopItem(Clone)");
             Input("frames 10");
@@ -111,6 +112,7 @@ namespace Tests
             Input("click RelicConfirm");
 
             Assert.Equal(100 - orbCost - 50, Gold);
+            Assert.Equal(orbCost + 50, StaticGameData.CurrentRunStats.coinsSpent);
             Assert.Equal(deck + 1, Deck);
             Assert.Equal(relics + 1, Relics);
             Input("click ExitShop");

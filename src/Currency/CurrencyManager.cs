@@ -80,7 +80,7 @@ namespace Currency
 
             // Non-short-circuit &, harmless here because both operands are plain bools.
             if (StaticGameData.CurrentRunStats != null & collectStats)
-                StaticGameData.CurrentRunStats.coinsSpent -= amount;
+                StaticGameData.CurrentRunStats.coinsSpent += amount;
 
             // Listeners get a negative change, for example removing 30 from 100 gives (100, -30).
             OnGoldRemoved?.Invoke(originalAmount, -amount, silent);
