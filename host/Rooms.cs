@@ -301,34 +301,11 @@ namespace Host
             Wire(nav, "_relicManager", Content.RelicManager);
             Wire(nav, "_navigationOrb", Content.NavigationOrb);
             Wire(nav, "_ballStartTransform", orbStart);
-            Wire(nav, "_leftSlotManager", RoomSlots("LeftSlots", 0, 1));
-            Wire(nav, "_centreSlotManager", RoomSlots("CentreSlots", 2));
-            Wire(nav, "_rightSlotManager", RoomSlots("RightSlots", 3, 4));
+            Wire(nav, "_leftSlotManager", Slots("LeftSlots", 0, 1));
+            Wire(nav, "_centreSlotManager", Slots("CentreSlots", 2));
+            Wire(nav, "_rightSlotManager", Slots("RightSlots", 3, 4));
             nav.gameObject.SetActive(active);
             return nav;
-        }
-
-        /// <summary>A slot manager (inactive until the navigation shows it) with its slots' triggers under it.</summary>
-        private static SlotManager RoomSlots(string name, params int[] indices)
-        {
-            var manager = Inactive<SlotManager>(name, null);
-            manager.icon = Content.Child(manager.gameObject, "Icon").AddComponent<SpriteRenderer>();
-            manager.iconOne = Content.Child(manager.gameObject, "Multiplier").AddComponent<SpriteRenderer>();
-            manager.highlightHalf = Content.Child(manager.gameObject, "Highlight").AddComponent<SpriteRenderer>();
-            foreach (int index in indices)
-            {
-                GameObject slot = Content.Child(manager.gameObject, "Slot" + index);
-                slot.transform.position = new Vector3(-6f + index * 3f, -8f);
-                var collider = slot.AddComponent<BoxCollider2D>();
-                collider.isTrigger = true;
-                collider.size = new Vector2(3f, 1f);
-                Content.Child(slot, "SlotText").AddComponent<TextMeshPro>();
-                var trigger = slot.AddComponent<SlotTrigger>();
-                trigger.index = index;
-                trigger.slotGradient = Content.Child(slot, "Gradient").AddComponent<SpriteRenderer>();
-                trigger.damageFlames = Content.Child(slot, "Flames");
-            }
-            return manager;
         }
 
         /// <summary>Relic buttons (name1, name2 ...), each an inspect option holding a RelicIcon, under a new panel.</summary>
