@@ -243,31 +243,12 @@ namespace UnityEngine
             var result = new List<T>();
             for (Transform t = _transform; t != null; t = t._parent)
             {
-                if (includeInactive || t.gameObject.ActiveForQueries)
+                if (includeInactive || t.gameObject.activeInHierarchy)
                 {
                     result.AddRange(t.gameObject.GetComponents<T>());
                 }
             }
             return result.ToArray();
-        }
-
-        /// <summary>
-        /// Active for the queries that skip inactive objects (GetComponent(s)InParent): as
-        /// activeInHierarchy, except that a prefab (a catalogue asset, scene handle 0) counts from its own root, as the
-        /// engine sees a prefab asset; the inactive holder that keeps the host's prefabs from running does not hide
-        /// their parts.
-        /// </summary>
-        private bool ActiveForQueries
-        {
-            get
-            {
-                if (_destroyed || !_activeSelf)
-                {
-                    return false;
-                }
-                Transform parent = _transform._parent;
-                return parent == null || (_sceneHandle == 0 && parent.gameObject._sceneHandle != 0) || parent.gameObject.ActiveForQueries;
-            }
         }
 
         /// <summary>

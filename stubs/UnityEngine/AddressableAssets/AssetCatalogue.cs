@@ -24,14 +24,16 @@ namespace UnityEngine.AddressableAssets
 
         /// <summary>
         /// Adds an asset under a key and labels. A GameObject (or a component's GameObject) becomes a prefab: it
-        /// leaves the live scene, so it is not updated, found or destroyed by a scene load, and a load hands it out
-        /// as it is (Instantiate clones it into the scene).
+        /// leaves the live scene and its parent, so it is not updated, found or destroyed by a scene load, and a load
+        /// hands it out as it is (Instantiate clones it into the scene).
         /// </summary>
         public static void Add(object key, Object asset, params string[] labels)
         {
             GameObject go = asset as GameObject ?? (asset as Component)?.gameObject;
             if (go != null)
             {
+                // A prefab asset stands alone, outside any scene's hierarchy (its parts do not run).
+                go.transform.SetParentSilently(null, true);
                 MakePrefab(go);
             }
             Entries.Add(new Entry { Key = Evaluate(key), Asset = asset, Labels = labels ?? new string[0] });
