@@ -400,26 +400,8 @@ namespace Host
             relics.SetActive(false);
             Wire(upgrade, "_relicPanel", relics);
 
-            UpgradeConfirmationBase relicBase = Confirmation("RelicPanel", "RelicConfirm", UpgradeOption.UpgradeType.ACCEPT_RELIC, root.transform);
-            var relicPanel = relicBase.gameObject.AddComponent<UpgradeConfirmationRelic>();
-            relicPanel.relicName = Ui<TextMeshProUGUI>("RelicName", relicBase.transform);
-            relicPanel.relicName.gameObject.AddComponent<I2.Loc.Localize>();
-            relicPanel.relicDescription = Ui<TextMeshProUGUI>("RelicDescription", relicBase.transform);
-            relicPanel.relicDescription.gameObject.AddComponent<I2.Loc.Localize>();
-            Wire(upgrade, "_upgradeConfirmationRelic", relicPanel);
-
-            UpgradeConfirmationBase orbBase = Confirmation("OrbPanel", "OrbConfirm", UpgradeOption.UpgradeType.NEW_ORB_CONFIRMED, root.transform);
-            var orbPanel = orbBase.gameObject.AddComponent<UpgradeConfirmationOrbInspect>();
-            orbPanel.leftArrow = Button("OrbLevelDown", orbBase.transform, null);
-            orbPanel.rightArrow = Button("OrbLevelUp", orbBase.transform, null);
-            orbPanel.orbDescription = Ui<TextMeshProUGUI>("OrbDescription", orbBase.transform);
-            orbPanel.orbTitle = Ui<TextMeshProUGUI>("OrbTitle", orbBase.transform);
-            orbPanel.damageText = Ui<TextMeshProUGUI>("OrbDamage", orbBase.transform);
-            orbPanel.critText = Ui<TextMeshProUGUI>("OrbCrit", orbBase.transform);
-            orbPanel.lv2background = Ui<RectTransform>("OrbLevel2", orbBase.transform).gameObject;
-            orbPanel.lv3background = Ui<RectTransform>("OrbLevel3", orbBase.transform).gameObject;
-            Ui<UIHsvModifier>("OrbTint", orbBase.transform);
-            Wire(upgrade, "_upgradeConfirmationOrbInspect", orbPanel);
+            Wire(upgrade, "_upgradeConfirmationRelic", RelicPanel(root.transform));
+            Wire(upgrade, "_upgradeConfirmationOrbInspect", OrbPanel(root.transform, UpgradeOption.UpgradeType.NEW_ORB_CONFIRMED));
 
             UpgradeConfirmationBase upgradeBase = Confirmation("UpgradePanel", "UpgradeConfirm", UpgradeOption.UpgradeType.UPGRADE_CONFIRMED, root.transform);
             var upgradePanel = upgradeBase.gameObject.AddComponent<UpgradeConfirmationOrbUpgrade>();

@@ -63,9 +63,9 @@ namespace Host
             interactions.relicManager = Content.RelicManager;
             interactions.mainText = mainText;
             interactions.relicPanel = RoomRelicChoices("ScenarioRelic", interactions.transform, 3);
-            interactions.skipRelicButton = RoomOption("SkipRelic", interactions.transform, UpgradeOption.UpgradeType.SKIP);
+            interactions.skipRelicButton = RewardOption("SkipRelic", interactions.transform, UpgradeOption.UpgradeType.SKIP);
             interactions.orbListPanel = RoomObject("OrbList", interactions.transform);
-            interactions.upgradeConfirmationRelic = RoomRelicPanel(interactions.transform);
+            interactions.upgradeConfirmationRelic = RelicPanel(interactions.transform);
 
             var scenario = Inactive<DialogueSystemScenario>("DialogueSystemScenario", null);
             scenario.navController = nav.gameObject;
@@ -163,8 +163,8 @@ namespace Host
             shop.navCurtain.enabled = false;
             shop.playfieldMouseDetector = playfield.GetComponent<PlayfieldMouseDetector>();
             shop.exitStoreButton = Button("ExitShop", shopUI.transform, shop.CloseStore);
-            shop.upgradeConfirmationOrbInspect = RoomOrbPanel(canvas.transform);
-            shop.upgradeConfirmationRelic = RoomRelicPanel(canvas.transform);
+            shop.upgradeConfirmationOrbInspect = OrbPanel(canvas.transform);
+            shop.upgradeConfirmationRelic = RelicPanel(canvas.transform);
             shop.purchasablePrefab = Content.ShopItemPrefab;
             shop.relicManager = Content.RelicManager;
             shop.deckManager = Content.DeckManager;
@@ -197,8 +197,8 @@ namespace Host
             Wire(manager, "_relicManager", Content.RelicManager);
             Wire(manager, "_navigationOrb", Content.NavigationOrb);
             Wire(manager, "_ballStartTransform", RoomPoint("BallStart", new Vector3(0f, 4f)));
-            Wire(manager, "_upgradeConfirmationRelic", RoomRelicPanel(canvas.transform));
-            Wire(manager, "_upgradeConfirmationOrbInspect", RoomOrbPanel(canvas.transform));
+            Wire(manager, "_upgradeConfirmationRelic", RelicPanel(canvas.transform));
+            Wire(manager, "_upgradeConfirmationOrbInspect", OrbPanel(canvas.transform));
             Wire(manager, "_predictionManager", prediction);
             Wire(manager, "_playfieldMouseDetection", playfield);
             RoomDeath(canvas);
@@ -221,13 +221,6 @@ namespace Host
             var point = new GameObject(name).transform;
             point.position = position;
             return point;
-        }
-
-        private static TooltipKeywordDescriptions RoomKeywords(Transform parent)
-        {
-            var keywords = Ui<TooltipKeywordDescriptions>("Keywords", parent);
-            Wire(keywords, "_keywordDescriptionMapping", new KeywordDescriptionPair[0]);
-            return keywords;
         }
 
         /// <summary>The run's gold and the player's health, as the rooms show them (GoldText, HealthText).</summary>
@@ -314,7 +307,7 @@ namespace Host
             GameObject panel = Ui<RectTransform>(name + "s", parent).gameObject;
             for (int i = 1; i <= count; i++)
             {
-                Button button = RoomOption(name + i, panel.transform, UpgradeOption.UpgradeType.INSPECT_RELIC);
+                Button button = RewardOption(name + i, panel.transform, UpgradeOption.UpgradeType.INSPECT_RELIC);
                 GameObject icon = Ui<Image>("RelicIcon", button.transform).gameObject;
                 icon.AddComponent<RelicIcon>();
             }
@@ -322,45 +315,10 @@ namespace Host
             return panel;
         }
 
-        /// <summary>A button whose UpgradeOption raises the given option when clicked.</summary>
-        private static Button RoomOption(string name, Transform parent, UpgradeOption.UpgradeType type)
-        {
-            GameObject go = RoomObject(name, parent);
-            go.AddComponent<Image>();
-            Button button = go.AddComponent<Button>();
-            go.AddComponent<UpgradeOption>().upgradeType = type;
-            go.SetActive(true);
-            return button;
-        }
-
-        /// <summary>The parts of a confirmation panel shared by the relic and orb panels; the panel stays inactive.</summary>
-        private static UpgradeConfirmationBase RoomConfirmation(string name, string confirm, Transform parent)
-        {
-            GameObject panel = RoomObject(name, parent);
-            var confirmation = panel.AddComponent<UpgradeConfirmationBase>();
-            panel.AddComponent<SubMenuControllerConnection>();
-            var close = panel.AddComponent<UIControlsSelf>();
-            Button(name + "Close", panel.transform, close.Close);
-            confirmation.itemImage = Ui<Image>("ItemImage", panel.transform);
-            GameObject confirmArea = Ui<RectTransform>(confirm + "Area", panel.transform).gameObject;
-            confirmation.confirmationButton = RoomOption(confirm, confirmArea.transform, UpgradeOption.UpgradeType.ACCEPT_RELIC);
-            confirmation.confirmationText = Ui<TextMeshProUGUI>("ConfirmText", confirmation.confirmationButton.transform).gameObject.AddComponent<Localize>();
-            confirmation.keywordDescriptions = RoomKeywords(panel.transform);
-            GameObject price = Ui<RectTransform>(name + "Price", panel.transform).gameObject;
-            GameObject goldText = RoomObject(name + "PriceText", price.transform);
-            goldText.AddComponent<TextMeshProUGUI>();
-            confirmation.goldText = goldText.AddComponent<SimpleCostText>();
-            goldText.SetActive(true);
-            confirmation.relicManager = Content.RelicManager;
-            confirmation.cruciballManager = Content.CruciballManager;
-            confirmation.deckManager = Content.DeckManager;
-            return confirmation;
-        }
-
         /// <summary>The relic panel (confirm button RelicConfirm, close RelicPanelClose).</summary>
-        private static UpgradeConfirmationRelic RoomRelicPanel(Transform parent)
+        private static UpgradeConfirmationRelic RelicPanel(Transform parent)
         {
-            UpgradeConfirmationBase confirmation = RoomConfirmation("RelicPanel", "RelicConfirm", parent);
+            UpgradeConfirmationBase confirmation = Confirmation("RelicPanel", "RelicConfirm", UpgradeOption.UpgradeType.ACCEPT_RELIC, parent);
             var relic = confirmation.gameObject.AddComponent<UpgradeConfirmationRelic>();
             relic.relicName = Ui<TextMeshProUGUI>("RelicName", confirmation.transform);
             relic.relicName.gameObject.AddComponent<Localize>();
@@ -369,10 +327,10 @@ namespace Host
             return relic;
         }
 
-        /// <summary>The orb panel (confirm button OrbConfirm, close OrbPanelClose).</summary>
-        private static UpgradeConfirmationOrbInspect RoomOrbPanel(Transform parent)
+        /// <summary>The orb panel (confirm button OrbConfirm, close OrbPanelClose), its confirm sending the option.</summary>
+        private static UpgradeConfirmationOrbInspect OrbPanel(Transform parent, UpgradeOption.UpgradeType confirm = UpgradeOption.UpgradeType.ACCEPT_RELIC)
         {
-            UpgradeConfirmationBase confirmation = RoomConfirmation("OrbPanel", "OrbConfirm", parent);
+            UpgradeConfirmationBase confirmation = Confirmation("OrbPanel", "OrbConfirm", confirm, parent);
             var orb = confirmation.gameObject.AddComponent<UpgradeConfirmationOrbInspect>();
             orb.leftArrow = Button("OrbLevelDown", confirmation.transform, null);
             orb.rightArrow = Button("OrbLevelUp", confirmation.transform, null);
@@ -396,13 +354,13 @@ namespace Host
             popup.AddComponent<Canvas>();
             var upgrade = popup.AddComponent<BattleUpgradeCanvas>();
             Wire(upgrade, "_mainCanvasGroup", popup.AddComponent<CanvasGroup>());
-            Wire(upgrade, "_upgradeConfirmationRelic", RoomRelicPanel(popup.transform));
-            Wire(upgrade, "_upgradeConfirmationOrbInspect", RoomOrbPanel(popup.transform));
+            Wire(upgrade, "_upgradeConfirmationRelic", RelicPanel(popup.transform));
+            Wire(upgrade, "_upgradeConfirmationOrbInspect", OrbPanel(popup.transform));
             Wire(upgrade, "_ballInventoryPanel", Ui<RectTransform>("BallInventory", popup.transform).gameObject);
             Wire(upgrade, "_mainOptionsPanel", Ui<RectTransform>("MainOptions", popup.transform).gameObject);
             Wire(upgrade, "_relicPanel", RoomRelicChoices("TreasureRelic", popup.transform, 3));
             Wire(upgrade, "_upgradeButton", Button("UpgradeButton", popup.transform, null));
-            Wire(upgrade, "_skipButton", RoomOption("SkipRelic", popup.transform, UpgradeOption.UpgradeType.SKIP));
+            Wire(upgrade, "_skipButton", RewardOption("SkipRelic", popup.transform, UpgradeOption.UpgradeType.SKIP));
             Wire(upgrade, "_cruciballManager", Content.CruciballManager);
             Wire(upgrade, "_relicManager", Content.RelicManager);
             return upgrade;
