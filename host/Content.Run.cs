@@ -73,6 +73,7 @@ namespace Host
             PeglinLoadout.StartingRelics = new List<Relic> { classRelic };
             ClassLoadouts = new[] { new ClassLoadoutPairs { Class = Class.Peglin, Loadout = PeglinLoadout } };
 
+            classRelic.sprite = BlankSprite(classRelic.name);
             PeglinCharacter = Prefab("Peglin", go =>
             {
                 go.AddComponent<BoxCollider2D>().size = new Vector2(1.5f, 1.5f);
@@ -83,6 +84,8 @@ namespace Host
                 character.classDescriptionLocKey = "Classes/peglin_class_description";
                 character.classRelicNameLocKey = classRelic.nameKey;
                 character.classRelicDescriptionLocKey = classRelic.descKey;
+                character.classRelicIcon = classRelic.sprite;
+                character.nameScrollImage = BlankSprite("peglin_name_scroll");
                 GameObject body = Child(go, "PeglinSprite");
                 body.AddComponent<SpriteRenderer>().sprite = BlankSprite("peglin");
                 body.AddComponent<Animator>();
@@ -90,6 +93,7 @@ namespace Host
                 character.highlight = Child(go, "PeglinHighlight");
                 character.highlight.SetActive(false);
             });
+            BalladinCharacter = LockedCharacter();
 
             OrbPool = Asset<OrbPool>("OrbPool");
             OrbPool.AvailableOrbs = Orbs.ToArray();

@@ -100,6 +100,7 @@ namespace Host
             options.BgmSlider = VolumeSlider("BgmSlider", t, pause != null ? pause.UpdateBGMVol : options.UpdateBGMVol);
             options.SfxSlider = VolumeSlider("SfxSlider", t, pause != null ? pause.UpdateSFXVol : options.UpdateSfxVol);
             options.firstSelectable = options.BgmSlider.gameObject;
+            options.ResolutionOptions = ResolutionRow(t, options.BgmSlider);
 
             LanguageSelect language = Ui<LanguageSelect>("Language", t);
             language.leftArrow = Button("LanguageLeft", language.transform, null);

@@ -36,12 +36,13 @@ namespace Host
             // The characters stand on the main menu from the start; the controller spawns them once the
             // achievements are loaded. What chooses and starts a run waits, inactive, in the run config.
             var select = Inactive<CharacterSelectController>("CharacterSelect", null);
-            select.characterSelectPrefabs = new[] { Content.PeglinCharacter };
+            select.characterSelectPrefabs = new[] { Content.PeglinCharacter, Content.BalladinCharacter };
             CanvasGroup selectPanel = Ui<CanvasGroup>("CharacterSelectPanel", runConfig.transform);
             select.leftArrow = Button("ClassLeft", selectPanel.transform, select.ScrollClassLeft);
             select.rightArrow = Button("ClassRight", selectPanel.transform, select.ScrollClassRight);
             select.gameObject.SetActive(true);
             Button("RunConfigBack", selectPanel.transform, play.ReturnFromCharacterSelect);
+            ClassInfoPanel(selectPanel.transform, select);
 
             // The loadout manager sits in the run config, so that its Awake and OnEnable run when it opens.
             var loadout = Inactive<PeglinUI.LoadoutManager.LoadoutManager>("LoadoutManager", runConfig.transform);

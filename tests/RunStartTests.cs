@@ -18,6 +18,7 @@ namespace Tests
         {
             OpenRunConfig();
             Input("click ClassRight");
+            Input("click ClassLeft");
             Input("frames 5");
             Assert.Equal(0, Content.CruciballManager.currentCruciballLevel);
             Assert.Null(GameObject.Find("CruciballRaise"));

@@ -51,6 +51,19 @@ namespace UnityEngine
         private static FullScreenMode _fullScreenMode = FullScreenMode.FullScreenWindow;
 
         /// <summary>
+        /// A reset of the engine starts the display afresh, as a new program would.
+        /// </summary>
+        static Screen()
+        {
+            PlayerLoop.Resetting += () =>
+            {
+                _width = DisplayWidth;
+                _height = DisplayHeight;
+                _fullScreenMode = FullScreenMode.FullScreenWindow;
+            };
+        }
+
+        /// <summary>
         /// The window's size in pixels, as last set by SetResolution.
         /// </summary>
         public static int width => _width;
