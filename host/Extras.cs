@@ -51,13 +51,15 @@ namespace Host
             iap.SetActive(false);
             iap.AddComponent<IAPListener>().enabled = false;
             iap.AddComponent<IAPManager>();
+            StoreListener(iap.GetComponent<IAPManager>());
             iap.SetActive(true);
 
-            // The unlock buttons buy through the store (which never pays); its answers go to PurchaseSuccessful
-            // and PurchaseFailed.
+            // The unlock buttons buy through the store, which never pays: its failure goes to PurchaseFailed (the
+            // paid answer, PurchaseSuccessful, only a test gives).
             var unlock = Inactive<MainMenuIAPButtonController>("IAPButtons", canvas.transform);
             unlock.FullGameUnlockButton = Button("UnlockFullGameButton", unlock.transform, null);
             unlock.RestorePurchasesButton = Button("RestorePurchasesButton", unlock.transform, null);
+            StoreButton(unlock.FullGameUnlockButton, unlock.PurchaseFailed);
             unlock.gameObject.SetActive(true);
         }
 
@@ -75,7 +77,7 @@ namespace Host
             ending.DemoCanvas = Ui<Canvas>("DemoCanvas", canvas.transform).gameObject;
             MainMenuButton("DemoMenuButton", ending.DemoCanvas.transform);
             ending.UnlockFullGameCanvas = Ui<Canvas>("UnlockFullGameCanvas", canvas.transform);
-            Button("EndingUnlockButton", ending.UnlockFullGameCanvas.transform, null);
+            StoreButton(Button("EndingUnlockButton", ending.UnlockFullGameCanvas.transform, null), ending.PurchaseFailed);
             MainMenuButton("UnlockMenuButton", ending.UnlockFullGameCanvas.transform);
             ending.ReleaseCanvas = Ui<Canvas>("ReleaseCanvas", canvas.transform).gameObject;
             NextMapButton(ending.ReleaseCanvas.transform, PeglinSceneLoader.Scene.CASTLE_MAP);

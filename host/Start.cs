@@ -9,6 +9,7 @@ namespace Host
     {
         public static int Main(string[] args)
         {
+            Platform.Read();
             Boot();
             return new Commands(Console.Out).Run(Console.In);
         }

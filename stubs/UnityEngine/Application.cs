@@ -34,8 +34,8 @@ namespace UnityEngine
         public static event Action quitting;
 
         /// <summary>
-        /// The host is a desktop player. Only a test sets another platform, to run the code of that platform, and
-        /// sets the desktop back when it ends.
+        /// The host is a desktop player, unless the start was given another (its PROGRAM_PLATFORM). A test may set
+        /// another platform, to run the code of that platform, and sets the desktop back when it ends.
         /// </summary>
         public static RuntimePlatform platform { get; set; } = RuntimePlatform.LinuxPlayer;
 

@@ -8,6 +8,7 @@ namespace UnityEngine.Purchasing
     public enum PurchaseFailureReason
     {
         DuplicateTransaction,
+        PurchasingUnavailable,
         Unknown
     }
 

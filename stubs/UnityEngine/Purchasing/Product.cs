@@ -16,11 +16,21 @@ namespace UnityEngine.Purchasing
 
     public class ProductDefinition
     {
+        internal ProductDefinition(string id)
+        {
+            this.id = id;
+        }
+
         public string id { get; }
     }
 
     public class Product
     {
+        internal Product(ProductDefinition definition)
+        {
+            this.definition = definition;
+        }
+
         public ProductDefinition definition { get; }
 
         public bool hasReceipt => false;

@@ -3,6 +3,11 @@ namespace UnityEngine.Purchasing.Extension
 {
     public class PurchaseFailureDescription
     {
+        internal PurchaseFailureDescription(PurchaseFailureReason reason)
+        {
+            this.reason = reason;
+        }
+
         public PurchaseFailureReason reason { get; }
     }
 }
