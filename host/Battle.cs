@@ -60,6 +60,7 @@ namespace Host
             Wire(enemyManager, "_groundEnemiesHeight", 2f);
             Wire(enemyManager, "_flyingEnemiesHeight", 4f);
             Wire(enemyManager, "_rainbowSlimePrefab", Content.Enemies["Slime"]);
+            enemyManager.cardDropAnimation = Content.CardDrop;
             controllerObject.AddComponent<TargetingManager>();
             Wire(controllerObject.AddComponent<DamageCountDisplay>(), "_uiCanvas", canvas);
             var battle = controllerObject.AddComponent<BattleController>();

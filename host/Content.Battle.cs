@@ -44,6 +44,9 @@ namespace Host
         /// <summary>A text that floats up and fades: damage numbers over the player and the enemies.</summary>
         public static GameObject FloatingText { get; private set; }
 
+        /// <summary>The card that a killed enemy drops now and then; its animation's event starts its slide to the player.</summary>
+        public static GameObject CardDrop { get; private set; }
+
         private static GameObject _battleAssetsOf;
         private static AttackSfx _attackSfx;
         private static EnemySfx _enemySfx;
@@ -278,7 +281,7 @@ namespace Host
                 body.isTrigger = true;
                 body.size = new Vector2(1f, 1f);
                 Enemy enemy = ranged ? go.AddComponent<Enemy>() : go.AddComponent<WalkEnemy>();
-                enemy.locKey = name.ToLowerInvariant();
+                enemy.locKey = name.ToLowerInvariant() + EnemyData.NAME_SUFFIX;
                 enemy.StartingHealth = health;
                 enemy.StartingHealthFirstCruciball = health;
                 enemy.DamagePerMeleeAttack = damage;
@@ -342,6 +345,12 @@ namespace Host
                 BattleRelic("sharp_stones", RelicEffect.INCREASE_STRENGTH_SMALL),
             };
             RelicManager.globalRelics?.relics?.AddRange(BattleRelics);
+            CardDrop = Prefab("CardDrop", go =>
+            {
+                go.AddComponent<SpriteRenderer>();
+                go.AddComponent<Battle.Enemies.Polish.CardDropAnimation>();
+                Scenes.ClipEvents(go, null, (0.5f, "DoAnimation"));
+            });
         }
 
         /// <summary>
