@@ -1,4 +1,5 @@
 using System.Linq;
+using Battle;
 using Battle.Enemies;
 using Host;
 using I2.Loc;
@@ -153,10 +154,11 @@ namespace Tests
             int runs = stats.totalRuns;
             int wins = stats.winsPerClass[0];
             AssetLoading.Instance.AddRunStats(new RunStats { hasWon = true, seed = "0123456789" });
-            EnemyData slime = AssetLoading.Instance.EnemyDataTable["slime_name"];
-            slime.Seen = true;
-            PeglinSceneLoader.Instance.LoadScene(PeglinSceneLoader.Scene.MAIN_MENU);
-            Input("frames 60");
+            // The enemies are met and killed in a run's first battle; the map saves them; the run is left for the menu.
+            WinFirstBattle();
+            Pause();
+            Input("click QuitToMenuButton");
+            Input("frames 900");
 
             Input("click EncirclepediaButton");
             Input("frames 200");
@@ -173,9 +175,11 @@ namespace Tests
 
             Input("click EncirclepediaClose");
             Input("click BestiaryButton");
-            Assert.Equal(new[] { "???", slime.NameLocalized }, Object.FindObjectsOfType<BestiaryIcon>().Select(i => i.nameText.text).OrderBy(n => n != "???"));
-            Input("click EnemyButton");
-            Assert.Equal(slime.NameLocalized, Text("BestiaryDetailEnemyName"));
+            EnemyData[] enemies = AssetLoading.Instance.Bestiary.enemyDataList;
+            Assert.Equal(enemies.Select(e => e.NameLocalized).OrderBy(n => n), Object.FindObjectsOfType<BestiaryIcon>().Select(i => i.nameText.text).OrderBy(n => n));
+            Input("click EnemyButton#1");
+            Assert.Equal(enemies[0].NameLocalized, Text("BestiaryDetailEnemyName"));
+            Assert.False(Commands.Find("BestiaryDetailKillTrophyMissing").GetComponent<UnityEngine.UI.Image>().enabled);
             Input("click BestiaryDetailClose");
 
             Input("click EncirclepediaClose");
@@ -183,6 +187,61 @@ namespace Tests
             // A line per saved run, the newest (this one) first.
             Assert.Equal(AssetLoading.Instance.RunStats.Count, Object.FindObjectsOfType<RunSummaryLine>().Length);
             Assert.Equal(peglin + " - " + LocalizationManager.GetTranslation("Menu/RunSummary/win_label"), Text("RunHeader"));
+            // The base save holds the enemies met, with their kills.
+            DataSerializer.LoadFile(DataSerializer.SaveType.BASE);
+            var bestiary = (EnemyData.BestiarySaveData)DataSerializer.Load<SaveObjectData>(EnemyData.BestiarySaveData.KEY, DataSerializer.SaveType.BASE);
+            Assert.All(bestiary.EnemyData, e => Assert.True(e.Seen && e.Killed > 0, e.LocKey));
+        }
+
+        /// <summary>
+        /// A new run's first battle, won as the README's lines win it (turns whose orb hits every peg and whose shots
+        /// reach every enemy), its rewards skipped, then the navigation shot on through the map to the next battle.
+        /// </summary>
+        private void WinFirstBattle()
+        {
+            Input("click PlayButton");
+            Input("frames 200");
+            Input("click StartRunButton");
+            Input("frames 120");
+            Input("click SkipRelicButton");
+            Input("frames 900");
+            for (int turn = 0; turn < 10 && BattleController.CurrentBattleState != BattleController.BattleState.AWAITING_POST_BATTLE_CONTROLLER; turn++)
+            {
+                Input("click TutorialNext");
+                Input("click TutorialFinish");
+                Input("frames 30");
+                Press("Confirm");
+                foreach (string orb in new[] { "StoneOrb", "SparkOrb" })
+                {
+                    for (int peg = 0; peg < 20; peg++)
+                    {
+                        Input("hit " + orb + "(Clone)(Clone) Peg" + peg / 5 + peg % 5);
+                    }
+                    Input("enter " + orb + "(Clone)(Clone) Bottom");
+                }
+                Input("frames 60");
+                foreach (string shot in new[] { "StoneShot", "StoneCritShot" })
+                {
+                    foreach (string enemy in new[] { "Slime", "Bat" })
+                    {
+                        Input("enter " + shot + "(Clone) " + enemy + "(Clone)");
+                    }
+                }
+                Input("frames 300");
+            }
+            Input("click SkipButton");
+            Input("frames 300");
+            Press("Confirm");
+            Input("enter NavigationOrb(Clone) Slot0");
+            Input("frames 900");
+        }
+
+        private void Press(string action)
+        {
+            Input("press " + action);
+            Input("frames 2");
+            Input("release " + action);
+            Input("frames 2");
         }
 
         private static AchievementData.AchievementId AchievementId(AchievementIcon icon)
