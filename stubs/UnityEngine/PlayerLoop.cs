@@ -1,5 +1,6 @@
-// Stand-in for the engine's player loop: Step() runs one frame (Start for new scripts, FixedUpdate, Update,
-// coroutines, timers and tweens, LateUpdate, end-of-frame coroutines, then pending destroys).
+// Stand-in for the engine's player loop: Step() runs one frame (Start for new scripts, FixedUpdate, the physics
+// step of the bodies with no collider, Update, coroutines, timers and tweens, LateUpdate, end-of-frame coroutines,
+// then pending destroys).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -57,6 +58,7 @@ namespace UnityEngine
                 }
             }
             SendToAll("FixedUpdate");
+            Rigidbody2D.MoveFreeBodies(Time.fixedDeltaTime);
             SendToAll("Update");
             foreach (Coroutine c in Coroutines.ToList())
             {

@@ -1,5 +1,7 @@
 // Stand-in for Unity's Rigidbody2D: holds its values (velocity, mass, drag, gravity scale, body type ...).
-// Nothing moves by itself: AddForce and AddTorque change the velocities, MovePosition sets the position.
+// AddForce and AddTorque change the velocities, MovePosition sets the position. A body with a collider does not
+// move by itself (its collisions come from the start); one with none meets nothing, so each fixed step moves it
+// by its velocity (a dynamic one with gravity and drag), as the engine's physics step does.
 using System;
 using System.Linq;
 
@@ -129,6 +131,33 @@ namespace UnityEngine
         {
             Vector3 current = transform.position;
             transform.position = new Vector3(position.x, position.y, current.z);
+        }
+
+        /// <summary>The fixed step for the live, simulated bodies that no collider is attached to.</summary>
+        internal static void MoveFreeBodies(float step)
+        {
+            foreach (GameObject go in PlayerLoop.GameObjects.ToList())
+            {
+                Rigidbody2D body = go && go.activeInHierarchy ? go.GetComponent<Rigidbody2D>() : null;
+                if (body && body._simulated && body._bodyType != RigidbodyType2D.Static
+                    && !go.GetComponentsInChildren<Collider2D>(true).Any(c => c.attachedRigidbody == body))
+                {
+                    body.Move(step);
+                }
+            }
+        }
+
+        private void Move(float step)
+        {
+            if (_bodyType == RigidbodyType2D.Dynamic)
+            {
+                _velocity += Physics2D.gravity * (_gravityScale * step);
+                _velocity *= 1f / (1f + step * _drag);
+            }
+            if (_velocity != Vector2.zero)
+            {
+                transform.position += (Vector3)(_velocity * step);
+            }
         }
 
         private float AutoInertia()
