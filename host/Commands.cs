@@ -68,7 +68,8 @@ namespace Host
                     Report(PhysicsEvents.Trigger(Find(Arg(words, 1)), Find(Arg(words, 2))), line);
                     break;
                 case "show":
-                    Show(Arg(words, 1));
+                    // The rest of the line: a name may hold spaces (Main Camera).
+                    Show(string.Join(" ", words.Skip(1)));
                     break;
                 case "quit":
                     return false;

@@ -92,6 +92,7 @@ namespace Host
             follow.enabled = false;
             Wire(follow, "_targetTransform", player.transform);
             Wire(follow, "_bossIconTransform", boss.transform);
+            MapPreview(map);
             map.gameObject.SetActive(true);
         }
 

@@ -92,6 +92,7 @@ namespace Host
             manager.gameObject.SetActive(true);
 
             RunSceneUi(canvas);
+            RoomMapPreview(canvas);
             scenario.gameObject.SetActive(true);
         }
 
@@ -129,6 +130,7 @@ namespace Host
             Ui<TextMeshProUGUI>("SkipText", chest.skipButton.transform).gameObject.AddComponent<Localize>();
 
             RunSceneUi(canvas);
+            RoomMapPreview(canvas);
             chest.gameObject.SetActive(true);
         }
 
@@ -176,6 +178,7 @@ namespace Host
             controller.gameObject.SetActive(true);
 
             RunSceneUi(canvas);
+            RoomMapPreview(canvas);
             shop.gameObject.SetActive(true);
         }
 
@@ -204,6 +207,7 @@ namespace Host
             RoomDeath(canvas);
 
             RunSceneUi(canvas);
+            RoomMapPreview(canvas);
             manager.gameObject.SetActive(true);
         }
 
