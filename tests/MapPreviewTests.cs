@@ -1,0 +1,134 @@
+using Battle.Enemies;
+using Host;
+using Map;
+using Map.MinimapView;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>The act's map opened from a battle and from a room, scrolled over and closed, played from the start.</summary>
+    public class MapPreviewTests : World
+    {
+        private static Vector3 CameraPosition => Camera.main.transform.position;
+
+        private static bool MapShown => MapController.instance.transform.GetChild(0).gameObject.activeSelf;
+
+        private void Press(string action, int frames = 2)
+        {
+            Input("press " + action);
+            Input("frames " + frames);
+            Input("release " + action);
+            Input("frames 2");
+        }
+
+        /// <summary>A new run to its first battle (its seed set, as the seed editor sets it), the tutorial read.</summary>
+        private void ToFirstBattle(string seed)
+        {
+            Start.Boot();
+            Input("frames 120");
+            Input("click PlayButton");
+            Input("frames 200");
+            StaticGameData.currentSeed = seed;
+            Input("click StartRunButton");
+            Input("frames 120");
+            Input("click SkipRelicButton");
+            Input("frames 900");
+            Input("click TutorialNext");
+            Input("click TutorialFinish");
+            Input("frames 30");
+        }
+
+        [Fact]
+        public void Battle_TheMapActionOpensIt_TheAxisScrollsWithinTheMap_FiringWaits_TheButtonClosesIt()
+        {
+            ToFirstBattle("1111111111");
+            Assert.Equal(new Vector3(0f, 0f, -10f), CameraPosition);
+            Assert.False(MapShown);
+
+            Press("MapButton");
+            Assert.True(MapPreviewOpenClose.isOpen);
+            Assert.True(MapShown);
+            Assert.True(Commands.Find("MapTitle").activeInHierarchy);
+            Press("-VerticalSlow", 120);
+            // Down the map as far as the boss allows (its node at -12, the camera stops 5 above it), give or take
+            // the bounce.
+            Assert.InRange(CameraPosition.y, -7.5f, -6f);
+            Press("Confirm");
+            Assert.NotEqual(BattleController.BattleState.AWAITING_SHOT_COMPLETION, BattleController.CurrentBattleState);
+
+            Input("click MapButton");
+            Input("frames 2");
+            Assert.False(MapPreviewOpenClose.isOpen);
+            Assert.Equal(new Vector3(0f, 0f, -10f), CameraPosition);
+            Assert.False(MapShown);
+            Assert.False(Commands.Find("MapTitle").activeInHierarchy);
+            Press("Confirm");
+            Assert.Equal(BattleController.BattleState.AWAITING_SHOT_COMPLETION, BattleController.CurrentBattleState);
+        }
+
+        [Fact]
+        public void TextScenario_TheButtonOpensItAtTheRoomsNode_APointerDragScrolls_CloseReturnsTheCamera()
+        {
+            ToFirstBattle("1234567812");
+            WinTheBattle();
+            Input("click SkipButton");
+            Input("frames 300");
+            Press("Confirm");
+            // The right-hand slot: the root's last child, the scenario.
+            Input("enter NavigationOrb(Clone) Slot3");
+            Input("frames 1000");
+            Assert.Equal("TextScenario", SceneManager.GetActiveScene().name);
+            Vector3 room = CameraPosition;
+
+            Input("click MapButton");
+            Input("frames 2");
+            Assert.True(MapShown);
+            Assert.Equal(StaticGameData.currentNode.transform.position.y, CameraPosition.y);
+            // A drag up the screen scrolls down the map.
+            Input("pointer 960 300");
+            Input("press Mouse0");
+            Input("frames 2");
+            for (int y = 400; y <= 900; y += 100)
+            {
+                Input("pointer 960 " + y);
+                Input("frames 1");
+            }
+            Input("release Mouse0");
+            Input("frames 30");
+            Assert.True(CameraPosition.y < StaticGameData.currentNode.transform.position.y);
+
+            Input("click MapPreviewClose");
+            Input("frames 2");
+            Assert.False(MapPreviewOpenClose.isOpen);
+            Assert.False(MapShown);
+            Assert.Equal(room, CameraPosition);
+        }
+
+        /// <summary>Shots of the starting deck into half the board, each at every enemy, until none is left.</summary>
+        private void WinTheBattle()
+        {
+            for (int shot = 0; shot < 6 && Object.FindObjectsOfType<Enemy>().Length > 0; shot++)
+            {
+                Press("Confirm");
+                foreach (string orb in new[] { "StoneOrb(Clone)(Clone)", "SparkOrb(Clone)(Clone)" })
+                {
+                    for (int peg = 0; peg < 10; peg++)
+                    {
+                        Input("hit " + orb + " Peg" + peg / 5 + peg % 5);
+                    }
+                    Input("enter " + orb + " Bottom");
+                }
+                Input("frames 60");
+                foreach (Enemy enemy in Object.FindObjectsOfType<Enemy>())
+                {
+                    Input("enter StoneShot(Clone) " + enemy.name);
+                    Input("enter StoneCritShot(Clone) " + enemy.name);
+                }
+                Input("frames 300");
+            }
+            Assert.Empty(Object.FindObjectsOfType<Enemy>());
+        }
+    }
+}
