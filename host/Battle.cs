@@ -86,6 +86,7 @@ namespace Host
 
             DeckInfo(canvas);
             DiscardButton(battle);
+            DeckView(canvas, null, GameObject.Find("DiscardButton"));
             Bottom();
             BattleTutorial(canvas);
             controllerObject.SetActive(true);

@@ -78,6 +78,7 @@ namespace Host
             scenario.textScenarioInteractions = interactions;
             scenario.relicManager = Content.RelicManager;
             scenario.debugPegboardFrame = Content.ScenarioPegboardFrame;
+            scenario.inventoryView = DeckView(canvas, playfield);
             RoomDeath(canvas);
 
             var manager = Inactive<DialogueSystemController>("DialogueManager", null);
@@ -127,6 +128,7 @@ namespace Host
             chest.navCurtain.enabled = false;
             chest.skipButton = Button("SkipButton", canvas.transform, chest.Skip).GetComponent<Image>();
             Ui<TextMeshProUGUI>("SkipText", chest.skipButton.transform).gameObject.AddComponent<Localize>();
+            DeckView(canvas, playfield);
 
             RunSceneUi(canvas);
             chest.gameObject.SetActive(true);
@@ -174,6 +176,7 @@ namespace Host
             controller.curtain = Ui<Image>("IntroCurtain", canvas.transform);
             controller.shopUI = shopUI.gameObject;
             controller.gameObject.SetActive(true);
+            DeckView(canvas, playfield);
 
             RunSceneUi(canvas);
             shop.gameObject.SetActive(true);
@@ -201,6 +204,7 @@ namespace Host
             Wire(manager, "_upgradeConfirmationOrbInspect", OrbPanel(canvas.transform));
             Wire(manager, "_predictionManager", prediction);
             Wire(manager, "_playfieldMouseDetection", playfield);
+            DeckView(canvas, playfield);
             RoomDeath(canvas);
 
             RunSceneUi(canvas);
