@@ -1,0 +1,124 @@
+using System.Linq;
+using Battle.Attacks;
+using Battle.Enemies;
+using Data.Scenarios;
+using Host;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>The text scenarios' answers that lead into a battle and that upgrade a chosen orb, played from the start.</summary>
+    public class ScenarioAnswersTests : World
+    {
+        /// <summary>A seed whose map draws the stranger for its first scenario.</summary>
+        private const string StrangerSeed = "2222222222";
+
+        /// <summary>A seed whose map draws the shrine for its first scenario.</summary>
+        private const string ShrineSeed = "1234567812";
+
+        private static string Scene => SceneManager.GetActiveScene().name;
+
+        [Fact]
+        public void Stranger_TheFightingAnswerLoadsABattle_WonItLeadsOnFromTheScenarioNode()
+        {
+            ToScenario(StrangerSeed);
+            Assert.Equal("Stranger", ((MapDataScenario)StaticGameData.dataToLoad).scenarioName);
+
+            Input("click Response4");
+            Input("frames 300");
+
+            Assert.Equal("Battle", Scene);
+            Assert.NotEmpty(Object.FindObjectsOfType<Enemy>());
+            WinTheBattle();
+            Input("click SkipButton");
+            Input("frames 300");
+            Navigate("Slot0");
+            Assert.Equal("ShopScenario", Scene);
+            Assert.Equal("Node_2_Shop", StaticGameData.currentNode.name);
+        }
+
+        [Fact]
+        public void Shrine_TheUpgradingAnswerReplacesTheChosenOrbByItsNextLevel()
+        {
+            ToScenario(ShrineSeed);
+            Assert.Equal("Shrine", ((MapDataScenario)StaticGameData.dataToLoad).scenarioName);
+            int stones = Orbs("StoneOrb");
+
+            Input("click Response6");
+            Input("frames 2");
+            Assert.Equal(stones, Object.FindObjectsOfType<PeglinUI.PostBattle.UpgradeOption>().Count(o => o.name == "DeckOrb(Clone)"));
+            Input("click DeckOrb(Clone)");
+            Input("frames 2");
+            Input("click DeckUpgradeConfirm");
+            Input("frames 1");
+
+            Assert.Equal(stones - 1, Orbs("StoneOrb"));
+            Assert.Equal(2, DeckManager.completeDeck.Single(o => o.name.StartsWith("StoneOrb-Lvl2")).GetComponent<Attack>().Level);
+            Assert.Equal("The orb drinks in the light and grows stronger.", Commands.Find("SubtitleText").GetComponent<TMPro.TextMeshProUGUI>().text);
+        }
+
+        private static int Orbs(string name) => DeckManager.completeDeck.Count(o => o.name.Replace("(Clone)", "") == name);
+
+        /// <summary>A new run of the seed (as the seed editor sets it): its first battle won, the shot into the scenario's slot.</summary>
+        private void ToScenario(string seed)
+        {
+            Start.Boot();
+            Input("frames 120");
+            Input("click PlayButton");
+            Input("frames 200");
+            StaticGameData.currentSeed = seed;
+            Input("click StartRunButton");
+            Input("frames 120");
+            Input("click SkipRelicButton");
+            Input("frames 900");
+            WinTheBattle();
+            Input("click SkipButton");
+            Input("frames 300");
+            Navigate("Slot4");
+            Assert.Equal("TextScenario", Scene);
+        }
+
+        private void Navigate(string slot)
+        {
+            Input("press Confirm");
+            Input("frames 2");
+            Input("release Confirm");
+            Input("frames 2");
+            Input("enter NavigationOrb(Clone) " + slot);
+            Input("frames 900");
+        }
+
+        /// <summary>Shots of the deck into the whole board, each shot at every enemy, until none is left.</summary>
+        private void WinTheBattle()
+        {
+            for (int shot = 0; shot < 8 && Object.FindObjectsOfType<Enemy>().Length > 0; shot++)
+            {
+                Input("click TutorialNext");
+                Input("click TutorialFinish");
+                Input("frames 30");
+                Input("press Confirm");
+                Input("frames 2");
+                Input("release Confirm");
+                Input("frames 2");
+                foreach (string orb in new[] { "StoneOrb(Clone)(Clone)", "SparkOrb(Clone)(Clone)" })
+                {
+                    for (int peg = 0; peg < 20; peg++)
+                    {
+                        Input("hit " + orb + " Peg" + peg / 5 + peg % 5);
+                    }
+                    Input("enter " + orb + " Bottom");
+                }
+                Input("frames 60");
+                foreach (Enemy enemy in Object.FindObjectsOfType<Enemy>())
+                {
+                    Input("enter StoneShot(Clone) " + enemy.name);
+                    Input("enter StoneCritShot(Clone) " + enemy.name);
+                }
+                Input("frames 300");
+            }
+            Assert.Empty(Object.FindObjectsOfType<Enemy>());
+        }
+    }
+}
