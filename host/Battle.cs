@@ -87,6 +87,7 @@ namespace Host
 
             DeckInfo(canvas);
             DiscardButton(battle);
+            DeckView(canvas, null, GameObject.Find("DiscardButton"));
             Bottom();
             BattleTutorial(canvas);
             MapPreview(canvas);
