@@ -63,6 +63,8 @@ namespace Host
             controllerObject.AddComponent<TargetingManager>();
             Wire(controllerObject.AddComponent<DamageCountDisplay>(), "_uiCanvas", canvas);
             var battle = controllerObject.AddComponent<BattleController>();
+            PegAudio(controllerObject);
+            BattleMusic();
 
             Transform spawn = new GameObject("LastSlotSpawnLocation").transform;
             spawn.position = new Vector3(7f, 2f);
@@ -150,6 +152,7 @@ namespace Host
         {
             Image panel = Ui<Image>("GameOver", canvas.transform);
             panel.gameObject.SetActive(false);
+            GameOverMusic(panel.gameObject);
             Ui<TextMeshProUGUI>("GameOverText", panel.transform).text = "Game Over";
             Image curtain = Ui<Image>("GameOverCurtain", panel.transform);
             var fade = curtain.gameObject.AddComponent<FadeCurtain>();
@@ -270,6 +273,7 @@ namespace Host
             Wire(post, "_centerSlotManager", Slots("CentreSlots", 2));
             Wire(post, "_rightSlotManager", Slots("RightSlots", 3, 4));
             Wire(post, "_winTimeline", WinTimeline());
+            MapMusicAfterJingle(post.gameObject);
             return post;
         }
 
@@ -419,6 +423,7 @@ namespace Host
             upgradePanel.arrow12 = Ui<RectTransform>("Arrow12", upgradeBase.transform).gameObject;
             upgradePanel.arrow23 = Ui<RectTransform>("Arrow23", upgradeBase.transform).gameObject;
             upgradePanel.showAllLevelsToggle = Ui<Toggle>("ShowAllLevels", upgradeBase.transform);
+            ToggleSound(upgradePanel.showAllLevelsToggle);
             Wire(upgrade, "_upgradeConfirmationOrbUpgrade", upgradePanel);
             return upgrade;
         }

@@ -37,6 +37,8 @@ namespace Host
             BuildRunConfig(canvas, playScript, runConfigGroup);
             BuildMenus(canvas, playScript);
             BuildExtras(canvas, playScript);
+            ButtonSound(playButton);
+            MainMenuMusic();
             play.SetActive(true);
         }
 

@@ -35,6 +35,7 @@ namespace Host
             camera.transform.position = new Vector3(0f, 6f, -10f);
             Canvas canvas = Ui<Canvas>("MapUI", null);
             RunSceneUi(canvas);
+            MapMusic(act);
 
             MapController map = Inactive<MapController>("MapController", null);
             // The first child is what the controller hides while a room scene is open: the nodes and the player.

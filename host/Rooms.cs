@@ -116,6 +116,7 @@ namespace Host
             chest.gameObject.AddComponent<SpriteRenderer>();
             chest.gameObject.AddComponent<BoxCollider2D>().size = new Vector2(3f, 3f);
             chest.relicManager = Content.RelicManager;
+            ChestSounds(chest);
             chest.chestHighlight = RoomObject("ChestHighlight", chest.transform);
             chest.BombContainer = new GameObject("Bombs");
             chest.clickTextContainer = Ui<TextMeshProUGUI>("ClickText", canvas.transform).gameObject;
@@ -254,6 +255,7 @@ namespace Host
             var death = Inactive<NonBattleDeathHandler>("NonBattleDeathHandler", null);
             death._playerHealth = Content.PlayerHealth;
             death.gameOverObject = RoomObject("GameOver", canvas.transform);
+            GameOverMusic(death.gameOverObject);
             death.gameObject.SetActive(true);
         }
 
@@ -396,6 +398,7 @@ namespace Host
             var item = go.AddComponent<ShopItem>();
             UnityEditor.Events.UnityEventTools.AddPersistentListener(button.onClick, item.ShowUpgradeInformation);
             item.button = button;
+            ShopItemSound(item);
             item.itemImage = Ui<Image>("ItemImage", go.transform);
             item.itemObject = item.itemImage.gameObject;
             item.itemBackground = Ui<Image>("ItemBackground", go.transform).gameObject;
