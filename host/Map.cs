@@ -36,6 +36,7 @@ namespace Host
             Canvas canvas = Ui<Canvas>("MapUI", null);
             RunSceneUi(canvas);
             DeckView(canvas, null);
+            MapMusic(act);
 
             MapController map = Inactive<MapController>("MapController", null);
             // The first child is what the controller hides while a room scene is open: the nodes and the player.
