@@ -1,5 +1,6 @@
 // Stand-in for Unity's AudioSource: holds its settings and playing state, plays no sound. A played clip that does
 // not loop stops once its length (at the pitch) has passed in unscaled time; a clip of no length plays until stopped.
+// It keeps the clip it was last asked to play (Play or PlayOneShot), so that a play can be read back.
 using System;
 using UnityEngine.Audio;
 
@@ -13,6 +14,7 @@ namespace UnityEngine
         [SerializeField] private bool _loop;
         [SerializeField] private bool _playOnAwake = true;
         [SerializeField] private AudioMixerGroup _outputAudioMixerGroup;
+        private AudioClip _lastPlayed;
 
         [NonSerialized] private bool _playing;
         [NonSerialized] private bool _paused;
@@ -110,6 +112,7 @@ namespace UnityEngine
             {
                 return;
             }
+            _lastPlayed = _clip;
             _playing = true;
             _paused = false;
             _startTime = Time.unscaledTime;
@@ -133,6 +136,7 @@ namespace UnityEngine
                 Debug.LogWarning("Can not play a disabled audio source");
                 return;
             }
+            _lastPlayed = clip;
             _paused = false;
             _oneShotEndTime = Mathf.Max(_oneShotEndTime, EndTime(clip, Time.unscaledTime, false));
         }
