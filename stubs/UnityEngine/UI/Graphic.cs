@@ -1,5 +1,5 @@
-// Stand-in for Unity UI's Graphic and MaskableGraphic: the base of the drawn UI elements, holding colour and
-// material; nothing is drawn.
+// Stand-in for Unity UI's Graphic and MaskableGraphic: the base of the drawn UI elements, holding colour,
+// material and whether the pointer finds it (raycastTarget); nothing is drawn.
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
@@ -8,6 +8,7 @@ namespace UnityEngine.UI
     {
         protected Color m_Color = Color.white;
         protected Material m_Material;
+        [SerializeField] private bool m_RaycastTarget = true;
 
         public virtual Color color
         {
@@ -19,6 +20,12 @@ namespace UnityEngine.UI
         {
             get => m_Material;
             set => m_Material = value;
+        }
+
+        public bool raycastTarget
+        {
+            get => m_RaycastTarget;
+            set => m_RaycastTarget = value;
         }
 
         public RectTransform rectTransform => transform as RectTransform;

@@ -1,6 +1,7 @@
 // Stand-in for Rewired's RewiredStandaloneInputModule: UI navigation from Rewired actions. Each frame it sends
 // the selected object a move event while the horizontal or vertical action is active (repeating after a delay),
-// and a submit or cancel event when that action is pressed. Pointer input reaches the UI from the start.
+// and a submit or cancel event when that action is pressed; pointer enter and exit as the pointer moves over the
+// UI. Clicks reach the UI from the start.
 using System;
 using System.Linq;
 using UnityEngine;
@@ -43,6 +44,7 @@ namespace Rewired.Integration.UnityUI
 
         public override void Process()
         {
+            ProcessPointerHover();
             EventSystem system = eventSystem;
             if (system == null || system.currentSelectedGameObject == null)
             {
