@@ -227,6 +227,7 @@ namespace Host
             Wire(deck, "_ballInfoCanvas", canvas);
             Wire(deck, "_plungerGraphic", graphic);
             Wire(deck, "_currentOrbLevelRingRenderer", Content.Child(deck.gameObject, "LevelRing").AddComponent<SpriteRenderer>());
+            deck.orbInspectionButtonPrompt = OrbInspectionPrompt(deck.transform);
             deck.gameObject.SetActive(true);
         }
 
@@ -398,6 +399,7 @@ namespace Host
                 Ui<Image>("RelicIcon", choice.transform).gameObject.AddComponent<RelicIcon>();
             }
             relics.SetActive(false);
+            RelicButtonsInput(relics);
             Wire(upgrade, "_relicPanel", relics);
 
             Wire(upgrade, "_upgradeConfirmationRelic", RelicPanel(root.transform));

@@ -373,6 +373,7 @@ namespace Host
             relic.locKey = locKey;
             relic.effect = effect;
             relic.globalRarity = RelicRarity.COMMON;
+            relic.useSfx = Clip(locKey);
             return relic;
         }
     }

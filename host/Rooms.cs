@@ -359,6 +359,7 @@ namespace Host
             Wire(upgrade, "_ballInventoryPanel", Ui<RectTransform>("BallInventory", popup.transform).gameObject);
             Wire(upgrade, "_mainOptionsPanel", Ui<RectTransform>("MainOptions", popup.transform).gameObject);
             Wire(upgrade, "_relicPanel", RoomRelicChoices("TreasureRelic", popup.transform, 3));
+            RelicButtonsInput(popup.transform.Find("TreasureRelics").gameObject);
             Wire(upgrade, "_upgradeButton", Button("UpgradeButton", popup.transform, null));
             Wire(upgrade, "_skipButton", RewardOption("SkipRelic", popup.transform, UpgradeOption.UpgradeType.SKIP));
             Wire(upgrade, "_cruciballManager", Content.CruciballManager);

@@ -207,6 +207,7 @@ namespace Host
             {
                 int index = i;
                 Button choice = Button("RelicChoice" + (i + 1), canvas.transform, () => init.ChooseRelic(index));
+                choice.transform.localPosition = new Vector3((i - 1) * 200f, 200f, 0f);
                 icons[i] = Ui<Image>("RelicChoiceIcon" + (i + 1), choice.transform).gameObject.AddComponent<RelicIcon>();
             }
             Wire(init, "_chooseRelicIcons", icons);
