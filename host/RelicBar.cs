@@ -64,11 +64,26 @@ namespace Host
             return prompt;
         }
 
-        /// <summary>Each relic button of a reward's relic panel handles its selection and hover, with its arrow.</summary>
+        /// <summary>
+        /// Each relic button of a reward's relic panel (side by side above the centre) handles its selection and hover,
+        /// with its arrow; the panel's canvas has a raycaster, so that the pointer finds them.
+        /// </summary>
         public static void RelicButtonsInput(GameObject relicPanel)
         {
-            foreach (Button button in relicPanel.GetComponentsInChildren<Button>(true))
+            Transform canvas = relicPanel.transform;
+            while (canvas.GetComponent<Canvas>() == null)
             {
+                canvas = canvas.parent;
+            }
+            if (canvas.GetComponent<GraphicRaycaster>() == null)
+            {
+                canvas.gameObject.AddComponent<GraphicRaycaster>();
+            }
+            Button[] buttons = relicPanel.GetComponentsInChildren<Button>(true);
+            for (int i = 0; i < buttons.Length; i++)
+            {
+                Button button = buttons[i];
+                button.transform.localPosition = new Vector3((i - 1) * 200f, 200f, 0f);
                 var input = button.gameObject.AddComponent<RelicButtonHandleInput>();
                 input.selectionArrow = Ui<Image>("RelicArrow", button.transform);
                 input.selectionArrow.enabled = false;
