@@ -71,6 +71,8 @@ namespace Host
             { "Tutorial/stone_aim", "This is your first orb: aim it at the pegs.", "Voici votre premier orbe : visez les picots." },
             { "Tutorial/stone_damage", "Each peg it hits adds to its attack.", "Chaque picot touché renforce son attaque." },
             { "Menu/Encirclepedia/all_classes_label", "All classes", "Toutes les classes" },
+            { "Enemies/slime_name", "Slime", "Slime" },
+            { "Enemies/bat_name", "Bat", "Chauve-souris" },
         };
 
         private static readonly AchievementData.AchievementId[] ListedAchievements =
