@@ -88,6 +88,7 @@ namespace Host
             DiscardButton(battle);
             Bottom();
             BattleTutorial(canvas);
+            BattlePointer(canvas);
             controllerObject.SetActive(true);
         }
 

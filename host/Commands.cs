@@ -117,7 +117,8 @@ namespace Host
         private void Click(string name)
         {
             GameObject go = name.Contains('#') ? Find(name) : GameObject.Find(name);
-            if (go == null || !ExecuteEvents.Execute(go, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler))
+            // A canvas that is switched off draws nothing, so nothing on it can be clicked.
+            if (go == null || go.GetComponentsInParent<Canvas>().Any(c => !c.enabled) || !ExecuteEvents.Execute(go, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler))
             {
                 _out.WriteLine("nothing to click: " + name);
             }

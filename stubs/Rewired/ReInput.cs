@@ -1,5 +1,6 @@
 // Stand-in for Rewired's ReInput: the players, the connected controllers (one keyboard and one mouse, joysticks
-// only when the host adds them), the action table, and ReInput.StandIn, through which the host feeds input.
+// only when the host adds them; the last active one is the mouse after a pointer move or a mouse button, the keyboard
+// after a key or an action), the action table, and ReInput.StandIn, through which the host feeds input.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -12,6 +13,8 @@ namespace Rewired
         static ReInput()
         {
             PlayerLoop.Resetting += () => controllers.Clear();
+            Input.KeyPressed += key => controllers.SetLastActive(key >= KeyCode.Mouse0 && key <= KeyCode.Mouse2 ? controllers.Mouse : controllers.Keyboard);
+            Input.PointerMoved += StandIn.PointerMoved;
         }
 
         public static PlayerHelper players { get; } = new PlayerHelper();
@@ -73,6 +76,11 @@ namespace Rewired
             public Controller GetLastActiveController()
             {
                 return _lastActive;
+            }
+
+            internal void SetLastActive(Controller controller)
+            {
+                _lastActive = controller;
             }
 
             internal Joystick Add(string name, Guid hardwareTypeGuid, int vibrationMotorCount)
@@ -141,6 +149,7 @@ namespace Rewired
 
             public static void Press(int actionId)
             {
+                Input.SetKey(KeyOf(actionId), true);
                 foreach (Player player in ActionTable.Players)
                 {
                     player.SetButton(actionId, true);
@@ -162,8 +171,27 @@ namespace Rewired
                 return action != null && action.Length > 1 && action[0] == '-';
             }
 
+            /// <summary>The keyboard's key that the action is bound to, as Unity's Input sees it (not one of the named KeyCodes).</summary>
+            private static KeyCode KeyOf(int actionId)
+            {
+                return (KeyCode)(1000 + actionId);
+            }
+
+            /// <summary>The pointer moved: the mouse becomes the last active controller, and MouseMove reads the move during the next frame.</summary>
+            internal static void PointerMoved()
+            {
+                controllers.SetLastActive(controllers.Mouse);
+                int mouseMove = ActionTable.IdOf("MouseMove");
+                foreach (Player player in ActionTable.Players)
+                {
+                    player.SetButton(mouseMove, true);
+                    player.SetButton(mouseMove, false);
+                }
+            }
+
             private static void SetAxis(int actionId, float value)
             {
+                Input.SetKey(KeyOf(actionId), value != 0f);
                 foreach (Player player in ActionTable.Players)
                 {
                     player.SetAxis(actionId, value);
@@ -172,6 +200,7 @@ namespace Rewired
 
             public static void Release(int actionId)
             {
+                Input.SetKey(KeyOf(actionId), false);
                 foreach (Player player in ActionTable.Players)
                 {
                     player.SetButton(actionId, false);

@@ -73,9 +73,20 @@ namespace UnityEngine
 
         // The start's input, stand-in only.
 
+        /// <summary>A key or mouse button was pressed (stand-in only: Rewired's controllers follow it).</summary>
+        public static event System.Action<KeyCode> KeyPressed;
+
+        /// <summary>The pointer moved (stand-in only: Rewired's mouse follows it).</summary>
+        public static event System.Action PointerMoved;
+
         public static void SetMousePosition(Vector3 position)
         {
+            bool moved = position != mousePosition;
             mousePosition = position;
+            if (moved)
+            {
+                PointerMoved?.Invoke();
+            }
         }
 
         public static void SetKey(KeyCode key, bool down)
@@ -83,6 +94,7 @@ namespace UnityEngine
             if (down && HeldKeys.Add(key))
             {
                 KeyDownFrame[key] = Time.frameCount + 1;
+                KeyPressed?.Invoke(key);
             }
             else if (!down && HeldKeys.Remove(key))
             {

@@ -1,7 +1,62 @@
-// Stand-in for Unity UI's BaseRaycaster: the base of the components that find what the pointer is over.
+// Stand-in for Unity UI's BaseRaycaster (the base of the components that find what the pointer is over; the
+// enabled ones are registered, as the engine's RaycasterManager holds them) and Physics2DRaycaster (on a camera:
+// the 2D colliders under the pointer, on the layers of its event mask).
+using System.Collections.Generic;
+using System.Linq;
+
 namespace UnityEngine.EventSystems
 {
     public abstract class BaseRaycaster : UIBehaviour
     {
+        private static readonly List<BaseRaycaster> Raycasters = new List<BaseRaycaster>();
+
+        static BaseRaycaster()
+        {
+            PlayerLoop.Resetting += () => Raycasters.Clear();
+        }
+
+        /// <summary>The enabled raycasters, oldest first.</summary>
+        internal static IEnumerable<BaseRaycaster> Enabled => Raycasters.Where(r => r && r.isActiveAndEnabled).ToList();
+
+        /// <summary>The objects under the screen position, topmost first.</summary>
+        internal virtual IEnumerable<GameObject> Raycast(Vector2 screenPosition)
+        {
+            return Enumerable.Empty<GameObject>();
+        }
+
+        protected override void OnEnable()
+        {
+            base.OnEnable();
+            Raycasters.Add(this);
+        }
+
+        protected override void OnDisable()
+        {
+            Raycasters.Remove(this);
+            base.OnDisable();
+        }
+    }
+
+    public class Physics2DRaycaster : BaseRaycaster
+    {
+        [SerializeField] private int m_EventMask = -1;
+
+        public int eventMask
+        {
+            get => m_EventMask;
+            set => m_EventMask = value;
+        }
+
+        /// <summary>The colliders under the point, the nearest to the camera first.</summary>
+        internal override IEnumerable<GameObject> Raycast(Vector2 screenPosition)
+        {
+            Camera camera = GetComponent<Camera>();
+            if (camera == null)
+            {
+                return Enumerable.Empty<GameObject>();
+            }
+            Vector3 world = camera.ScreenToWorldPoint(screenPosition);
+            return Physics2D.OverlapPointAll(world, m_EventMask).OrderBy(c => c.transform.position.z).Select(c => c.gameObject);
+        }
     }
 }

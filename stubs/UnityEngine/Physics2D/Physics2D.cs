@@ -1,4 +1,4 @@
-// Stand-in for Unity's Physics2D: the global settings and the queries (OverlapCircleAll, OverlapPoint, Raycast)
+// Stand-in for Unity's Physics2D: the global settings and the queries (OverlapCircleAll, OverlapPoint(All), Raycast)
 // that test the live colliders' shapes in world space. There is no simulation: Simulate advances nothing.
 using System.Collections.Generic;
 using System.Linq;
@@ -54,6 +54,11 @@ namespace UnityEngine
         public static Collider2D OverlapPoint(Vector2 point, int layerMask = DefaultRaycastLayers)
         {
             return Query(new[] { Shape2D.Circle(point, 0f) }, layerMask).FirstOrDefault();
+        }
+
+        public static Collider2D[] OverlapPointAll(Vector2 point, int layerMask = DefaultRaycastLayers)
+        {
+            return Query(new[] { Shape2D.Circle(point, 0f) }, layerMask).ToArray();
         }
 
         /// <summary>The nearest live collider along the ray within the distance, or an empty hit (collider null).</summary>

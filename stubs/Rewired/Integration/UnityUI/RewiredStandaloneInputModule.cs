@@ -1,6 +1,6 @@
 // Stand-in for Rewired's RewiredStandaloneInputModule: UI navigation from Rewired actions. Each frame it sends
 // the selected object a move event while the horizontal or vertical action is active (repeating after a delay),
-// and a submit or cancel event when that action is pressed. Pointer input reaches the UI from the start.
+// and a submit or cancel event when that action is pressed; the mouse's events go where the pointer is (PointerInputModule).
 using System;
 using System.Linq;
 using UnityEngine;
@@ -43,6 +43,7 @@ namespace Rewired.Integration.UnityUI
 
         public override void Process()
         {
+            ProcessMouseEvent();
             EventSystem system = eventSystem;
             if (system == null || system.currentSelectedGameObject == null)
             {
