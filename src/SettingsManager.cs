@@ -171,7 +171,7 @@ public class SettingsManager : MonoBehaviour
 
     #region String Constants
 
-    public const string KEY_CLICK_TO_AIM = "PauseOnFocusLost";
+    public const string KEY_CLICK_TO_AIM = "ClickToAim";
     public const string KEY_SFX_VOL = "SFXVol";
     public const string KEY_BGM_VOL = "BGMVol";
     const string KEY_RES_X = "ResolutionX";
