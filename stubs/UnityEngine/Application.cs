@@ -18,6 +18,11 @@ namespace UnityEngine
 
     public static class Application
     {
+        static Application()
+        {
+            PlayerLoop.Resetting += () => quitRequested = false;
+        }
+
         /// <summary>
         /// The environment variable naming the folder that persistentDataPath returns.
         /// </summary>
@@ -87,7 +92,8 @@ namespace UnityEngine
         }
 
         /// <summary>
-        /// Asks the program to end: sets quitRequested and raises quitting (once).
+        /// Asks the program to end: sets quitRequested, raises quitting and sends OnApplicationQuit to the active
+        /// scripts (once).
         /// </summary>
         public static void Quit()
         {
@@ -97,6 +103,13 @@ namespace UnityEngine
             }
             quitRequested = true;
             quitting?.Invoke();
+            foreach (MonoBehaviour script in PlayerLoop.Behaviours.ToArray())
+            {
+                if (script.isActiveAndEnabled)
+                {
+                    Messages.Send(script, "OnApplicationQuit");
+                }
+            }
         }
 
         /// <summary>
