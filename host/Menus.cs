@@ -56,6 +56,7 @@ namespace Host
             Button("ResumeButton", panel.transform, pause.Resume);
             Button("QuitToMenuButton", panel.transform, pause.QuitToMenu);
             Button("AbandonRunButton", panel.transform, pause.AbandonRun);
+            PauseQuitAndToggles(pause, panel.transform);
             pause.gameObject.SetActive(true);
             Button("PauseButton", canvas.transform, null).gameObject.AddComponent<PauseButton>();
         }
