@@ -93,6 +93,7 @@ namespace Host
             Bottom();
             BattleTutorial(canvas);
             MapPreview(canvas);
+            BattlePointer(canvas);
             controllerObject.SetActive(true);
         }
 

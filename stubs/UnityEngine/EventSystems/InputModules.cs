@@ -1,8 +1,9 @@
-// Stand-in for Unity UI's input modules: BaseInputModule, PointerInputModule and StandaloneInputModule. Clicks
-// reach the UI from the start through ExecuteEvents; the pointer module sends pointer enter and exit as the
-// pointer moves over the graphics that the canvases' raycasters find.
+// Stand-in for Unity UI's input modules: BaseInputModule, PointerInputModule and StandaloneInputModule. Clicks on
+// named UI elements reach the UI from the start through ExecuteEvents; the pointer module sends the mouse's events
+// to what the raycasters find under the pointer.
 using System;
-using UnityEngine.UI;
+using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine.EventSystems
 {
@@ -42,64 +43,87 @@ namespace UnityEngine.EventSystems
         }
     }
 
+    /// <summary>
+    /// The mouse's events: each frame the object under the pointer (the first that an enabled raycaster finds) gets
+    /// OnPointerEnter / OnPointerExit when it changes; the left button sends OnPointerDown to it (or the nearest
+    /// parent that handles it), OnDrag to what was pressed while the pointer moves with the button held, and on
+    /// release OnPointerUp, then OnPointerClick when released over what was pressed.
+    /// </summary>
     public abstract class PointerInputModule : BaseInputModule
     {
         [NonSerialized] private GameObject _pointerEnter;
+        [NonSerialized] private GameObject _pointerPress;
+        [NonSerialized] private GameObject _pointerDrag;
+        [NonSerialized] private Vector2 _lastPosition;
 
-        /// <summary>
-        /// Finds the object under the pointer (of the canvases' raycasters, the highest sorting order; the later
-        /// raycaster on a tie) and, as it changes, sends exit to the last object and its parents up to the one both
-        /// share, then enter to the new object and its parents up to that one.
-        /// </summary>
-        protected void ProcessPointerHover()
+        protected void ProcessMouseEvent()
         {
             Vector2 position = Input.mousePosition;
-            GameObject over = null;
-            int order = int.MinValue;
-            foreach (GraphicRaycaster raycaster in FindObjectsOfType<GraphicRaycaster>())
+            var data = new PointerEventData(eventSystem)
             {
-                Graphic hit = raycaster.Raycast(position);
-                int sortingOrder = raycaster.GetComponent<Canvas>().sortingOrder;
-                if (hit != null && sortingOrder >= order)
+                button = PointerEventData.InputButton.Left,
+                position = position,
+                delta = position - _lastPosition
+            };
+            _lastPosition = position;
+            GameObject over = null;
+            foreach (BaseRaycaster raycaster in BaseRaycaster.Enabled)
+            {
+                over = raycaster.Raycast(position).FirstOrDefault();
+                if (over != null)
                 {
-                    over = hit.gameObject;
-                    order = sortingOrder;
+                    break;
                 }
             }
-            if (over == _pointerEnter)
+            if (over != _pointerEnter)
             {
-                return;
+                ExitAndEnter(data, over);
             }
-            var data = new PointerEventData(eventSystem) { position = position };
-            Transform common = CommonParent(_pointerEnter, over);
-            for (Transform t = _pointerEnter != null ? _pointerEnter.transform : null; t != null && t != common; t = t.parent)
+            if (Input.GetMouseButtonDown(0))
             {
-                ExecuteEvents.Execute(t.gameObject, data, ExecuteEvents.pointerExitHandler);
+                _pointerPress = ExecuteEvents.ExecuteHierarchy(over, data, ExecuteEvents.pointerDownHandler) ?? ExecuteEvents.GetEventHandler<IPointerClickHandler>(over);
+                _pointerDrag = ExecuteEvents.GetEventHandler<IDragHandler>(over);
             }
-            _pointerEnter = over;
-            for (Transform t = over != null ? over.transform : null; t != null && t != common; t = t.parent)
+            else if (_pointerDrag != null && Input.GetMouseButton(0) && data.delta != Vector2.zero)
             {
-                ExecuteEvents.Execute(t.gameObject, data, ExecuteEvents.pointerEnterHandler);
+                ExecuteEvents.Execute(_pointerDrag, data, ExecuteEvents.dragHandler);
+            }
+            if (Input.GetMouseButtonUp(0))
+            {
+                ExecuteEvents.Execute(_pointerPress, data, ExecuteEvents.pointerUpHandler);
+                if (_pointerPress != null && ExecuteEvents.GetEventHandler<IPointerClickHandler>(over) == _pointerPress)
+                {
+                    ExecuteEvents.Execute(_pointerPress, data, ExecuteEvents.pointerClickHandler);
+                }
+                _pointerPress = null;
+                _pointerDrag = null;
             }
         }
 
-        private static Transform CommonParent(GameObject a, GameObject b)
+        /// <summary>Exit to the old object and its parents that do not hold the new one; enter to the new one and its parents that do not hold the old.</summary>
+        private void ExitAndEnter(PointerEventData data, GameObject over)
         {
-            if (a == null || b == null)
+            List<GameObject> left = Hierarchy(_pointerEnter);
+            List<GameObject> entered = Hierarchy(over);
+            foreach (GameObject go in left.Where(g => !entered.Contains(g)))
             {
-                return null;
+                ExecuteEvents.Execute(go, data, ExecuteEvents.pointerExitHandler);
             }
-            for (Transform t = a.transform; t != null; t = t.parent)
+            foreach (GameObject go in entered.Where(g => !left.Contains(g)))
             {
-                for (Transform u = b.transform; u != null; u = u.parent)
-                {
-                    if (u == t)
-                    {
-                        return t;
-                    }
-                }
+                ExecuteEvents.Execute(go, data, ExecuteEvents.pointerEnterHandler);
             }
-            return null;
+            _pointerEnter = over;
+        }
+
+        private static List<GameObject> Hierarchy(GameObject go)
+        {
+            var list = new List<GameObject>();
+            for (Transform t = go != null ? go.transform : null; t != null; t = t.parent)
+            {
+                list.Add(t.gameObject);
+            }
+            return list;
         }
     }
 }

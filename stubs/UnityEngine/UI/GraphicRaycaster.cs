@@ -2,22 +2,24 @@
 // pointer. A graphic is found where its rect holds the point; of several, the later one in the hierarchy is drawn
 // over the earlier ones. A screen-space canvas covers the screen, its centre at the screen's centre; a world-space
 // canvas is seen through the main camera. Graphics of a canvas nested in this one are that canvas's own.
+using System.Collections.Generic;
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
     public class GraphicRaycaster : BaseRaycaster
     {
-        /// <summary>The topmost graphic of this canvas under the screen point that the pointer finds, or null.</summary>
-        internal Graphic Raycast(Vector2 screenPoint)
+        internal override int SortOrder => GetComponent<Canvas>() != null ? GetComponent<Canvas>().sortingOrder : 0;
+
+        /// <summary>The topmost graphic of this canvas under the screen point that the pointer finds, if any.</summary>
+        internal override IEnumerable<GameObject> Raycast(Vector2 screenPoint)
         {
-            if (!isActiveAndEnabled || GetComponent<Canvas>() == null)
-            {
-                return null;
-            }
             Graphic hit = null;
-            Find(transform, CanvasPoint(screenPoint), ref hit);
-            return hit;
+            if (GetComponent<Canvas>() != null)
+            {
+                Find(transform, CanvasPoint(screenPoint), ref hit);
+            }
+            return hit != null ? new[] { hit.gameObject } : new GameObject[0];
         }
 
         /// <summary>The screen point in the world of this canvas's root canvas.</summary>
