@@ -157,6 +157,10 @@ namespace Tests
             Start.Boot();
             ToRelicChoice(Seed);
             ChooseAndGoToBattle("ballwark_start");
+            // The inspection is for the keys (or a pad): a key held makes the keyboard the input type.
+            Input("press Space");
+            Input("frames 40");
+            Input("release Space");
             GameObject before = EventSystem.current.currentSelectedGameObject;
 
             Press("RelicAndOrbInfo");
