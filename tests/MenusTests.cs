@@ -201,6 +201,8 @@ namespace Tests
         {
             Input("click PlayButton");
             Input("frames 200");
+            // A fixed seed, as the seed editor sets it, so that the battle's enemies and drops are the same each time.
+            StaticGameData.currentSeed = "1111111111";
             Input("click StartRunButton");
             Input("frames 120");
             Input("click SkipRelicButton");
