@@ -1,4 +1,4 @@
-// The user's input lines, one a line: frames N, click NAME, press/release ACTION, pointer X Y, hit A B,
+// The user's input lines, one a line: frames N, click NAME, hover NAME, press/release ACTION, pointer X Y, hit A B,
 // enter A B, show NAME, quit.
 using System;
 using System.Globalization;
@@ -15,6 +15,7 @@ namespace Host
     public class Commands
     {
         private readonly TextWriter _out;
+        private GameObject _hovered;
 
         public Commands(TextWriter output)
         {
@@ -53,6 +54,9 @@ namespace Host
                     break;
                 case "click":
                     Click(Arg(words, 1));
+                    break;
+                case "hover":
+                    Hover(Arg(words, 1));
                     break;
                 case "press":
                 case "release":
@@ -120,6 +124,17 @@ namespace Host
             if (go == null || !ExecuteEvents.Execute(go, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler))
             {
                 _out.WriteLine("nothing to click: " + name);
+            }
+        }
+
+        /// <summary>The pointer leaves the UI element it was over and enters the named one (none: it only leaves).</summary>
+        private void Hover(string name)
+        {
+            ExecuteEvents.Execute(_hovered, new PointerEventData(EventSystem.current), ExecuteEvents.pointerExitHandler);
+            _hovered = name.Length == 0 ? null : name.Contains('#') ? Find(name) : GameObject.Find(name);
+            if (name.Length > 0 && !ExecuteEvents.Execute(_hovered, new PointerEventData(EventSystem.current), ExecuteEvents.pointerEnterHandler))
+            {
+                _out.WriteLine("nothing to hover: " + name);
             }
         }
 
