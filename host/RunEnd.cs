@@ -131,6 +131,7 @@ namespace Host
             {
                 details.seedDisplay.seedSymbolImages[i] = Ui<Image>("SeedSymbol" + i, details.seedDisplay.transform);
             }
+            CopySeedButton(details.seedDisplay);
             return details;
         }
 
