@@ -1796,7 +1796,7 @@ public class DeckManager : ScriptableObject
         float uncommonChance = 0.3f;
         if (_secretSeedManager.currentSecretSeed is CustomPoolsSecretSeed csmtSeed)
         {
-            if (csmtSeed.otherOrbOfferChance <= 0 || UnityEngine.Random.value <= csmtSeed.otherOrbOfferChance)
+            if (csmtSeed.otherOrbOfferChance > 0 && UnityEngine.Random.value <= csmtSeed.otherOrbOfferChance)
             {
                 common = new List<GameObject>((AllCommonOrbs as IEnumerable<GameObject>).ToArray());
                 common.RemoveAll(x => csmtSeed.commonOrbPool.Contains(x));
