@@ -132,7 +132,7 @@ namespace Host
 
             Scenes.Wire(SecretSeedManager, "_relicManager", RelicManager);
             Scenes.Wire(SecretSeedManager, "_deckManager", DeckManager);
-            Scenes.Wire(SecretSeedManager, "_secretSeeds", new List<SecretSeed>());
+            Scenes.Wire(SecretSeedManager, "_secretSeeds", SecretSeeds());
         }
 
         private static Relic Relic(string name, string locKey, RelicEffect effect, RelicRarity rarity)

@@ -39,6 +39,20 @@ namespace UnityEngine.AddressableAssets
             Entries.Add(new Entry { Key = Evaluate(key), Asset = asset, Labels = labels ?? new string[0] });
         }
 
+        /// <summary>
+        /// A ScriptableObject asset as the engine loads it from its file: its data is filled in before its Awake and
+        /// OnEnable run (ScriptableObject.CreateInstance sends them at once, to an empty asset).
+        /// </summary>
+        public static T LoadAsset<T>(string name, System.Action<T> data) where T : ScriptableObject
+        {
+            var asset = (T)System.Activator.CreateInstance(typeof(T), true);
+            Cloner.FillDefaults(asset);
+            asset.name = name;
+            data(asset);
+            asset.Created();
+            return asset;
+        }
+
         /// <summary>An AssetReference used as a key stands for its RuntimeKey, as in Addressables.</summary>
         internal static object Evaluate(object key)
         {
