@@ -35,7 +35,10 @@ namespace Host
                     s.pegMinigameChance = 0f;
                     s.setFixedChestMidLineTo = RoomType.STORE;
                 }),
-                // Orbs and relics offered only from its pools.
+                // Orbs and rare relics offered only from its pools (its relic is a rare one: the start's common offer is
+                // drawn from the global queue and looked up in the seed's common pool, RelicManager.CheckAndUpdateSeededRelic).
+                // A battle's reward draws five different orbs: where the pool holds fewer of a rarity, the game tops them
+                // up from outside it.
                 AssetCatalogue.LoadAsset<CustomPoolsSecretSeed>("PebblesSecretSeed", s =>
                 {
                     s.seed = "0001000000";
