@@ -413,12 +413,19 @@ namespace Host
             Wire(upgrade, "_upgradeConfirmationRelic", RelicPanel(root.transform));
             Wire(upgrade, "_upgradeConfirmationOrbInspect", OrbPanel(root.transform, UpgradeOption.UpgradeType.NEW_ORB_CONFIRMED));
 
-            UpgradeConfirmationBase upgradeBase = Confirmation("UpgradePanel", "UpgradeConfirm", UpgradeOption.UpgradeType.UPGRADE_CONFIRMED, root.transform);
+            Wire(upgrade, "_upgradeConfirmationOrbUpgrade", OrbUpgradePanel("", root.transform));
+            return upgrade;
+        }
+
+        /// <summary>The orb upgrade panel (PREFIXUpgradePanel): the orb's levels side by side, its confirm upgrading the orb.</summary>
+        public static UpgradeConfirmationOrbUpgrade OrbUpgradePanel(string prefix, Transform parent)
+        {
+            UpgradeConfirmationBase upgradeBase = Confirmation(prefix + "UpgradePanel", prefix + "UpgradeConfirm", UpgradeOption.UpgradeType.UPGRADE_CONFIRMED, parent);
             var upgradePanel = upgradeBase.gameObject.AddComponent<UpgradeConfirmationOrbUpgrade>();
             upgradePanel.tooltips = new UpgradeConfirmationTooltip[3];
             for (int i = 0; i < 3; i++)
             {
-                var tooltip = Ui<UpgradeConfirmationTooltip>("UpgradeLevel" + (i + 1), upgradeBase.transform);
+                var tooltip = Ui<UpgradeConfirmationTooltip>(prefix + "UpgradeLevel" + (i + 1), upgradeBase.transform);
                 tooltip.title = Ui<TextMeshProUGUI>("Title", tooltip.transform);
                 tooltip.desc = Ui<TextMeshProUGUI>("Description", tooltip.transform);
                 tooltip.damage = Ui<TextMeshProUGUI>("Damage", tooltip.transform);
@@ -430,8 +437,7 @@ namespace Host
             upgradePanel.arrow23 = Ui<RectTransform>("Arrow23", upgradeBase.transform).gameObject;
             upgradePanel.showAllLevelsToggle = Ui<Toggle>("ShowAllLevels", upgradeBase.transform);
             ToggleSound(upgradePanel.showAllLevelsToggle);
-            Wire(upgrade, "_upgradeConfirmationOrbUpgrade", upgradePanel);
-            return upgrade;
+            return upgradePanel;
         }
 
         /// <summary>A reward button whose UpgradeOption raises its option when clicked.</summary>

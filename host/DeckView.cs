@@ -45,7 +45,7 @@ namespace Host
             view.inventoryGridPopulator = grid;
             view.backButton = Button("DeckBack", main.transform, view.HideInventory);
             view.upgradeConfirmationPanelInspect = OrbPanel(view.transform);
-            view.upgradeConfirmationOrbUpgrade = DeckUpgradePanel(view.transform);
+            view.upgradeConfirmationOrbUpgrade = OrbUpgradePanel("Deck", view.transform);
             foreach (GameObject part in hidden)
             {
                 view.gameObject.AddComponent<GameBlockingWindowHide>().toControl = part;
@@ -60,28 +60,6 @@ namespace Host
             button.gameObject.AddComponent<Animator>();
             button.gameObject.AddComponent<DeckButton>();
             return view;
-        }
-
-        /// <summary>The upgrade panel: the orb's levels side by side, its confirm upgrading the orb.</summary>
-        private static UpgradeConfirmationOrbUpgrade DeckUpgradePanel(Transform parent)
-        {
-            UpgradeConfirmationBase upgradeBase = Confirmation("DeckUpgradePanel", "DeckUpgradeConfirm", UpgradeOption.UpgradeType.UPGRADE_CONFIRMED, parent);
-            var upgradePanel = upgradeBase.gameObject.AddComponent<UpgradeConfirmationOrbUpgrade>();
-            upgradePanel.tooltips = new UpgradeConfirmationTooltip[3];
-            for (int i = 0; i < 3; i++)
-            {
-                var tooltip = Ui<UpgradeConfirmationTooltip>("DeckUpgradeLevel" + (i + 1), upgradeBase.transform);
-                tooltip.title = Ui<TextMeshProUGUI>("Title", tooltip.transform);
-                tooltip.desc = Ui<TextMeshProUGUI>("Description", tooltip.transform);
-                tooltip.damage = Ui<TextMeshProUGUI>("Damage", tooltip.transform);
-                tooltip.crit = Ui<TextMeshProUGUI>("Crit", tooltip.transform);
-                Ui<UIHsvModifier>("Tint", tooltip.transform);
-                upgradePanel.tooltips[i] = tooltip;
-            }
-            upgradePanel.arrow12 = Ui<RectTransform>("Arrow12", upgradeBase.transform).gameObject;
-            upgradePanel.arrow23 = Ui<RectTransform>("Arrow23", upgradeBase.transform).gameObject;
-            upgradePanel.showAllLevelsToggle = Ui<Toggle>("ShowAllLevels", upgradeBase.transform);
-            return upgradePanel;
         }
     }
 }

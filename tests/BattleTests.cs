@@ -59,14 +59,6 @@ namespace Tests
             Input("frames 30");
         }
 
-        private void Press(string action, int frames = 2)
-        {
-            Input("press " + action);
-            Input("frames " + frames);
-            Input("release " + action);
-            Input("frames 2");
-        }
-
         private void Hit(params string[] pegs)
         {
             string ball = Ball.name;

@@ -137,27 +137,6 @@ namespace Tests
             Assert.Equal("You keep your orbs and walk on.", Text("SubtitleText"));
         }
 
-        private void Press(string action)
-        {
-            Input("press " + action);
-            Input("frames 2");
-            Input("release " + action);
-            Input("frames 2");
-        }
-
-        /// <summary>A new run from the main menu, to the map's walk toward its first battle.</summary>
-        private void StartRun()
-        {
-            Start.Boot();
-            Input("frames 120");
-            Input("click PlayButton");
-            Input("frames 200");
-            Input("click StartRunButton");
-            Input("frames 120");
-            Input("click SkipRelicButton");
-            Input("frames 300");
-        }
-
         /// <summary>
         /// Boots to the main menu, sets up what the run's start would (health, gold, relic pools, deck) and what the
         /// map would (the room's data and art, no current node: the room leaves without a shot), then opens the

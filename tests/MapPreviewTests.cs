@@ -15,14 +15,6 @@ namespace Tests
 
         private static bool MapShown => MapController.instance.transform.GetChild(0).gameObject.activeSelf;
 
-        private void Press(string action, int frames = 2)
-        {
-            Input("press " + action);
-            Input("frames " + frames);
-            Input("release " + action);
-            Input("frames 2");
-        }
-
         /// <summary>A new run to its first battle (its seed set, as the seed editor sets it), the tutorial read.</summary>
         private void ToFirstBattle(string seed)
         {
@@ -104,31 +96,6 @@ namespace Tests
             Assert.False(MapPreviewOpenClose.isOpen);
             Assert.False(MapShown);
             Assert.Equal(room, CameraPosition);
-        }
-
-        /// <summary>Shots of the starting deck into half the board, each at every enemy, until none is left.</summary>
-        private void WinTheBattle()
-        {
-            for (int shot = 0; shot < 6 && Object.FindObjectsOfType<Enemy>().Length > 0; shot++)
-            {
-                Press("Confirm");
-                foreach (string orb in new[] { "StoneOrb(Clone)(Clone)", "SparkOrb(Clone)(Clone)" })
-                {
-                    for (int peg = 0; peg < 10; peg++)
-                    {
-                        Input("hit " + orb + " Peg" + peg / 5 + peg % 5);
-                    }
-                    Input("enter " + orb + " Bottom");
-                }
-                Input("frames 60");
-                foreach (Enemy enemy in Object.FindObjectsOfType<Enemy>())
-                {
-                    Input("enter StoneShot(Clone) " + enemy.name);
-                    Input("enter StoneCritShot(Clone) " + enemy.name);
-                }
-                Input("frames 300");
-            }
-            Assert.Empty(Object.FindObjectsOfType<Enemy>());
         }
     }
 }

@@ -105,39 +105,5 @@ namespace Tests
             Input("click SkipRelicButton");
             Input("frames 300");
         }
-
-        /// <summary>
-        /// Shots of the starting deck (stones and a spark) into half the board, each shot at every enemy, until none
-        /// is left.
-        /// </summary>
-        private void WinTheBattle()
-        {
-            Input("click TutorialNext");
-            Input("click TutorialFinish");
-            Input("frames 30");
-            for (int shot = 0; shot < 6 && Object.FindObjectsOfType<Enemy>().Length > 0; shot++)
-            {
-                Input("press Confirm");
-                Input("frames 2");
-                Input("release Confirm");
-                Input("frames 2");
-                foreach (string orb in new[] { "StoneOrb(Clone)(Clone)", "SparkOrb(Clone)(Clone)" })
-                {
-                    for (int peg = 0; peg < 10; peg++)
-                    {
-                        Input("hit " + orb + " Peg" + peg / 5 + peg % 5);
-                    }
-                    Input("enter " + orb + " Bottom");
-                }
-                Input("frames 60");
-                foreach (Enemy enemy in Object.FindObjectsOfType<Enemy>())
-                {
-                    Input("enter StoneShot(Clone) " + enemy.name);
-                    Input("enter StoneCritShot(Clone) " + enemy.name);
-                }
-                Input("frames 300");
-            }
-            Assert.Empty(Object.FindObjectsOfType<Enemy>());
-        }
     }
 }

@@ -77,28 +77,6 @@ namespace Tests
             Assert.Equal("Français", PlayerPrefs.GetString("I2 Language", ""));
         }
 
-        /// <summary>A new run, on its first map (the run is saved).</summary>
-        private void StartRun()
-        {
-            Start.Boot();
-            Input("frames 120");
-            Input("click PlayButton");
-            Input("frames 200");
-            Input("click StartRunButton");
-            Input("frames 120");
-            Input("click SkipRelicButton");
-            Input("frames 300");
-            Assert.Equal("ForestMap", SceneManager.GetActiveScene().name);
-        }
-
-        private void Pause()
-        {
-            Input("press Pause");
-            Input("frames 2");
-            Input("release Pause");
-            Input("frames 1");
-        }
-
         [Fact]
         public void Pause_StopsTimeUntilResumed_AndItsOptionsApplyOnResume()
         {
@@ -236,14 +214,6 @@ namespace Tests
             Press("Confirm");
             Input("enter NavigationOrb(Clone) Slot0");
             Input("frames 900");
-        }
-
-        private void Press(string action)
-        {
-            Input("press " + action);
-            Input("frames 2");
-            Input("release " + action);
-            Input("frames 2");
         }
 
         private static AchievementData.AchievementId AchievementId(AchievementIcon icon)

@@ -10,27 +10,6 @@ namespace Tests
     /// <summary>The pause panel's quit to desktop and its click-to-aim and focus-pause toggles, in a run from the start.</summary>
     public class PauseQuitTests : World
     {
-        private void StartRun()
-        {
-            Start.Boot();
-            Input("frames 120");
-            Input("click PlayButton");
-            Input("frames 200");
-            Input("click StartRunButton");
-            Input("frames 120");
-            Input("click SkipRelicButton");
-            Input("frames 300");
-            Assert.Equal("ForestMap", SceneManager.GetActiveScene().name);
-        }
-
-        private void Pause()
-        {
-            Input("press Pause");
-            Input("frames 2");
-            Input("release Pause");
-            Input("frames 1");
-        }
-
         private static bool IsOn(string toggle) => Commands.Find(toggle).GetComponent<Toggle>().isOn;
 
         [Fact]

@@ -41,14 +41,6 @@ namespace Tests
             Input("frames 120");
         }
 
-        private void Press(string key, int frames = 2)
-        {
-            Input("press " + key);
-            Input("frames " + frames);
-            Input("release " + key);
-            Input("frames 2");
-        }
-
         private void Point(int x, int y)
         {
             Input("pointer " + x + " " + y);

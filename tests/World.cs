@@ -6,6 +6,7 @@ using System.Linq;
 using System.Reflection;
 using Host;
 using UnityEngine;
+using Object = UnityEngine.Object;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -56,6 +57,68 @@ namespace Tests
         protected void Input(string line)
         {
             _commands.Execute(line);
+        }
+
+        /// <summary>Presses the action (or key) for the frames given, releases it, and runs two frames.</summary>
+        protected void Press(string action, int frames = 2)
+        {
+            Input("press " + action);
+            Input("frames " + frames);
+            Input("release " + action);
+            Input("frames 2");
+        }
+
+        /// <summary>A new run from the start, its first relic skipped, on its first map (the run is saved).</summary>
+        protected void StartRun()
+        {
+            Start.Boot();
+            Input("frames 120");
+            Input("click PlayButton");
+            Input("frames 200");
+            Input("click StartRunButton");
+            Input("frames 120");
+            Input("click SkipRelicButton");
+            Input("frames 300");
+            Assert.Equal("ForestMap", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+        }
+
+        /// <summary>
+        /// Shots of the deck (stones and a spark) into the whole board, each shot at every enemy, until none is left;
+        /// a tutorial that opens is read.
+        /// </summary>
+        protected void WinTheBattle()
+        {
+            for (int shot = 0; shot < 8 && Object.FindObjectsOfType<Battle.Enemies.Enemy>().Length > 0; shot++)
+            {
+                Input("click TutorialNext");
+                Input("click TutorialFinish");
+                Input("frames 30");
+                Press("Confirm");
+                foreach (string orb in new[] { "StoneOrb(Clone)(Clone)", "SparkOrb(Clone)(Clone)" })
+                {
+                    for (int peg = 0; peg < 20; peg++)
+                    {
+                        Input("hit " + orb + " Peg" + peg / 5 + peg % 5);
+                    }
+                    Input("enter " + orb + " Bottom");
+                }
+                Input("frames 60");
+                foreach (Battle.Enemies.Enemy enemy in Object.FindObjectsOfType<Battle.Enemies.Enemy>())
+                {
+                    Input("enter StoneShot(Clone) " + enemy.name);
+                    Input("enter StoneCritShot(Clone) " + enemy.name);
+                }
+                Input("frames 300");
+            }
+            Assert.Empty(Object.FindObjectsOfType<Battle.Enemies.Enemy>());
+        }
+
+        protected void Pause()
+        {
+            Input("press Pause");
+            Input("frames 2");
+            Input("release Pause");
+            Input("frames 1");
         }
 
         public void Dispose()
