@@ -1,9 +1,6 @@
 using System.Linq;
 using Currency;
-using Data.Scenarios;
 using Host;
-using Loading;
-using Peglin.ClassSystem;
 using PeglinUI;
 using TMPro;
 using UnityEngine;
@@ -26,7 +23,7 @@ namespace Tests
         [Fact]
         public void Battle_TheDeckButtonShowsEveryOrb_OneIsInspected_BackAndTheButtonClose()
         {
-            StartRun();
+            StartRunToTheMap();
             Input("frames 900");
             Assert.Equal("Battle", SceneManager.GetActiveScene().name);
             Input("click TutorialNext");
@@ -57,7 +54,7 @@ namespace Tests
         [Fact]
         public void Map_TheDeckButtonShowsEveryOrb()
         {
-            StartRun();
+            StartRunToTheMap();
             Assert.Equal("ForestMap", SceneManager.GetActiveScene().name);
 
             Press("DeckButton");
@@ -73,9 +70,11 @@ namespace Tests
         [Fact]
         public void Shop_RemoveOrb_TheChosenOrbLeavesTheDeckForItsCost()
         {
-            EnterRoom(PeglinSceneLoader.Scene.SHOP_SCENARIO, "ForestShop", 100);
+            ToShop();
+            int gold = Gold;
             int deck = Deck;
             int cost = int.Parse(Text("RemoveOrbCost"));
+            Assert.True(gold >= cost);
 
             Input("click RemoveOrb");
             Input("frames 2");
@@ -86,26 +85,36 @@ namespace Tests
 
             Assert.Equal(deck - 1, Deck);
             Assert.DoesNotContain(orb, DeckManager.completeDeck);
-            Assert.Equal(100 - cost, Gold);
+            Assert.Equal(gold - cost, Gold);
             Assert.False(InventoryViewController.isOpen);
         }
 
         [Fact]
         public void Shop_RemoveOrb_WithoutTheGoldNothingOpens()
         {
-            EnterRoom(PeglinSceneLoader.Scene.SHOP_SCENARIO, "ForestShop", 40);
+            ToShop();
+            // Orbs bought first leave less gold than the removal costs.
+            for (int i = 1; i <= 3 && Gold >= int.Parse(Text("RemoveOrbCost")); i++)
+            {
+                Input("click ShopItem(Clone)#" + i);
+                Input("frames 10");
+                Input("click OrbConfirm");
+                Input("frames 120");
+            }
+            int gold = Gold;
+            Assert.True(gold < int.Parse(Text("RemoveOrbCost")));
 
             Input("click RemoveOrb");
             Input("frames 2");
 
             Assert.False(InventoryViewController.isOpen);
-            Assert.Equal(40, Gold);
+            Assert.Equal(gold, Gold);
         }
 
         [Fact]
         public void TextScenario_AnswerRemovesTheChosenOrb_TheConversationGoesOn()
         {
-            EnterRoom(PeglinSceneLoader.Scene.TEXT_SCENARIO, "ForestShrine");
+            ToScenario(ShrineSeed);
             int deck = Deck;
 
             Input("click Response5");
@@ -119,13 +128,14 @@ namespace Tests
             Assert.Equal(deck - 1, Deck);
             Assert.Equal("The shrine takes the orb, and your bag feels lighter.", Text("SubtitleText"));
             Input("frames 300");
-            Assert.Equal("ForestMap", SceneManager.GetActiveScene().name);
+            Navigate("Slot4");
+            Assert.Equal("Node_2_PegMinigame", StaticGameData.currentNode.name);
         }
 
         [Fact]
         public void TextScenario_BackingOutOfTheRemovalKeepsTheDeck()
         {
-            EnterRoom(PeglinSceneLoader.Scene.TEXT_SCENARIO, "ForestShrine");
+            ToScenario(ShrineSeed);
             int deck = Deck;
 
             Input("click Response5");
@@ -137,32 +147,15 @@ namespace Tests
             Assert.Equal("You keep your orbs and walk on.", Text("SubtitleText"));
         }
 
-        /// <summary>
-        /// Boots to the main menu, sets up what the run's start would (health, gold, relic pools, deck) and what the
-        /// map would (the room's data and art, no current node: the room leaves without a shot), then opens the
-        /// room. The map is a bare scene.
-        /// </summary>
-        private void EnterRoom(PeglinSceneLoader.Scene scene, string room, int gold = 100)
+        /// <summary>The stranger's gold taken, the shot into the shop's slot.</summary>
+        private void ToShop()
         {
-            Start.Boot();
-            SceneBuilders.Register("ForestMap", () => Scenes.Camera());
-            Input("frames 120");
-            MapData data = Content.ForestScenarios.Cast<MapData>().Append(Content.ForestShop).First(d => d.name == room);
-            Content.PlayerMaxHealth.Set(100f);
-            Content.PlayerHealth.Set(60f);
-            Content.RelicManager.Reset();
-            Content.RelicManager.PopulateRelicPools(Class.Peglin);
-            Content.RelicManager.SetupInternalRelicPools();
-            Content.DeckManager.InstantiateDeck(Content.StartingDeck.Balls);
-            Content.DeckManager.SetupClassOrbPools(Class.Peglin);
-            CurrencyManager.Instance.AddGold(gold, true);
-            StaticGameData.currentNode = null;
-            StaticGameData.dataToLoad = data;
-            StaticGameData.activeMapScene = PeglinSceneLoader.Scene.FOREST_MAP;
-            data.background = Content.ForestBackground.Background;
-            data.pegboardFrame = Content.ScenarioPegboardFrame;
-            PeglinSceneLoader.Instance.LoadScene(scene);
-            Input("frames 120");
+            ToScenario(StrangerSeed);
+            Input("click Response1");
+            Input("frames 200");
+            Navigate("Slot0");
+            Input("frames 200");
+            Assert.Equal("ShopScenario", Scene);
         }
     }
 }

@@ -80,7 +80,7 @@ namespace Tests
         [Fact]
         public void Pause_StopsTimeUntilResumed_AndItsOptionsApplyOnResume()
         {
-            StartRun();
+            StartRunToTheMap();
             Input("press Speedup");
             Input("frames 2");
             Input("release Speedup");
@@ -105,7 +105,7 @@ namespace Tests
         [Fact]
         public void Pause_QuitToMenuKeepsTheRun_AbandonDeletesIt()
         {
-            StartRun();
+            StartRunToTheMap();
             Pause();
             Input("click QuitToMenuButton");
             // The run's map, kept across the run's scenes, ends with it: it does not go on to its next room.
@@ -114,7 +114,7 @@ namespace Tests
             Assert.False(PauseMenu.Paused);
             Assert.True(DataSerializer.HasKey("MapController", DataSerializer.SaveType.RUN));
 
-            StartRun();
+            StartRunToTheMap();
             Pause();
             Input("click AbandonRunButton");
             Input("frames 120");

@@ -15,7 +15,7 @@ namespace Tests
         [Fact]
         public void QuitToDesktop_EndsTheProgram_TheNextStartContinuesTheRun()
         {
-            StartRun();
+            StartRunToTheMap();
             Pause();
             Input("click QuitToDesktopButton");
             Assert.True(Application.quitRequested);
@@ -33,7 +33,7 @@ namespace Tests
         [Fact]
         public void ClickToAimToggle_SetsConfirmToFire_AndIsOnAgainAfterTheNextStart()
         {
-            StartRun();
+            StartRunToTheMap();
             Pause();
             Assert.False(IsOn("ClickToAimToggle"));
             Input("click ClickToAimToggle");
@@ -53,7 +53,7 @@ namespace Tests
         [Fact]
         public void FocusPauseToggle_IsKeptInPlayerPrefs_AndLeavesClickToAimAlone()
         {
-            StartRun();
+            StartRunToTheMap();
             Pause();
             Input("click FocusPauseToggle");
             PlayerPrefs.Reload();

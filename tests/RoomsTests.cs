@@ -18,8 +18,6 @@ namespace Tests
 
         private static int Deck => DeckManager.completeDeck.Count;
 
-        private static string Scene => SceneManager.GetActiveScene().name;
-
         [Fact]
         public void TextScenario_AnswerGivesGold_TheEndLeadsBackToTheMap()
         {

@@ -12,14 +12,6 @@ namespace Tests
     /// <summary>The text scenarios' answers that lead into a battle and that upgrade a chosen orb, played from the start.</summary>
     public class ScenarioAnswersTests : World
     {
-        /// <summary>A seed whose map draws the stranger for its first scenario.</summary>
-        private const string StrangerSeed = "2222222222";
-
-        /// <summary>A seed whose map draws the shrine for its first scenario.</summary>
-        private const string ShrineSeed = "1234567812";
-
-        private static string Scene => SceneManager.GetActiveScene().name;
-
         [Fact]
         public void Stranger_TheFightingAnswerLoadsABattle_WonItLeadsOnFromTheScenarioNode()
         {
@@ -61,33 +53,5 @@ namespace Tests
 
         private static int Orbs(string name) => DeckManager.completeDeck.Count(o => o.name.Replace("(Clone)", "") == name);
 
-        /// <summary>A new run of the seed (as the seed editor sets it): its first battle won, the shot into the scenario's slot.</summary>
-        private void ToScenario(string seed)
-        {
-            Start.Boot();
-            Input("frames 120");
-            Input("click PlayButton");
-            Input("frames 200");
-            StaticGameData.currentSeed = seed;
-            Input("click StartRunButton");
-            Input("frames 120");
-            Input("click SkipRelicButton");
-            Input("frames 900");
-            WinTheBattle();
-            Input("click SkipButton");
-            Input("frames 300");
-            Navigate("Slot4");
-            Assert.Equal("TextScenario", Scene);
-        }
-
-        private void Navigate(string slot)
-        {
-            Input("press Confirm");
-            Input("frames 2");
-            Input("release Confirm");
-            Input("frames 2");
-            Input("enter NavigationOrb(Clone) " + slot);
-            Input("frames 900");
-        }
     }
 }

@@ -60,7 +60,7 @@ namespace Tests
             Assert.Equal("Battle", SceneManager.GetActiveScene().name);
             // The spare bag gives a second discard.
             Assert.Equal("0/2", Text("DiscardCount"));
-            WinTheBattle();
+            WinTheBattleAndItsRewards();
             Play(Nav("Slot0"));
 
             Continue();
@@ -174,15 +174,15 @@ namespace Tests
                 "click TutorialNext", "click TutorialFinish", "frames 30" });
             for (int act = 0; act < 3; act++)
             {
-                WinTheBattle();
+                WinTheBattleAndItsRewards();
                 Play(Nav("Slot0"));
-                WinTheBattle();
+                WinTheBattleAndItsRewards();
                 Play(Nav("Slot0"));
                 Play(new[] { "press UICancel", "frames 2", "release UICancel", "frames 300" });
                 Play(Nav("Slot0"));
-                WinTheBattle();
+                WinTheBattleAndItsRewards();
                 Play(Nav("Slot2"));
-                WinTheBattle();
+                WinTheBattleAndItsRewards();
                 Play(new[] { "frames 900", "click WinContinueButton", "frames 900" });
             }
             Input("frames 300");
@@ -190,7 +190,7 @@ namespace Tests
         }
 
         /// <summary>Turns until no enemy is left; the reward a heal (the three maps are long without one), a relic reward taken.</summary>
-        private void WinTheBattle()
+        private void WinTheBattleAndItsRewards()
         {
             ShootUntilWon();
             if (GameObject.Find("SkipButton") != null)

@@ -69,7 +69,7 @@ namespace Tests
         }
 
         /// <summary>A new run from the start, its first relic skipped, on its first map (the run is saved).</summary>
-        protected void StartRun()
+        protected void StartRunToTheMap()
         {
             Start.Boot();
             Input("frames 120");
@@ -79,7 +79,7 @@ namespace Tests
             Input("frames 120");
             Input("click SkipRelicButton");
             Input("frames 300");
-            Assert.Equal("ForestMap", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+            Assert.Equal("ForestMap", Scene);
         }
 
         /// <summary>
@@ -111,6 +111,40 @@ namespace Tests
                 Input("frames 300");
             }
             Assert.Empty(Object.FindObjectsOfType<Battle.Enemies.Enemy>());
+        }
+
+        /// <summary>A seed whose map draws the stranger for its first scenario.</summary>
+        protected const string StrangerSeed = "2222222222";
+
+        /// <summary>A seed whose map draws the shrine for its first scenario.</summary>
+        protected const string ShrineSeed = "1234567812";
+
+        protected static string Scene => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name;
+
+        /// <summary>A new run of the seed (as the seed editor sets it): its first battle won, the shot into the scenario's slot.</summary>
+        protected void ToScenario(string seed)
+        {
+            Start.Boot();
+            Input("frames 120");
+            Input("click PlayButton");
+            Input("frames 200");
+            StaticGameData.currentSeed = seed;
+            Input("click StartRunButton");
+            Input("frames 120");
+            Input("click SkipRelicButton");
+            Input("frames 900");
+            WinTheBattle();
+            Input("click SkipButton");
+            Input("frames 300");
+            Navigate("Slot4");
+            Assert.Equal("TextScenario", Scene);
+        }
+
+        protected void Navigate(string slot)
+        {
+            Press("Confirm");
+            Input("enter NavigationOrb(Clone) " + slot);
+            Input("frames 900");
         }
 
         protected void Pause()
