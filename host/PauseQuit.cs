@@ -16,6 +16,8 @@ namespace Host
             Wire(pause, "_clickToAimToggle", clickToAim);
             Toggle focusPause = Ui<Toggle>("FocusPauseToggle", panel);
             focusPause.onValueChanged.AddListener(pause.ToggleFocusPause);
+            ToggleSound(clickToAim);
+            ToggleSound(focusPause);
         }
     }
 }
