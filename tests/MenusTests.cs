@@ -127,16 +127,15 @@ namespace Tests
         {
             Start.Boot();
             Input("frames 120");
-            // A won run of the first class is counted and kept in the history; one enemy was met.
             PermanentStats stats = PersistentPlayerData.Instance.PermanentStats;
             int runs = stats.totalRuns;
             int wins = stats.winsPerClass[0];
-            AssetLoading.Instance.AddRunStats(new RunStats { hasWon = true, seed = "0123456789" });
-            // The enemies are met and killed in a run's first battle; the map saves them; the run is left for the menu.
+            // The enemies are met and killed in a run's first battle; the map saves them; the run, abandoned in the
+            // next battle, is counted (a loss) and kept in the history.
             WinFirstBattle();
             Pause();
-            Input("click QuitToMenuButton");
-            Input("frames 900");
+            Input("click AbandonRunButton");
+            Input("frames 200");
 
             Input("click EncirclepediaButton");
             Input("frames 200");
@@ -144,7 +143,7 @@ namespace Tests
             Input("click ClassTab(Clone)");
             string peglin = LocalizationManager.GetTranslation(Content.ClassInfos[0].classNameLocKey);
             Assert.Equal(peglin, Text("RunsHeader"));
-            Assert.Equal((wins + 1).ToString(), Text("Wins"));
+            Assert.Equal(wins.ToString(), Text("Wins"));
 
             Input("click AchievementsButton");
             AchievementIcon[] icons = Object.FindObjectsOfType<AchievementIcon>(true);
@@ -164,7 +163,7 @@ namespace Tests
             Input("click RunHistoryButton");
             // A line per saved run, the newest (this one) first.
             Assert.Equal(AssetLoading.Instance.RunStats.Count, Object.FindObjectsOfType<RunSummaryLine>().Length);
-            Assert.Equal(peglin + " - " + LocalizationManager.GetTranslation("Menu/RunSummary/win_label"), Text("RunHeader"));
+            Assert.Equal(peglin + " - " + LocalizationManager.GetTranslation("Menu/RunSummary/loss_label"), Text("RunHeader"));
             // The base save holds the enemies met, with their kills.
             DataSerializer.LoadFile(DataSerializer.SaveType.BASE);
             var bestiary = (EnemyData.BestiarySaveData)DataSerializer.Load<SaveObjectData>(EnemyData.BestiarySaveData.KEY, DataSerializer.SaveType.BASE);
@@ -172,8 +171,8 @@ namespace Tests
         }
 
         /// <summary>
-        /// A new run's first battle, won as the README's lines win it (turns whose orb hits every peg and whose shots
-        /// reach every enemy), its rewards skipped, then the navigation shot on through the map to the next battle.
+        /// A new run's first battle, won (turns whose orb hits every peg and whose shots reach every enemy), its rewards
+        /// skipped, then the navigation shot on through the map to the next battle.
         /// </summary>
         private void WinFirstBattle()
         {
@@ -185,30 +184,7 @@ namespace Tests
             Input("frames 120");
             Input("click SkipRelicButton");
             Input("frames 900");
-            for (int turn = 0; turn < 10 && BattleController.CurrentBattleState != BattleController.BattleState.AWAITING_POST_BATTLE_CONTROLLER; turn++)
-            {
-                Input("click TutorialNext");
-                Input("click TutorialFinish");
-                Input("frames 30");
-                Press("Confirm");
-                foreach (string orb in new[] { "StoneOrb", "SparkOrb" })
-                {
-                    for (int peg = 0; peg < 20; peg++)
-                    {
-                        Input("hit " + orb + "(Clone)(Clone) Peg" + peg / 5 + peg % 5);
-                    }
-                    Input("enter " + orb + "(Clone)(Clone) Bottom");
-                }
-                Input("frames 60");
-                foreach (string shot in new[] { "StoneShot", "StoneCritShot" })
-                {
-                    foreach (string enemy in new[] { "Slime", "Bat" })
-                    {
-                        Input("enter " + shot + "(Clone) " + enemy + "(Clone)");
-                    }
-                }
-                Input("frames 300");
-            }
+            WinTheBattle();
             Input("click SkipButton");
             Input("frames 300");
             Press("Confirm");
