@@ -18,46 +18,12 @@ namespace Tests
     public class BattleTests : World
     {
         /// <summary>A seed whose run draws a stone first and offers the starting-ballwark relic.</summary>
-        private const string Seed = "1111111111";
-
         private static BattleController Battle => UnityEngine.Object.FindObjectOfType<BattleController>();
 
         /// <summary>The drawn orb (the ball armed at the top of the board).</summary>
         private static GameObject Ball => Battle.activePachinkoBall;
 
         private static Enemy EnemyNamed(string name) => UnityEngine.Object.FindObjectsOfType<Enemy>().First(e => e.name == name);
-
-        private void ToFirstBattle(string relic = null, string seed = Seed)
-        {
-            Start.Boot();
-            Input("frames 120");
-            Input("click PlayButton");
-            Input("frames 200");
-            StaticGameData.currentSeed = seed;
-            Input("click StartRunButton");
-            Input("frames 120");
-            if (relic == null)
-            {
-                Input("click SkipRelicButton");
-            }
-            else
-            {
-                int choice = Enumerable.Range(1, 3).First(i => Commands.Find("RelicChoiceIcon" + i).GetComponent<RelicIcon>().relic.name == relic);
-                Input("click RelicChoice" + choice);
-                Input("click ConfirmRelicButton");
-            }
-            Input("frames 900");
-            Assert.Equal("Battle", SceneManager.GetActiveScene().name);
-            CloseTutorial();
-        }
-
-        /// <summary>The first stone drawn opens the aiming tutorial, which pauses the battle until it is read.</summary>
-        private void CloseTutorial()
-        {
-            Input("click TutorialNext");
-            Input("click TutorialFinish");
-            Input("frames 30");
-        }
 
         private void Hit(params string[] pegs)
         {
@@ -100,6 +66,7 @@ namespace Tests
         [Fact]
         public void Shot_AimsAndFires_PegHitsCountTheCritAndTheCoins_TheBottomStartsTheAttack()
         {
+            BootToTheMenu();
             ToFirstBattle();
             Assert.Equal("StoneOrb(Clone)(Clone)", Ball.name);
             Vector2 aim = Ball.GetComponent<PachinkoBall>().aimVector;
@@ -127,6 +94,7 @@ namespace Tests
         [Fact]
         public void Attack_DamagesTheEnemiesByThePegsDamage_AnEnemyAtZeroDies()
         {
+            BootToTheMenu();
             ToFirstBattle();
             Enemy slime = EnemyNamed("Slime(Clone)");
             // A stone at the targeted slime: two regular pegs at the crit's 4 each.
@@ -145,6 +113,7 @@ namespace Tests
         [Fact]
         public void EnemyTurn_TheSlimeWalksUp_TheBatShoots_ThePlayersHealthFalls()
         {
+            BootToTheMenu();
             ToFirstBattle();
             float slimeX = EnemyNamed("Slime(Clone)").transform.position.x;
             Shoot("Slime(Clone)", RegularPegs(1));
@@ -156,6 +125,7 @@ namespace Tests
         [Fact]
         public void Relic_StartingBallwark_TakesTheBatsShotInsteadOfHealth()
         {
+            BootToTheMenu();
             ToFirstBattle("ballwark_start");
             var status = Commands.Find("Player").GetComponent<PlayerStatusEffectController>();
             Assert.Equal(6, status.EffectStrength(StatusEffectType.Ballwark));
@@ -169,6 +139,7 @@ namespace Tests
         [Fact]
         public void StatusEffect_PoisonFromAttacks_HurtsTheEnemyAtTheEndOfItsTurnAndWearsOff()
         {
+            BootToTheMenu();
             ToFirstBattle("poison_attacks", "1212121212");
             Enemy slime = EnemyNamed("Slime(Clone)");
 
@@ -195,6 +166,7 @@ namespace Tests
         [Fact]
         public void Win_TheRewardsAreOffered_TheChosenOrbJoinsTheDeck_TheNavigationShotReturnsToTheMap()
         {
+            BootToTheMenu();
             ToFirstBattle();
             WinBattle();
             Assert.Equal(BattleController.BattleState.AWAITING_POST_BATTLE_CONTROLLER, BattleController.CurrentBattleState);
@@ -227,6 +199,7 @@ namespace Tests
         [Fact]
         public void Loss_AtZeroHealth_TheGameOverShows_TheRunsSaveIsDeleted_ItsButtonLoadsTheRunSummary()
         {
+            BootToTheMenu();
             ToFirstBattle();
             Assert.True(SaveManager.Instance.HasRunSaveData());
             // Earlier rooms left the player at 2 health; the bat's shot of 3 ends the run.
@@ -245,6 +218,7 @@ namespace Tests
         [Fact]
         public void Deck_TheDrawnOrbsFollowTheDeck_ADiscardDrawsTheNextAsTheDiscardsAllow()
         {
+            BootToTheMenu();
             ToFirstBattle();
             string next = Content.DeckManager.shuffledDeck.Peek().name + "(Clone)";
             Shoot("Slime(Clone)", RegularPegs(1));

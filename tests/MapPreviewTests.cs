@@ -15,27 +15,11 @@ namespace Tests
 
         private static bool MapShown => MapController.instance.transform.GetChild(0).gameObject.activeSelf;
 
-        /// <summary>A new run to its first battle (its seed set, as the seed editor sets it), the tutorial read.</summary>
-        private void ToFirstBattle(string seed)
-        {
-            Start.Boot();
-            Input("frames 120");
-            Input("click PlayButton");
-            Input("frames 200");
-            StaticGameData.currentSeed = seed;
-            Input("click StartRunButton");
-            Input("frames 120");
-            Input("click SkipRelicButton");
-            Input("frames 900");
-            Input("click TutorialNext");
-            Input("click TutorialFinish");
-            Input("frames 30");
-        }
-
         [Fact]
         public void Battle_TheMapActionOpensIt_TheAxisScrollsWithinTheMap_FiringWaits_TheButtonClosesIt()
         {
-            ToFirstBattle("1111111111");
+            BootToTheMenu();
+            ToFirstBattle(seed: "1111111111");
             Assert.Equal(new Vector3(0f, 0f, -10f), CameraPosition);
             Assert.False(MapShown);
 
@@ -63,7 +47,8 @@ namespace Tests
         [Fact]
         public void TextScenario_TheButtonOpensItAtTheRoomsNode_APointerDragScrolls_CloseReturnsTheCamera()
         {
-            ToFirstBattle("1234567812");
+            BootToTheMenu();
+            ToFirstBattle(seed: "1234567812");
             WinTheBattle();
             Input("click SkipButton");
             Input("frames 300");

@@ -176,20 +176,12 @@ namespace Tests
         /// </summary>
         private void WinFirstBattle()
         {
-            Input("click PlayButton");
-            Input("frames 200");
-            // A fixed seed, as the seed editor sets it, so that the battle's enemies and drops are the same each time.
-            StaticGameData.currentSeed = "1111111111";
-            Input("click StartRunButton");
-            Input("frames 120");
-            Input("click SkipRelicButton");
-            Input("frames 900");
+            // On a fixed seed, so that the battle's enemies and drops are the same each time.
+            ToFirstBattle();
             WinTheBattle();
             Input("click SkipButton");
             Input("frames 300");
-            Press("Confirm");
-            Input("enter NavigationOrb(Clone) Slot0");
-            Input("frames 900");
+            Navigate("Slot0");
         }
 
         private static AchievementData.AchievementId AchievementId(AchievementIcon icon)

@@ -20,27 +20,6 @@ namespace Tests
 
         private static Vector2 Aim => Ball.GetComponent<PachinkoBall>().aimVector;
 
-        private void ToFirstBattle()
-        {
-            Input("click PlayButton");
-            Input("frames 200");
-            StaticGameData.currentSeed = "1111111111";
-            Input("click StartRunButton");
-            Input("frames 120");
-            Input("click SkipRelicButton");
-            Input("frames 900");
-            Assert.Equal("Battle", SceneManager.GetActiveScene().name);
-            Input("click TutorialNext");
-            Input("click TutorialFinish");
-            Input("frames 30");
-        }
-
-        private void Boot()
-        {
-            Start.Boot();
-            Input("frames 120");
-        }
-
         private void Point(int x, int y)
         {
             Input("pointer " + x + " " + y);
@@ -63,7 +42,7 @@ namespace Tests
         [Fact]
         public void MouseAim_ThePointerAimsTheOrb_ABoardClickFiresIt_KeysMakeTheKeyboardTheInputType()
         {
-            Boot();
+            BootToTheMenu();
             ToFirstBattle();
             Assert.Equal(InputType.Mouse, ControllerInputManager.primaryInputType);
             Point(744, 432);
@@ -89,7 +68,7 @@ namespace Tests
         [Fact]
         public void ConfirmToFire_ABoardClickOnlyAims_TheFireButtonFires_TheSettingIsKept()
         {
-            Boot();
+            BootToTheMenu();
             Input("click OptionsButton");
             Input("frames 2");
             Input("click ControlModeRight");
@@ -112,7 +91,7 @@ namespace Tests
         [Fact]
         public void ShotDetails_ShowTheDrawnOrb_HideOnADiscard_ThenShowTheNext()
         {
-            Boot();
+            BootToTheMenu();
             ToFirstBattle();
             RectTransform mask = Commands.Find("ShotDetailsMask").GetComponent<RectTransform>();
             Assert.Equal("Orbs/stone_name (Orbs/level_short)", Text("OrbName"));
@@ -133,7 +112,7 @@ namespace Tests
         [Fact]
         public void SpeedupBadge_ShowsTheAmountWhileSpedUp_HidesWhenOff()
         {
-            Boot();
+            BootToTheMenu();
             ToFirstBattle();
             TMP_Text badge = Commands.Find("SpeedupText").GetComponent<TMP_Text>();
             Assert.False(badge.enabled);
@@ -147,7 +126,7 @@ namespace Tests
         [Fact]
         public void Cursor_TargetsOverAnEnemy_AndReturnsOverTheBoard()
         {
-            Boot();
+            BootToTheMenu();
             ToFirstBattle();
             Texture2D ready = Object.FindObjectOfType<CursorManagement>().readyToShootCursor;
             Point(744, 432);

@@ -19,8 +19,6 @@ namespace Tests
     public class RelicBarTests : World
     {
         /// <summary>A seed whose run draws a stone first and offers the starting-ballwark relic.</summary>
-        private const string Seed = "1111111111";
-
         private static ImageCarousel Bar => Commands.Find("RelicBar").GetComponent<ImageCarousel>();
 
         private static string[] BarRelics => Bar.Elements.Select(e => e.GetComponent<RelicIcon>().relic.name).ToArray();
@@ -29,39 +27,6 @@ namespace Tests
         private static GameObject RelicTooltip => Commands.Find("Tooltip(Clone)#2");
 
         private static string RelicTooltipName => Commands.Find("TooltipName#2").GetComponent<TextMeshProUGUI>().text;
-
-        /// <summary>From the main menu to the relic choice of a new run.</summary>
-        private void ToRelicChoice(string seed = null)
-        {
-            Input("frames 120");
-            Input("click PlayButton");
-            Input("frames 200");
-            if (seed != null)
-            {
-                StaticGameData.currentSeed = seed;
-            }
-            Input("click StartRunButton");
-            Input("frames 120");
-        }
-
-        /// <summary>The relic chosen (or skipped), to the first battle, its tutorial read.</summary>
-        private void ChooseAndGoToBattle(string relic)
-        {
-            if (relic == null)
-            {
-                Input("click SkipRelicButton");
-            }
-            else
-            {
-                int choice = Enumerable.Range(1, 3).First(i => Commands.Find("RelicChoiceIcon" + i).GetComponent<RelicIcon>().relic.name == relic);
-                Input("click RelicChoice" + choice);
-                Input("click ConfirmRelicButton");
-            }
-            Input("frames 900");
-            Input("click TutorialNext");
-            Input("click TutorialFinish");
-            Input("frames 30");
-        }
 
         private void Press(string action)
         {
@@ -74,9 +39,8 @@ namespace Tests
         [Fact]
         public void Bar_HoldsTheRunsRelics_AfterALossANewRunHoldsOnlyItsOwn()
         {
-            Start.Boot();
-            ToRelicChoice(Seed);
-            ChooseAndGoToBattle("ballwark_start");
+            BootToTheMenu();
+            ToFirstBattle("ballwark_start");
             Assert.Equal(new[] { "PeglinsPouch", "ballwark_start" }, BarRelics);
 
             for (int turn = 0; turn < 80 && Content.PlayerHealth.Value > 0; turn++)
@@ -95,9 +59,8 @@ namespace Tests
             Input("frames 200");
             Input("click RunSummaryNextButton");
             Input("click RunSummaryContinueButton");
-            Input("frames 200");
-            ToRelicChoice();
-            ChooseAndGoToBattle(null);
+            Input("frames 320");
+            ToFirstBattle(seed: null);
 
             Assert.Equal(new[] { "PeglinsPouch" }, BarRelics);
         }
@@ -105,7 +68,7 @@ namespace Tests
         [Fact]
         public void Pointer_OverARelicChoiceAndOverTheBar_ShowsThatRelicsTooltip_AwayHidesIt()
         {
-            Start.Boot();
+            BootToTheMenu();
             ToRelicChoice(Seed);
             string offered = Commands.Find("RelicChoiceIcon1").GetComponent<RelicIcon>().relic.nameKey;
 
@@ -131,7 +94,7 @@ namespace Tests
         [Fact]
         public void RelicUsed_FlashesItsIconAndPlaysItsSound()
         {
-            Start.Boot();
+            BootToTheMenu();
             ToRelicChoice(Seed);
             int choice = Enumerable.Range(1, 3).First(i => Commands.Find("RelicChoiceIcon" + i).GetComponent<RelicIcon>().relic.name == "ballwark_start");
             Input("click RelicChoice" + choice);
@@ -154,9 +117,8 @@ namespace Tests
         [Fact]
         public void RelicAndOrbInfo_SelectsTheFirstRelic_ThenTheDrawnOrb_ThenGoesBack()
         {
-            Start.Boot();
-            ToRelicChoice(Seed);
-            ChooseAndGoToBattle("ballwark_start");
+            BootToTheMenu();
+            ToFirstBattle("ballwark_start");
             // The inspection is for the keys (or a pad): a key held makes the keyboard the input type.
             Input("press Space");
             Input("frames 40");

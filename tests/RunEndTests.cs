@@ -24,27 +24,6 @@ namespace Tests
     /// <summary>The run's end, played from the start: a run lost, its summary, unlocks and achievements, a run saved and continued.</summary>
     public class RunEndTests : World
     {
-        /// <summary>A new run, its first relic skipped (a relic may change the damage or the health), to its first battle.</summary>
-        private void ToFirstBattle()
-        {
-            Start.Boot();
-            Input("frames 120");
-            Input("click PlayButton");
-            Input("frames 200");
-            Input("click StartRunButton");
-            Input("frames 120");
-            Input("click SkipRelicButton");
-            Input("frames 900");
-            CloseTutorial();
-        }
-
-        /// <summary>The first stone drawn opens the aiming tutorial.</summary>
-        private void CloseTutorial()
-        {
-            Input("click TutorialNext");
-            Input("click TutorialFinish");
-        }
-
         /// <summary>Turns where the drawn orb (a stone or the spark) falls into the bottom without a peg: the enemies win.</summary>
         private void LoseTheBattle()
         {
@@ -110,7 +89,8 @@ namespace Tests
         [Fact]
         public void RunLost_TheSummaryShowsTheRun_ItIsCountedAndItsSaveIsGone_ContinueLeadsToTheMainMenu()
         {
-            ToFirstBattle();
+            BootToTheMenu();
+            ToFirstBattle(seed: null);
             LoseTheBattle();
             Assert.Equal("0/100", Text("PlayerHealthText"));
             Input("click GameOverContinue");
@@ -140,7 +120,8 @@ namespace Tests
         [Fact]
         public void Unlocks_OfTheLostRun_AreShownInItsSummaryAndKeptInThePersistentSave()
         {
-            ToFirstBattle();
+            BootToTheMenu();
+            ToFirstBattle(seed: null);
             LoseTheBattle();
             Input("click GameOverContinue");
             Input("frames 200");
@@ -162,7 +143,8 @@ namespace Tests
         [Fact]
         public void Achievement_UnlockedInPlay_ReachesThePlatformShowsItsPopupAndIsSaved()
         {
-            ToFirstBattle();
+            BootToTheMenu();
+            ToFirstBattle(seed: null);
             ShootTheSparkOnOnePeg();
 
             Achievement achievement = AchievementData.Achievements[AchievementData.AchievementId.DEAL_EXACTLY_ONE_DAMAGE];
@@ -275,7 +257,8 @@ namespace Tests
         [Fact]
         public void Win_OfTheLastMapsBoss_GoesThroughTheWinSceneToTheSummaryOfAWonRun()
         {
-            ToFirstBattle();
+            BootToTheMenu();
+            ToFirstBattle(seed: null);
             // As the last map's boss battle ends: the boss node cleared, the battle's win timeline loads the win scene.
             Map.MapController.instance.nextScene = PeglinSceneLoader.Scene.MINES_WIN;
             StaticGameData.loadNextScene = true;

@@ -59,6 +59,62 @@ namespace Tests
             _commands.Execute(line);
         }
 
+        /// <summary>The seed that the battles' tests play, as the seed editor would set it.</summary>
+        protected const string Seed = "1111111111";
+
+        /// <summary>The start, to its main menu.</summary>
+        protected void BootToTheMenu()
+        {
+            Start.Boot();
+            Input("frames 120");
+        }
+
+        /// <summary>From the main menu, the run configuration confirmed with the seed (as the seed editor sets it; none: a random one), to the first relic's choice.</summary>
+        protected void ToRelicChoice(string seed = null)
+        {
+            Input("click PlayButton");
+            Input("frames 200");
+            if (seed != null)
+            {
+                StaticGameData.currentSeed = seed;
+            }
+            Input("click StartRunButton");
+            Input("frames 120");
+        }
+
+        /// <summary>The relic chosen (or skipped), to the first battle, its tutorial read.</summary>
+        protected void ChooseAndGoToBattle(string relic)
+        {
+            if (relic == null)
+            {
+                Input("click SkipRelicButton");
+            }
+            else
+            {
+                int choice = Enumerable.Range(1, 3).First(i => Commands.Find("RelicChoiceIcon" + i).GetComponent<RelicIcon>().relic.name == relic);
+                Input("click RelicChoice" + choice);
+                Input("click ConfirmRelicButton");
+            }
+            Input("frames 900");
+            Assert.Equal("Battle", Scene);
+            CloseTutorial();
+        }
+
+        /// <summary>A new run from the main menu to its first battle.</summary>
+        protected void ToFirstBattle(string relic = null, string seed = Seed)
+        {
+            ToRelicChoice(seed);
+            ChooseAndGoToBattle(relic);
+        }
+
+        /// <summary>The first stone drawn opens the aiming tutorial, which pauses the battle until it is read.</summary>
+        protected void CloseTutorial()
+        {
+            Input("click TutorialNext");
+            Input("click TutorialFinish");
+            Input("frames 30");
+        }
+
         /// <summary>Presses the action (or key) for the frames given, releases it, and runs two frames.</summary>
         protected void Press(string action, int frames = 2)
         {
@@ -124,15 +180,8 @@ namespace Tests
         /// <summary>A new run of the seed (as the seed editor sets it): its first battle won, the shot into the scenario's slot.</summary>
         protected void ToScenario(string seed)
         {
-            Start.Boot();
-            Input("frames 120");
-            Input("click PlayButton");
-            Input("frames 200");
-            StaticGameData.currentSeed = seed;
-            Input("click StartRunButton");
-            Input("frames 120");
-            Input("click SkipRelicButton");
-            Input("frames 900");
+            BootToTheMenu();
+            ToFirstBattle(seed: seed);
             WinTheBattle();
             Input("click SkipButton");
             Input("frames 300");
