@@ -14,7 +14,7 @@ namespace Tests
         [Fact]
         public void NewRun_TheMapWalksToTheRootAndOpensItsBattle()
         {
-            StartRunOnTheMap();
+            StartRunToTheMap();
             Assert.Equal("ForestMap", SceneManager.GetActiveScene().name);
 
             Input("frames 600");
@@ -34,7 +34,7 @@ namespace Tests
         public void AfterTheBattle_TheMapGoesOnToTheChildThatTheNavigationShotChose_AndSavesIt()
         {
             // A seed, as the seed editor sets it, so that the battle draws its orbs in a known order.
-            StartRunOnTheMap("1234567812");
+            StartRunToTheMap("1234567812");
             Input("frames 600");
             WinTheBattle();
             Input("click SkipButton");
@@ -68,7 +68,7 @@ namespace Tests
         [Fact]
         public void NextAct_AfterTheForestsWin_TheCastleMapGoesOnWithTheRunsGoldToItsRootsBattle()
         {
-            StartRunOnTheMap();
+            StartRunToTheMap();
             // Gold won on the forest's way, which the next act keeps.
             Currency.CurrencyManager.Instance.AddGold(50);
             int gold = Currency.CurrencyManager.Instance.GoldAmount;
@@ -88,22 +88,6 @@ namespace Tests
             Assert.Equal("Battle", SceneManager.GetActiveScene().name);
             Assert.Equal("Node_Root", StaticGameData.currentNode.name);
             Assert.Equal(Loading.PeglinSceneLoader.Scene.CASTLE_MAP, StaticGameData.activeMapScene);
-        }
-
-        private void StartRunOnTheMap(string seed = null)
-        {
-            Start.Boot();
-            Input("frames 120");
-            Input("click PlayButton");
-            Input("frames 200");
-            if (seed != null)
-            {
-                StaticGameData.currentSeed = seed;
-            }
-            Input("click StartRunButton");
-            Input("frames 120");
-            Input("click SkipRelicButton");
-            Input("frames 300");
         }
     }
 }

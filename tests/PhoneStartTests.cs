@@ -1,5 +1,3 @@
-using System.Diagnostics;
-using Host;
 using Xunit;
 
 namespace Tests
@@ -15,33 +13,6 @@ namespace Tests
 
             string desktop = RunTheProgram(null, "frames 120", "show UnlockFullGameButton", "quit");
             Assert.Contains("UnlockFullGameButton (inactive)\n", desktop);
-        }
-
-        /// <summary>The program as the user starts it, on this test's data, with the platform setting or without.</summary>
-        private static string RunTheProgram(string platform, params string[] lines)
-        {
-            var start = new ProcessStartInfo("dotnet", "\"" + typeof(Start).Assembly.Location + "\"")
-            {
-                RedirectStandardInput = true,
-                RedirectStandardOutput = true,
-                UseShellExecute = false
-            };
-            start.Environment.Remove(Platform.Variable);
-            if (platform != null)
-            {
-                start.Environment[Platform.Variable] = platform;
-            }
-            using (Process program = Process.Start(start))
-            {
-                foreach (string line in lines)
-                {
-                    program.StandardInput.WriteLine(line);
-                }
-                program.StandardInput.Close();
-                string output = program.StandardOutput.ReadToEnd();
-                program.WaitForExit();
-                return output;
-            }
         }
     }
 }

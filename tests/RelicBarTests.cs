@@ -43,18 +43,7 @@ namespace Tests
             ToFirstBattle("ballwark_start");
             Assert.Equal(new[] { "PeglinsPouch", "ballwark_start" }, BarRelics);
 
-            for (int turn = 0; turn < 80 && Content.PlayerHealth.Value > 0; turn++)
-            {
-                Input("press Confirm");
-                Input("frames 2");
-                Input("release Confirm");
-                Input("frames 2");
-                Input("enter StoneOrb(Clone)(Clone) Bottom");
-                Input("enter SparkOrb(Clone)(Clone) Bottom");
-                Input("frames 400");
-                Input("click TutorialNext");
-                Input("click TutorialFinish");
-            }
+            LoseTheBattle();
             Input("click GameOverContinue");
             Input("frames 200");
             Input("click RunSummaryNextButton");

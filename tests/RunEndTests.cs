@@ -24,22 +24,6 @@ namespace Tests
     /// <summary>The run's end, played from the start: a run lost, its summary, unlocks and achievements, a run saved and continued.</summary>
     public class RunEndTests : World
     {
-        /// <summary>Turns where the drawn orb (a stone or the spark) falls into the bottom without a peg: the enemies win.</summary>
-        private void LoseTheBattle()
-        {
-            for (int turn = 0; turn < 80 && Content.PlayerHealth.Value > 0; turn++)
-            {
-                Input("press Confirm");
-                Input("frames 2");
-                Input("release Confirm");
-                Input("frames 2");
-                Input("enter StoneOrb(Clone)(Clone) Bottom");
-                Input("enter SparkOrb(Clone)(Clone) Bottom");
-                Input("frames 400");
-                CloseTutorial();
-            }
-        }
-
         private static BattleController Battle => Object.FindObjectOfType<BattleController>();
 
         /// <summary>
@@ -202,7 +186,7 @@ namespace Tests
             lines.AddRange(Turn(board));
             lines.AddRange(new[] { "show GoldText", "show PlayerHealthText", "click SkipButton", "frames 300", "press Confirm", "frames 2",
                 "release Confirm", "frames 2", "enter NavigationOrb(Clone) Slot4", "frames 300", "quit" });
-            string first = RunTheProgram(lines.ToArray());
+            string first = RunTheProgram(null, lines.ToArray());
             Assert.NotEqual("100/100", Field(first, "m_text", 1));
 
             Start.Boot();
@@ -274,28 +258,6 @@ namespace Tests
             Assert.EndsWith(LocalizationManager.GetTranslation("Menu/RunSummary/win_label"), Text("HeaderText"));
             Assert.True(GameObject.Find("WinScreen").activeSelf);
             Assert.Equal(1, PersistentPlayerData.Instance.PermanentStats.totalWins);
-        }
-
-        /// <summary>The program started as the user starts it, in a process of its own on this test's data, fed the lines; what it printed.</summary>
-        private static string RunTheProgram(params string[] lines)
-        {
-            var start = new ProcessStartInfo("dotnet", "\"" + typeof(Start).Assembly.Location + "\"")
-            {
-                RedirectStandardInput = true,
-                RedirectStandardOutput = true,
-                UseShellExecute = false
-            };
-            using (Process program = Process.Start(start))
-            {
-                foreach (string line in lines)
-                {
-                    program.StandardInput.WriteLine(line);
-                }
-                program.StandardInput.Close();
-                string output = program.StandardOutput.ReadToEnd();
-                program.WaitForExit();
-                return output;
-            }
         }
 
         /// <summary>The value of the field in a show line of the output (the nth such line), without quotes.</summary>

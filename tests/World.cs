@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -124,15 +125,11 @@ namespace Tests
             Input("frames 2");
         }
 
-        /// <summary>A new run from the start, its first relic skipped, on its first map (the run is saved).</summary>
-        protected void StartRunToTheMap()
+        /// <summary>A new run from the start (of the seed, as the seed editor sets it), its first relic skipped, on its first map (the run is saved).</summary>
+        protected void StartRunToTheMap(string seed = null)
         {
-            Start.Boot();
-            Input("frames 120");
-            Input("click PlayButton");
-            Input("frames 200");
-            Input("click StartRunButton");
-            Input("frames 120");
+            BootToTheMenu();
+            ToRelicChoice(seed);
             Input("click SkipRelicButton");
             Input("frames 300");
             Assert.Equal("ForestMap", Scene);
@@ -196,12 +193,55 @@ namespace Tests
             Input("frames 900");
         }
 
+        /// <summary>Turns where the drawn orb (a stone or the spark) falls into the bottom without a peg: the enemies win.</summary>
+        protected void LoseTheBattle()
+        {
+            for (int turn = 0; turn < 80 && Content.PlayerHealth.Value > 0; turn++)
+            {
+                Input("press Confirm");
+                Input("frames 2");
+                Input("release Confirm");
+                Input("frames 2");
+                Input("enter StoneOrb(Clone)(Clone) Bottom");
+                Input("enter SparkOrb(Clone)(Clone) Bottom");
+                Input("frames 400");
+                CloseTutorial();
+            }
+        }
+
         protected void Pause()
         {
             Input("press Pause");
             Input("frames 2");
             Input("release Pause");
             Input("frames 1");
+        }
+
+        /// <summary>The program as the user starts it, on this test's data, with the platform setting or without.</summary>
+        protected static string RunTheProgram(string platform, params string[] lines)
+        {
+            var start = new ProcessStartInfo("dotnet", "\"" + typeof(Start).Assembly.Location + "\"")
+            {
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true,
+                UseShellExecute = false
+            };
+            start.Environment.Remove(Platform.Variable);
+            if (platform != null)
+            {
+                start.Environment[Platform.Variable] = platform;
+            }
+            using (Process program = Process.Start(start))
+            {
+                foreach (string line in lines)
+                {
+                    program.StandardInput.WriteLine(line);
+                }
+                program.StandardInput.Close();
+                string output = program.StandardOutput.ReadToEnd();
+                program.WaitForExit();
+                return output;
+            }
         }
 
         public void Dispose()
