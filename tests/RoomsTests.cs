@@ -2,14 +2,13 @@ using Currency;
 using Data.Scenarios;
 using Host;
 using Loading;
-using Peglin.ClassSystem;
 using Scenarios.Shop;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using Xunit;
 
 namespace Tests
 {
+    /// <summary>The rooms between the battles, each reached by play from the start on a fixed seed.</summary>
     public class RoomsTests : World
     {
         private static int Gold => CurrencyManager.Instance.GoldAmount;
@@ -21,24 +20,28 @@ namespace Tests
         [Fact]
         public void TextScenario_AnswerGivesGold_TheEndLeadsBackToTheMap()
         {
-            EnterRoom(PeglinSceneLoader.Scene.TEXT_SCENARIO, () => Scenario("Stranger"));
+            ToScenario(StrangerSeed);
+            int gold = Gold;
 
             Input("click Response1");
-            Assert.Equal(125, Gold);
-            Input("frames 300");
+            Assert.Equal(gold + 25, Gold);
+            Input("frames 200");
+            Navigate("Slot4");
 
-            Assert.Equal("ForestMap", Scene);
+            Assert.Equal("PegMinigame", Scene);
+            Assert.Equal("Node_2_PegMinigame", StaticGameData.currentNode.name);
         }
 
         [Fact]
         public void TextScenario_AnswerDamagesAndGivesAnOrb()
         {
-            EnterRoom(PeglinSceneLoader.Scene.TEXT_SCENARIO, () => Scenario("Shrine"));
+            ToScenario(ShrineSeed);
+            float health = Content.PlayerHealth.Value;
             int deck = Deck;
 
             Input("click Response1");
 
-            Assert.Equal(52f, Content.PlayerHealth.Value);
+            Assert.Equal(health - 8f, Content.PlayerHealth.Value);
             Assert.Equal(deck + 1, Deck);
             Assert.Equal("SparkOrb", DeckManager.completeDeck[Deck - 1].name.Replace("(Clone)", ""));
         }
@@ -46,7 +49,7 @@ namespace Tests
         [Fact]
         public void TextScenario_OfferedRelicIsTakenBeforeTheConversationGoesOn()
         {
-            EnterRoom(PeglinSceneLoader.Scene.TEXT_SCENARIO, () => Scenario("Stranger"));
+            ToScenario(StrangerSeed);
             int relics = Relics;
 
             Input("click Response3");
@@ -57,15 +60,16 @@ namespace Tests
             Input("frames 10");
             Input("click Response1");
             Input("frames 300");
+            Navigate("Slot0");
 
             Assert.Equal(relics + 1, Relics);
-            Assert.Equal("ForestMap", Scene);
+            Assert.Equal("ShopScenario", Scene);
         }
 
         [Fact]
         public void Treasure_OpenTheChestTakeTheRelicMoveOn()
         {
-            EnterRoom(PeglinSceneLoader.Scene.TREASURE, () => Content.ForestTreasure);
+            ToTreasure();
             int relics = Relics;
 
             Press("UISubmit");
@@ -74,32 +78,44 @@ namespace Tests
             Input("frames 10");
             Input("click RelicConfirm");
             Input("frames 300");
+            Navigate("Slot4");
 
             Assert.Equal(relics + 1, Relics);
-            Assert.Equal("ForestMap", Scene);
+            Assert.Equal("Battle", Scene);
         }
 
         [Fact]
-        public void Treasure_SkipLeavesWithoutARelic()
+        public void Treasure_SkipLeavesWithoutARelic_ItsShotLeadsToItsOneChild()
         {
-            EnterRoom(PeglinSceneLoader.Scene.TREASURE, () => Content.ForestTreasure);
+            // Root battle -> battle (child 0) -> treasure (child 0) -> elite battle.
+            ToTreasure();
             int relics = Relics;
 
             Press("UICancel");
-            Input("frames 300");
+            Input("frames 120");
+            Navigate("Slot4");
 
             Assert.Equal(relics, Relics);
-            Assert.Equal("ForestMap", Scene);
+            Assert.Equal("Battle", Scene);
+            Assert.Equal("Node_3_Elite", StaticGameData.currentNode.name);
         }
 
         [Fact]
         public void Shop_BuyAnOrbAndARelic_GoldFalls()
         {
-            EnterRoom(PeglinSceneLoader.Scene.SHOP_SCENARIO, () => Content.ForestShop, 100);
+            // Root battle -> battle (child 0) -> shop (Slot4: child 1), with two battles' gold.
+            BootToTheMenu();
+            ToFirstBattle();
+            WinAndNavigate("Slot0");
+            WinAndNavigate("Slot4");
+            Input("frames 200");
+            Assert.Equal("ShopScenario", Scene);
+            int gold = Gold;
+            int spent = StaticGameData.CurrentRunStats.coinsSpent;
             int deck = Deck;
             int relics = Relics;
             int orbCost = int.Parse(Offer("OrbOffers").GetComponent<ShopItem>().goldText.text);
-            StaticGameData.CurrentRunStats = new Stats.RunStats();
+            Assert.True(gold >= orbCost + 50);
 
             Input("click ShopCanvas/OrbOffers/ShopItem(Clone)");
             Input("frames 10");
@@ -109,26 +125,35 @@ namespace Tests
             Input("frames 10");
             Input("click RelicConfirm");
 
-            Assert.Equal(100 - orbCost - 50, Gold);
-            Assert.Equal(orbCost + 50, StaticGameData.CurrentRunStats.coinsSpent);
+            Assert.Equal(gold - orbCost - 50, Gold);
+            Assert.Equal(spent + orbCost + 50, StaticGameData.CurrentRunStats.coinsSpent);
             Assert.Equal(deck + 1, Deck);
             Assert.Equal(relics + 1, Relics);
             Input("click ExitShop");
             Input("frames 400");
-            Assert.Equal("ForestMap", Scene);
+            Navigate("Slot0");
+            Assert.Equal("Node_3_Elite", StaticGameData.currentNode.name);
         }
 
         [Fact]
         public void Shop_AnItemDearerThanTheGoldIsRefused()
         {
-            EnterRoom(PeglinSceneLoader.Scene.SHOP_SCENARIO, () => Content.ForestShop, 40);
+            // The shrine's offering (10 gold) leaves less than the relic's 50.
+            ToScenario(ShrineSeed);
+            Input("click Response2");
+            Input("frames 200");
+            Navigate("Slot0");
+            Input("frames 200");
+            Assert.Equal("ShopScenario", Scene);
+            int gold = Gold;
             int relics = Relics;
+            Assert.True(gold < 50);
 
             Input("click ShopCanvas/RelicOffers/ShopItem(Clone)");
             Input("frames 10");
             Input("click RelicConfirm");
 
-            Assert.Equal(40, Gold);
+            Assert.Equal(gold, Gold);
             Assert.Equal(relics, Relics);
             Assert.True(Commands.Find("RelicPanel").activeSelf);
             Input("click RelicPanelClose");
@@ -138,23 +163,28 @@ namespace Tests
         [Fact]
         public void PegMinigame_OrbRewardGoesToTheDeck()
         {
-            EnterRoom(PeglinSceneLoader.Scene.PEG_MINIGAME, () => Content.ForestPegMinigames.Find(m => m is Peglin.PegMinigame.MapDataPegMinigameOrbs));
+            // The shrine's seed draws the orbs' minigame.
+            ToPegMinigame(ShrineSeed);
+            Assert.IsType<Peglin.PegMinigame.MapDataPegMinigameOrbs>(StaticGameData.dataToLoad);
             int deck = Deck;
 
             Press("Confirm");
             Input("enter NavigationOrb(Clone) DynamicSlot(Clone)");
             Input("frames 10");
             Input("click OrbConfirm");
-            Input("frames 300");
+            Input("frames 900");
 
             Assert.Equal(deck + 1, Deck);
-            Assert.Equal("ForestMap", Scene);
+            Assert.Equal("Battle", Scene);
+            Assert.Equal("Node_3_Battle", StaticGameData.currentNode.name);
         }
 
         [Fact]
         public void PegMinigame_RelicRewardIsOwned()
         {
-            EnterRoom(PeglinSceneLoader.Scene.PEG_MINIGAME, () => Content.ForestPegMinigames.Find(m => m is Peglin.PegMinigame.MapDataPegMinigameRelics));
+            // The battles' seed draws the shrine and the relics' minigame.
+            ToPegMinigame(Seed);
+            Assert.IsType<Peglin.PegMinigame.MapDataPegMinigameRelics>(StaticGameData.dataToLoad);
             int relics = Relics;
 
             Press("Confirm");
@@ -168,14 +198,14 @@ namespace Tests
         [Fact]
         public void PegMinigame_AtANodeOfTwoChildren_ASecondShotPicksTheNode()
         {
-            // The minigame is opened at the text scenario's node, which has two children, as the map opens a room.
-            StartRunAndLeaveBattle(1);
+            // The map's only minigame node has one child, so no play opens a minigame at a node of two: the run is
+            // played to the text scenario's node (two children), and the minigame is opened there as the map opens a room.
+            ToScenario(StrangerSeed);
             MapDataPegMinigame minigame = Content.ForestPegMinigames.Find(m => m is Peglin.PegMinigame.MapDataPegMinigameOrbs);
             minigame.bouncerPrefab = Content.ForestBackground.BouncerPrefab;
             minigame.background = Content.ForestBackground.Background;
             minigame.pegboardFrame = Content.PegMinigamePegboardFrame;
             StaticGameData.dataToLoad = minigame;
-            StaticGameData.chosenNextNodeIndex = 1;
             PeglinSceneLoader.Instance.LoadScene(PeglinSceneLoader.Scene.PEG_MINIGAME);
             Input("frames 120");
             Press("Confirm");
@@ -184,59 +214,33 @@ namespace Tests
             Input("click OrbConfirm");
             Input("frames 60");
 
+            Assert.Equal(1, StaticGameData.chosenNextNodeIndex);
             Assert.Equal(2, Object.FindObjectsOfType<Peglin.PegMinigame.DynamicSlotTrigger>().Length);
             Press("Confirm");
             Input("enter NavigationOrb(Clone) DynamicSlot(Clone)");
-            Input("frames 300");
+            Input("frames 900");
             Assert.Equal(0, StaticGameData.chosenNextNodeIndex);
-            Assert.Equal("ForestMap", Scene);
+            Assert.Equal("ShopScenario", Scene);
         }
 
         [Fact]
         public void Rooms_NavigationShotsLeadThroughTheMap()
         {
             // Root battle -> text scenario (child 1) -> shop (Slot0: child 0) -> battle (Slot4: the last child).
-            StartRunAndLeaveBattle(1);
-            Assert.Equal("TextScenario", Scene);
+            ToScenario(StrangerSeed);
             Input("click Response1");
             Input("frames 200");
-            Press("Confirm");
-            Input("enter NavigationOrb(Clone) Slot0");
-            Input("frames 900");
+            Navigate("Slot0");
 
             Assert.Equal("ShopScenario", Scene);
             Assert.Equal("Node_2_Shop", StaticGameData.currentNode.name);
             Input("frames 200");
             Input("click ExitShop");
             Input("frames 400");
-            Press("Confirm");
-            Input("enter NavigationOrb(Clone) Slot4");
-            Input("frames 900");
+            Navigate("Slot4");
 
             Assert.Equal("Battle", Scene);
             Assert.Equal("Node_3_Battle", StaticGameData.currentNode.name);
-        }
-
-        [Fact]
-        public void Treasure_NavigationShotLeadsToItsOneChild()
-        {
-            // Root battle -> battle (child 0) -> treasure (child 0) -> elite battle.
-            StartRunAndLeaveBattle(0);
-            LeaveBattle(0);
-            Assert.Equal("Treasure", Scene);
-            Press("UICancel");
-            Input("frames 120");
-            Press("Confirm");
-            Input("enter NavigationOrb(Clone) Slot4");
-            Input("frames 900");
-
-            Assert.Equal("Battle", Scene);
-            Assert.Equal("Node_3_Elite", StaticGameData.currentNode.name);
-        }
-
-        private static MapDataScenario Scenario(string name)
-        {
-            return Content.ForestScenarios.Find(s => s.scenarioName == name);
         }
 
         private static GameObject Offer(string offers)
@@ -244,84 +248,34 @@ namespace Tests
             return Commands.Find("ShopCanvas/" + offers + "/ShopItem(Clone)");
         }
 
-        private void Press(string action)
+        /// <summary>The battle won, its rewards skipped, the navigation shot into the slot.</summary>
+        private void WinAndNavigate(string slot)
         {
-            Input("press " + action);
-            Input("frames 2");
-            Input("release " + action);
+            WinTheBattle();
+            Input("click SkipButton");
+            Input("frames 300");
+            Navigate(slot);
         }
 
-        /// <summary>
-        /// Boots to the main menu, sets up what the run's start would (health, gold, relic pools, deck) and what the
-        /// map would (the room's data and art, no current node: the room leaves without a shot), then opens the
-        /// room. The map is a bare scene.
-        /// </summary>
-        private void EnterRoom(PeglinSceneLoader.Scene scene, System.Func<MapData> room, int gold = 100)
+        /// <summary>A new run of the battles' seed: its first battle and the left child's won, the shot into the treasure.</summary>
+        private void ToTreasure()
         {
-            Boot();
-            SceneBuilders.Register("ForestMap", () => Scenes.Camera());
-            Input("frames 120");
-            MapData data = room();
-            Content.PlayerMaxHealth.Set(100f);
-            Content.PlayerHealth.Set(60f);
-            Content.RelicManager.Reset();
-            Content.RelicManager.PopulateRelicPools(Class.Peglin);
-            Content.RelicManager.SetupInternalRelicPools();
-            Content.DeckManager.InstantiateDeck(Content.StartingDeck.Balls);
-            Content.DeckManager.SetupClassOrbPools(Class.Peglin);
-            CurrencyManager.Instance.AddGold(gold, true);
-            StaticGameData.currentNode = null;
-            StaticGameData.dataToLoad = data;
-            StaticGameData.activeMapScene = PeglinSceneLoader.Scene.FOREST_MAP;
-            data.background = Content.ForestBackground.Background;
-            data.pegboardFrame = Content.ScenarioPegboardFrame;
-            if (data is MapDataPegMinigame minigame)
-            {
-                minigame.bouncerPrefab = Content.ForestBackground.BouncerPrefab;
-                data.pegboardFrame = Content.PegMinigamePegboardFrame;
-            }
-            PeglinSceneLoader.Instance.LoadScene(scene);
-            Input("frames 120");
+            BootToTheMenu();
+            ToFirstBattle();
+            WinAndNavigate("Slot0");
+            WinAndNavigate("Slot0");
+            Assert.Equal("Treasure", Scene);
         }
 
-        /// <summary>A new run from the main menu to the map, whose root is a battle; the battle is left for the child.</summary>
-        private void StartRunAndLeaveBattle(int chosenChild)
+        /// <summary>The seed's scenario (the shrine) left at once (its "Walk on."), the shot into the minigame's slot.</summary>
+        private void ToPegMinigame(string seed)
         {
-            Boot();
-            Input("frames 120");
-            Input("click PlayButton");
+            ToScenario(seed);
+            Assert.Equal("Shrine", ((MapDataScenario)StaticGameData.dataToLoad).scenarioName);
+            Input("click Response4");
             Input("frames 200");
-            Input("click StartRunButton");
-            Input("frames 120");
-            Input("click SkipRelicButton");
-            Input("frames 900");
-            LeaveBattle(chosenChild);
-        }
-
-        /// <summary>The battle ends as its navigation would end it: tutorial closed, the child chosen, the map loaded.</summary>
-        private void LeaveBattle(int chosenChild)
-        {
-            Assert.Equal("Battle", Scene);
-            Tutorial.TutorialWindow.isOpen = false;
-            Tutorial.TutorialWindow.wasOpenThisFrame = false;
-            BattleController.preBattlePause = false;
-            PauseMenu.PauseBlock = false;
-            Time.timeScale = 1f;
-            StaticGameData.chosenNextNodeIndex = chosenChild;
-            PeglinSceneLoader.Instance.LoadScene(StaticGameData.activeMapScene);
-            Input("frames 900");
-        }
-
-        private static void Boot()
-        {
-            // The windows that block the game's input are static flags, which a test that ends with one open leaves
-            // set: a new start has them all closed.
-            Tutorial.TutorialWindow.isOpen = false;
-            Tutorial.TutorialWindow.wasOpenThisFrame = false;
-            PeglinUI.PostBattle.UpgradeConfirmationBase.isOpen = false;
-            Scenarios.TextScenarioInteractions.isOpen = false;
-            PeglinUI.InventoryViewController.isOpen = false;
-            Start.Boot();
+            Navigate("Slot4");
+            Assert.Equal("PegMinigame", Scene);
         }
     }
 }
