@@ -202,8 +202,9 @@ namespace Tests
             BootToTheMenu();
             ToFirstBattle();
             Assert.True(SaveManager.Instance.HasRunSaveData());
-            // Earlier rooms left the player at 2 health; the bat's shot of 3 ends the run.
-            Content.PlayerHealth.Set(2f);
+            // Turns that miss leave the player at 2 health; the enemies' next attack ends the run.
+            LoseTheBattle(2f);
+            Assert.Equal(2f, Content.PlayerHealth.Value);
 
             Shoot("Slime(Clone)", RegularPegs(1));
 

@@ -81,20 +81,24 @@ namespace Tests
         [Fact]
         public void DemoEnding_ShowsTheReleaseCanvas_OrInDemoModeTheDemoCanvas()
         {
-            Start.Boot();
-            Input("frames 120");
-            PeglinSceneLoader.Instance.LoadScene(PeglinSceneLoader.Scene.FOREST_WIN);
-            Input("frames 60");
+            // The forest's map won to its boss: its win scene.
+            BootToTheMenu();
+            WinTheActs(1);
+            Assert.Equal("ForestWinScene", Scene);
             Assert.True(Commands.Find("ReleaseCanvas").activeSelf);
             Assert.False(Commands.Find("UnlockFullGameCanvas").activeSelf);
             Assert.False(Commands.Find("DemoCanvas").activeSelf);
 
-            PeglinSceneLoader.Instance.LoadScene(PeglinSceneLoader.Scene.MAIN_MENU);
-            Input("frames 60");
+            // On to the castle, the run abandoned there; in demo mode a new run's forest won again.
+            Input("click WinContinueButton");
+            Input("frames 300");
+            Pause();
+            Input("click AbandonRunButton");
+            Input("frames 120");
             Input("press F7");
             Input("frames 1");
-            PeglinSceneLoader.Instance.LoadScene(PeglinSceneLoader.Scene.FOREST_WIN);
-            Input("frames 60");
+            Input("release F7");
+            WinTheActs(1);
             Assert.True(Commands.Find("DemoCanvas").activeSelf);
             Assert.False(Commands.Find("ReleaseCanvas").activeSelf);
         }
@@ -103,12 +107,11 @@ namespace Tests
         public void MobileUnlock_UnpaidShowsTheUnlock_UntilTheProductIsPaid()
         {
             Application.platform = RuntimePlatform.Android;
-            Start.Boot();
-            Input("frames 120");
+            BootToTheMenu();
             Assert.True(Commands.Find("UnlockFullGameButton").activeSelf);
 
-            PeglinSceneLoader.Instance.LoadScene(PeglinSceneLoader.Scene.FOREST_WIN);
-            Input("frames 60");
+            // The forest's map won to its boss: its win scene.
+            WinTheActs(1);
             Assert.True(Commands.Find("UnlockFullGameCanvas").activeSelf);
             Assert.False(Commands.Find("ReleaseCanvas").activeSelf);
 
@@ -116,28 +119,33 @@ namespace Tests
             Object.FindObjectOfType<DemoEndingManager>().FullGamePurchaseSuccessful();
             Assert.True(Commands.Find("ReleaseCanvas").activeSelf);
             Assert.False(Commands.Find("UnlockFullGameCanvas").activeSelf);
-            PeglinSceneLoader.Instance.LoadScene(PeglinSceneLoader.Scene.MAIN_MENU);
-            Input("frames 60");
+            // On to the castle, and from its map back to the main menu.
+            Input("click WinContinueButton");
+            Input("frames 300");
+            Pause();
+            Input("click QuitToMenuButton");
+            Input("frames 900");
+            Assert.Equal("MainMenu", Scene);
             Assert.False(Commands.Find("UnlockFullGameButton").activeSelf);
         }
 
         [Fact]
         public void MobileUnlock_UnpaidHidesTheCruciballLevels_PaidShowsThem()
         {
+            // A run won on the desktop completes the class's level 0; then the phone's start on the same data.
+            BootToTheMenu();
+            WinARunToTheMenu();
             Application.platform = RuntimePlatform.Android;
             Start.Boot();
             Input("frames 120");
-            foreach (var c in PersistentPlayerData.Instance.CruciballLevels.Keys.ToList())
-            {
-                PersistentPlayerData.Instance.CruciballLevels[c] = 0;
-            }
             Input("click PlayButton");
             Input("frames 300");
             Assert.False(Object.FindObjectOfType<CruciballLevelSelector>().cruciballToggleButton.enabled);
 
+            // The store's answer for a paid product, which only the test gives; then the program quit and started again.
             Object.FindObjectOfType<MainMenuIAPButtonController>().PurchaseSuccessful();
-            PeglinSceneLoader.Instance.LoadScene(PeglinSceneLoader.Scene.MAIN_MENU);
-            Input("frames 60");
+            Start.Boot();
+            Input("frames 120");
             Input("click PlayButton");
             Input("frames 300");
             Assert.True(Object.FindObjectOfType<CruciballLevelSelector>().cruciballToggleButton.enabled);

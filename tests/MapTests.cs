@@ -68,14 +68,10 @@ namespace Tests
         [Fact]
         public void NextAct_AfterTheForestsWin_TheCastleMapGoesOnWithTheRunsGoldToItsRootsBattle()
         {
-            StartRunToTheMap();
-            // Gold won on the forest's way, which the next act keeps.
-            Currency.CurrencyManager.Instance.AddGold(50);
+            // The forest's map won to its boss: the win scene opens; the gold won on the way, which the next act keeps.
+            BootToTheMenu();
+            WinTheActs(1);
             int gold = Currency.CurrencyManager.Instance.GoldAmount;
-            // What the boss's node and its battle's win timeline do: the last room is cleared, the win scene opens.
-            StaticGameData.loadNextScene = true;
-            new GameObject("WinTimeline").AddComponent<LoadEndScenes>().LoadWinScene();
-            Input("frames 120");
             Input("click WinContinueButton");
             Input("frames 300");
 

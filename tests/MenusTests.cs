@@ -192,57 +192,42 @@ namespace Tests
         [Fact]
         public void LoadoutEditor_ChangesTheStartingOrbsAndRelics_TheRunStartsWithThemAndWithoutAchievements()
         {
-            Start.Boot();
-            Input("frames 120");
             // The custom loadout opens for a class once a run with it is won.
-            PersistentPlayerData.Instance.CruciballLevels[Class.Peglin] = 0;
-            try
-            {
-                Input("click PlayButton");
-                Input("frames 200");
-                Input("click CruciballToggle");
-                Input("click CustomLoadoutButton");
-                Input("frames 60");
-                Input("click EditOrbsButton");
-                Assert.Equal("x3", Text("OrbItemAmount"));
-                Input("click OrbItemAdd");
-                Assert.Equal("x4", Text("OrbItemAmount"));
-                Input("click OrbEditorAccept");
-                Input("click EditRelicsButton");
-                Input("click RelicItemDelete");
-                Input("frames 1");
-                Input("click RelicEditorAccept");
-                Input("click LoadoutConfirm");
-                Input("frames 60");
-                Assert.True(Commands.Find("CustomLoadoutWarning").activeSelf);
-                Input("click StartRunButton");
-                Input("frames 120");
+            BootToTheMenu();
+            WinARunToTheMenu();
+            Input("click PlayButton");
+            Input("frames 200");
+            Input("click CruciballToggle");
+            Input("click CustomLoadoutButton");
+            Input("frames 60");
+            Input("click EditOrbsButton");
+            Assert.Equal("x3", Text("OrbItemAmount"));
+            Input("click OrbItemAdd");
+            Assert.Equal("x4", Text("OrbItemAmount"));
+            Input("click OrbEditorAccept");
+            Input("click EditRelicsButton");
+            Input("click RelicItemDelete");
+            Input("frames 1");
+            Input("click RelicEditorAccept");
+            Input("click LoadoutConfirm");
+            Input("frames 60");
+            Assert.True(Commands.Find("CustomLoadoutWarning").activeSelf);
+            Input("click StartRunButton");
+            Input("frames 120");
 
-                Assert.Equal("PostMainMenu", SceneManager.GetActiveScene().name);
-                Assert.Equal(new[] { "SparkOrb", "StoneOrb", "StoneOrb", "StoneOrb", "StoneOrb" }, DeckManager.completeDeck.Select(o => o.name).OrderBy(n => n));
-                Assert.Empty(Content.RelicManager.GetOrderedListOfOwnedRelics());
-                Assert.False(AchievementManager.AchievementsOn);
-            }
-            finally
-            {
-                PersistentPlayerData.Instance.CruciballLevels[Class.Peglin] = -1;
-                PersistentPlayerData.Instance.CruciballActive = false;
-                AchievementManager.AchievementsOn = true;
-            }
+            Assert.Equal("PostMainMenu", SceneManager.GetActiveScene().name);
+            Assert.Equal(new[] { "SparkOrb", "StoneOrb", "StoneOrb", "StoneOrb", "StoneOrb" }, DeckManager.completeDeck.Select(o => o.name).OrderBy(n => n));
+            Assert.Empty(Content.RelicManager.GetOrderedListOfOwnedRelics());
+            Assert.False(AchievementManager.AchievementsOn);
         }
 
         [Fact]
         public void Tutorial_TheFirstDrawOfTheStonePausesAndShowsItsPagesOnce()
         {
-            Start.Boot();
-            Input("frames 120");
-            Input("click PlayButton");
-            Input("frames 200");
-            Input("click StartRunButton");
-            Input("frames 120");
-            // A deck of stones, so that a stone is drawn first and second whatever the shuffle.
+            BootToTheMenu();
+            // A seed whose deck draws a stone first and second.
+            ToRelicChoice(Seed);
             GameObject stone = Content.Orbs.Find(o => o.GetComponent<TutorialElement>() != null);
-            Content.DeckManager.InstantiateDeck(new System.Collections.Generic.List<GameObject> { stone, stone, stone });
             Input("click SkipRelicButton");
             Input("frames 900");
             Assert.Equal("Battle", SceneManager.GetActiveScene().name);

@@ -146,10 +146,9 @@ namespace Tests
         [Fact]
         public void Achievement_InARunWithACustomSeed_IsNotUnlocked()
         {
-            Start.Boot();
-            Input("frames 120");
             // A player who has won a run with the class: the loadout screen with its seed editor is open to him.
-            PersistentPlayerData.Instance.CruciballLevels[Class.Peglin] = 0;
+            BootToTheMenu();
+            WinARunToTheMenu();
             Input("click PlayButton");
             Input("frames 200");
             Input("click CruciballToggle");
@@ -170,7 +169,8 @@ namespace Tests
             Assert.False(AchievementManager.AchievementsOn);
             Assert.Equal(19, Object.FindObjectsOfType<Enemy>().First(e => e.name == "Slime(Clone)").CurrentHealth);
             Assert.False(AchievementData.Achievements[AchievementData.AchievementId.DEAL_EXACTLY_ONE_DAMAGE].Unlocked);
-            Assert.Equal("", Text("AchievementTitle"));
+            // No popup for it (the popup may show an enemy's card, unlocked by the kills of the won run and this one).
+            Assert.NotEqual(AchievementData.Achievements[AchievementData.AchievementId.DEAL_EXACTLY_ONE_DAMAGE].Name, Text("AchievementTitle"));
         }
 
         [Fact]
@@ -182,6 +182,7 @@ namespace Tests
                 "click SkipRelicButton", "frames 900", "click TutorialNext", "click TutorialFinish", "frames 30" };
             lines.AddRange(Turn(new string[0]));
             string[] board = Enumerable.Range(0, 4).SelectMany(row => Enumerable.Range(0, 5).Select(column => "Peg" + row + column)).ToArray();
+            lines.AddRange(Turn(board));
             lines.AddRange(Turn(board));
             lines.AddRange(Turn(board));
             lines.AddRange(new[] { "show GoldText", "show PlayerHealthText", "click SkipButton", "frames 300", "press Confirm", "frames 2",
@@ -210,7 +211,7 @@ namespace Tests
 
         /// <summary>
         /// A turn as fixed lines, whichever orb is drawn: it is fired, hits the pegs and falls into the bottom, and a
-        /// stone's shot reaches the first enemy still there. A turn without a peg waits out the attack that hits nothing.
+        /// stone's shot reaches each enemy still there. A turn without a peg waits out the attack that hits nothing.
         /// </summary>
         private static IEnumerable<string> Turn(string[] pegs)
         {
@@ -229,8 +230,10 @@ namespace Tests
             yield return "frames 60";
             foreach (string shot in new[] { "StoneShot(Clone)", "StoneCritShot(Clone)" })
             {
-                yield return "enter " + shot + " Slime(Clone)";
-                yield return "enter " + shot + " Bat(Clone)";
+                foreach (string enemy in new[] { "Slime(Clone)#1", "Slime(Clone)#2", "Bat(Clone)#1", "Bat(Clone)#2" })
+                {
+                    yield return "enter " + shot + " " + enemy;
+                }
             }
             yield return pegs.Length > 0 ? "frames 600" : "frames 900";
             yield return "click TutorialNext";
@@ -241,13 +244,9 @@ namespace Tests
         [Fact]
         public void Win_OfTheLastMapsBoss_GoesThroughTheWinSceneToTheSummaryOfAWonRun()
         {
+            // The forest and the castle won, then the mines' map to its boss, won.
             BootToTheMenu();
-            ToFirstBattle(seed: null);
-            // As the last map's boss battle ends: the boss node cleared, the battle's win timeline loads the win scene.
-            Map.MapController.instance.nextScene = PeglinSceneLoader.Scene.MINES_WIN;
-            StaticGameData.loadNextScene = true;
-            new GameObject("WinTimeline").AddComponent<LoadEndScenes>().LoadWinScene();
-            Input("frames 120");
+            WinTheActs(3);
 
             Assert.Equal("FinalWinScene", SceneManager.GetActiveScene().name);
             Assert.False(DataSerializer.HasKey("MapController", DataSerializer.SaveType.RUN));

@@ -1,7 +1,5 @@
-using System;
 using System.Linq;
 using Host;
-using Peglin.ClassSystem;
 using Relics;
 using Saving;
 using ToolBox.Serialization;
@@ -52,68 +50,67 @@ namespace Tests
         [Fact]
         public void Seed_SetInTheEditor_IsTheRunsSeedAndTheSameSeedOffersTheSameRelics()
         {
-            WithCompletedCruciballLevel(0, () =>
-            {
-                string[] first = StartSeededRun();
-                Assert.Equal("2080000000", StaticGameData.currentSeed);
+            WonRuns(1);
+            string[] first = StartSeededRun();
+            Assert.Equal("2080000000", StaticGameData.currentSeed);
 
-                // Quit and start again: a second run on the same seed.
-                string[] second = StartSeededRun();
-                Assert.Equal("2080000000", StaticGameData.currentSeed);
-                Assert.Equal(first, second);
-            });
+            // Quit and start again: a second run on the same seed.
+            string[] second = StartSeededRun();
+            Assert.Equal("2080000000", StaticGameData.currentSeed);
+            Assert.Equal(first, second);
         }
 
         [Fact]
         public void Seed_PasteOfAnInvalidSeedChangesNothing_AValidOneSetsThePickers()
         {
-            WithCompletedCruciballLevel(0, () =>
-            {
-                OpenSeedEditor();
-                Input("click SeedUp1");
-                GUIUtility.systemCopyBuffer = "12345";
-                Press("PasteSeed");
-                Input("click SetSeedButton");
-                Assert.Equal("1000000000", StaticGameData.currentSeed);
+            WonRuns(1);
+            OpenSeedEditor();
+            Input("click SeedUp1");
+            GUIUtility.systemCopyBuffer = "12345";
+            Press("PasteSeed");
+            Input("click SetSeedButton");
+            Assert.Equal("1000000000", StaticGameData.currentSeed);
 
-                Input("click SeedButton");
-                GUIUtility.systemCopyBuffer = "9123456781";
-                Press("PasteSeed");
-                Input("click SetSeedButton");
-                Assert.Equal("8012345670", StaticGameData.currentSeed);
-            });
+            Input("click SeedButton");
+            GUIUtility.systemCopyBuffer = "9123456781";
+            Press("PasteSeed");
+            Input("click SetSeedButton");
+            Assert.Equal("8012345670", StaticGameData.currentSeed);
         }
 
         [Fact]
         public void Difficulty_RaisedForAClassWithALevelCompleted_IsCarriedByTheRun()
         {
-            WithCompletedCruciballLevel(1, () =>
-            {
-                OpenRunConfig();
-                Assert.Equal(1, Content.CruciballManager.currentCruciballLevel);
-                Input("click CruciballRaise");
-                Assert.Equal(2, Content.CruciballManager.currentCruciballLevel);
-                Input("click CruciballRaise");
-                Assert.Equal(1, Content.CruciballManager.currentCruciballLevel);
-                Input("click CruciballRaise");
-                StartRun();
+            // The first won run completes level 0, the second (on level 1, which the run configuration then opens on)
+            // level 1: the configuration opens on level 2, the highest; raising it wraps to 1.
+            WonRuns(2);
+            OpenRunConfig();
+            Assert.Equal(2, Content.CruciballManager.currentCruciballLevel);
+            Input("click CruciballRaise");
+            Assert.Equal(1, Content.CruciballManager.currentCruciballLevel);
+            Input("click CruciballRaise");
+            Assert.Equal(2, Content.CruciballManager.currentCruciballLevel);
+            StartRun();
 
-                Assert.Equal(2, Content.CruciballManager.currentCruciballLevel);
-                // From level 1 on, the deck starts with one more stone.
-                Assert.Equal(Content.PeglinLoadout.StartingOrbs.Count + 1, DeckManager.completeDeck.Count);
-            });
+            Assert.Equal(2, Content.CruciballManager.currentCruciballLevel);
+            // From level 1 on, the deck starts with one more stone.
+            Assert.Equal(Content.PeglinLoadout.StartingOrbs.Count + 1, DeckManager.completeDeck.Count);
         }
 
-        private int _completedLevel = -1;
+        /// <summary>A player who has won runs with the class, which opens the difficulty wheel and the custom loadout; then the program quit.</summary>
+        private void WonRuns(int runs)
+        {
+            BootToTheMenu();
+            for (int run = 0; run < runs; run++)
+            {
+                WinARunToTheMenu();
+            }
+        }
 
         private void OpenRunConfig()
         {
             Start.Boot();
             Input("frames 120");
-            if (_completedLevel >= 0)
-            {
-                PersistentPlayerData.Instance.CruciballLevels[Class.Peglin] = _completedLevel;
-            }
             Input("click PlayButton");
             Input("frames 200");
         }
@@ -155,26 +152,6 @@ namespace Tests
             Input("frames 1");
             Input("release " + action);
             Input("frames 1");
-        }
-
-        /// <summary>
-        /// Runs the test as a player who has won a run (at that cruciball level) with the class, which is what opens
-        /// the difficulty wheel and the custom loadout. The player's permanent data outlives the test: it is put back.
-        /// </summary>
-        private void WithCompletedCruciballLevel(int level, Action test)
-        {
-            _completedLevel = level;
-            try
-            {
-                test();
-            }
-            finally
-            {
-                PersistentPlayerData data = PersistentPlayerData.Instance;
-                data.CruciballLevels[Class.Peglin] = -1;
-                data.SetLastSelectedCruciball(Class.Peglin, 1);
-                data.CruciballActive = false;
-            }
         }
     }
 }

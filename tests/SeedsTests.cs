@@ -20,12 +20,10 @@ namespace Tests
     /// </summary>
     public class SeedsTests : World
     {
-        private static readonly string[] Pegs = Enumerable.Range(0, 4).SelectMany(row => Enumerable.Range(0, 5).Select(column => "" + row + column)).ToArray();
-
         [Fact]
         public void CopySeed_HoveredInTheRunSummary_CopiesTheShownSeed_WhichThePasteOfTheNextSeedEditorSets()
         {
-            Start.Boot();
+            BootToTheMenu();
             WinARun();
             Input("click RunSummaryNextButton");
             Assert.Null(GameObject.Find("CopySeedButton"));
@@ -41,7 +39,7 @@ namespace Tests
         [Fact]
         public void CopySeed_HoveredOnALineOfTheRunHistory_CopiesThatRunsSeed()
         {
-            Start.Boot();
+            BootToTheMenu();
             WinARun();
             Input("click RunSummaryNextButton");
             string seed = GameObject.Find("SeedDisplay").GetComponent<SeedDisplay>().currentlyDisplayedSeed;
@@ -61,7 +59,7 @@ namespace Tests
             // The spare bag gives a second discard.
             Assert.Equal("0/2", Text("DiscardCount"));
             WinTheBattleAndItsRewards();
-            Play(Nav("Slot0"));
+            Navigate("Slot0");
 
             Continue();
             Assert.Equal("Battle", SceneManager.GetActiveScene().name);
@@ -97,12 +95,12 @@ namespace Tests
             List<string> rewards = Enumerable.Range(1, 3).Select(i => Commands.Find("NewOrb" + i).GetComponent<UpgradeOption>().SpecifiedOrb.name).ToList();
             Assert.All(rewards, orb => Assert.Contains(orb, poolNames));
             Play(new[] { "click SkipButton", "frames 300" });
-            Play(Nav("Slot4"));
+            Navigate("Slot4");
 
             Continue();
             Assert.Equal(pool.name, Content.SecretSeedManager.currentSecretSeed.name);
             Play(new[] { "click Response1", "frames 200" });
-            Play(Nav("Slot0"));
+            Navigate("Slot0");
             Input("frames 200");
             List<string> offered = Object.FindObjectsOfType<ShopItem>().Where(i => i.transform.parent.name == "OrbOffers").Select(i => i.itemImage.sprite.name).ToList();
             Assert.Equal(5, offered.Count);
@@ -138,21 +136,12 @@ namespace Tests
         /// <summary>A won run, then from the main menu the seed editor's Nth symbol raised once, the run started and its relic skipped.</summary>
         private void StartSeededRun(int symbol, int frames = 900)
         {
-            Start.Boot();
-            WinARun();
-            Play(new[] { "click RunSummaryNextButton", "click RunSummaryContinueButton", "frames 300" });
+            BootToTheMenu();
+            WinARunToTheMenu();
             Play(OpenSeedEditor());
             Play(new[] { "click SeedUp" + symbol, "click SetSeedButton", "click LoadoutConfirm", "frames 60", "click StartRunButton", "frames 120",
                 "click SkipRelicButton", "frames " + frames, "click TutorialNext", "click TutorialFinish", "frames 30" });
             Assert.Equal(symbol == 2 ? "0100000000" : symbol == 3 ? "0010000000" : "0001000000", StaticGameData.currentSeed);
-        }
-
-        private void Play(IEnumerable<string> lines)
-        {
-            foreach (string line in lines)
-            {
-                Input(line);
-            }
         }
 
         private static string Text(string name) => Commands.Find(name).GetComponent<TMP_Text>().text;
@@ -162,80 +151,6 @@ namespace Tests
         private static IEnumerable<string> OpenSeedEditor()
         {
             return new[] { "click PlayButton", "frames 200", "click CruciballToggle", "click CustomLoadoutButton", "frames 60", "click SeedButton", "frames 2" };
-        }
-
-        /// <summary>
-        /// The README's whole run, the three maps won to the final run summary (each map: two battles, the chest left
-        /// shut, the elite and the boss), each battle shot at until it is won.
-        /// </summary>
-        private void WinARun()
-        {
-            Play(new[] { "frames 120", "click PlayButton", "frames 200", "click StartRunButton", "frames 120", "click SkipRelicButton", "frames 900",
-                "click TutorialNext", "click TutorialFinish", "frames 30" });
-            for (int act = 0; act < 3; act++)
-            {
-                WinTheBattleAndItsRewards();
-                Play(Nav("Slot0"));
-                WinTheBattleAndItsRewards();
-                Play(Nav("Slot0"));
-                Play(new[] { "press UICancel", "frames 2", "release UICancel", "frames 300" });
-                Play(Nav("Slot0"));
-                WinTheBattleAndItsRewards();
-                Play(Nav("Slot2"));
-                WinTheBattleAndItsRewards();
-                Play(new[] { "frames 900", "click WinContinueButton", "frames 900" });
-            }
-            Input("frames 300");
-            Assert.Equal("RunSummary", SceneManager.GetActiveScene().name);
-        }
-
-        /// <summary>Turns until no enemy is left; the reward a heal (the three maps are long without one), a relic reward taken.</summary>
-        private void WinTheBattleAndItsRewards()
-        {
-            ShootUntilWon();
-            if (GameObject.Find("SkipButton") != null)
-            {
-                Play(new[] { "click HealButton", "frames 10", "click SkipButton", "frames 300" });
-            }
-            if (GameObject.Find("RewardRelic1") != null)
-            {
-                Play(new[] { "click RewardRelic1", "frames 10", "click RelicConfirm", "frames 300" });
-            }
-        }
-
-        private void ShootUntilWon()
-        {
-            for (int turn = 0; turn < 20 && Object.FindObjectsOfType<Enemy>().Length > 0; turn++)
-            {
-                Play(Shoot(Pegs));
-            }
-            Input("frames 60");
-        }
-
-        private static IEnumerable<string> Nav(string slot)
-        {
-            return new[] { "press Confirm", "frames 2", "release Confirm", "frames 2", "enter NavigationOrb(Clone) " + slot, "frames 900" };
-        }
-
-        /// <summary>A turn: the drawn orb fired onto the pegs and into the bottom, its shots reaching every enemy.</summary>
-        private static IEnumerable<string> Shoot(string[] pegs)
-        {
-            var lines = new List<string> { "press Confirm", "frames 2", "release Confirm", "frames 2" };
-            foreach (string orb in new[] { "StoneOrb(Clone)(Clone)", "SparkOrb(Clone)(Clone)" })
-            {
-                lines.AddRange(pegs.Select(p => "hit " + orb + " Peg" + p));
-                lines.Add("enter " + orb + " Bottom");
-            }
-            lines.Add("frames 60");
-            foreach (string shot in new[] { "StoneShot(Clone)", "StoneCritShot(Clone)" })
-            {
-                foreach (string enemy in new[] { "Slime(Clone)", "Bat(Clone)" })
-                {
-                    lines.AddRange(Enumerable.Range(1, 3).Select(i => "enter " + shot + " " + enemy + "#" + i));
-                }
-            }
-            lines.AddRange(new[] { "frames 300", "click TutorialNext", "click TutorialFinish", "frames 30" });
-            return lines;
         }
     }
 }

@@ -193,10 +193,10 @@ namespace Tests
             Input("frames 900");
         }
 
-        /// <summary>Turns where the drawn orb (a stone or the spark) falls into the bottom without a peg: the enemies win.</summary>
-        protected void LoseTheBattle()
+        /// <summary>Turns where the drawn orb (a stone or the spark) falls into the bottom without a peg: the enemies win (or, with a health given, bring the player's down to it or below).</summary>
+        protected void LoseTheBattle(float health = 0f)
         {
-            for (int turn = 0; turn < 80 && Content.PlayerHealth.Value > 0; turn++)
+            for (int turn = 0; turn < 80 && Content.PlayerHealth.Value > health; turn++)
             {
                 Input("press Confirm");
                 Input("frames 2");
@@ -206,6 +206,113 @@ namespace Tests
                 Input("enter SparkOrb(Clone)(Clone) Bottom");
                 Input("frames 400");
                 CloseTutorial();
+            }
+        }
+
+        /// <summary>
+        /// The README's whole run from the main menu (on the battles' seed), the three maps won to the final run summary (each map: two
+        /// battles, the chest left shut, the elite and the boss), each battle shot at until it is won.
+        /// </summary>
+        protected void WinARun()
+        {
+            WinTheActs(3);
+            Input("click WinContinueButton");
+            Input("frames 1200");
+            Assert.Equal("RunSummary", Scene);
+        }
+
+        /// <summary>A new run of the seed from the main menu, its relic skipped, its first maps won: on the last one's win scene.</summary>
+        protected void WinTheActs(int acts)
+        {
+            ToRelicChoice(Seed);
+            Input("click SkipRelicButton");
+            Input("frames 900");
+            CloseTutorial();
+            for (int act = 0; act < acts; act++)
+            {
+                if (act > 0)
+                {
+                    Input("click WinContinueButton");
+                    Input("frames 900");
+                }
+                WinTheAct();
+            }
+        }
+
+        /// <summary>A won run, its summary closed, back on the main menu.</summary>
+        protected void WinARunToTheMenu()
+        {
+            WinARun();
+            Play(new[] { "click RunSummaryNextButton", "click RunSummaryContinueButton", "frames 300" });
+            Assert.Equal("MainMenu", Scene);
+        }
+
+        /// <summary>From the act's first battle, its map won to the act's win scene.</summary>
+        private void WinTheAct()
+        {
+            WinTheBattleAndItsRewards();
+            Navigate("Slot0");
+            WinTheBattleAndItsRewards();
+            Navigate("Slot0");
+            Press("UICancel", 2);
+            Input("frames 298");
+            Navigate("Slot0");
+            WinTheBattleAndItsRewards();
+            Navigate("Slot2");
+            WinTheBattleAndItsRewards();
+            Input("frames 900");
+        }
+
+        /// <summary>Turns until no enemy is left; the reward a heal (the three maps are long without one), a relic reward taken.</summary>
+        protected void WinTheBattleAndItsRewards()
+        {
+            ShootUntilWon();
+            if (GameObject.Find("SkipButton") != null)
+            {
+                Play(new[] { "click HealButton", "frames 10", "click SkipButton", "frames 300" });
+            }
+            if (GameObject.Find("RewardRelic1") != null)
+            {
+                Play(new[] { "click RewardRelic1", "frames 10", "click RelicConfirm", "frames 300" });
+            }
+        }
+
+        /// <summary>Turns that hit every peg and whose shots reach every enemy, until no enemy is left.</summary>
+        protected void ShootUntilWon()
+        {
+            for (int turn = 0; turn < 20 && Object.FindObjectsOfType<Battle.Enemies.Enemy>().Length > 0; turn++)
+            {
+                Play(Turn());
+            }
+            Input("frames 60");
+        }
+
+        /// <summary>A turn: the drawn orb fired onto the pegs and into the bottom, its shots reaching every enemy.</summary>
+        private static IEnumerable<string> Turn()
+        {
+            var lines = new List<string> { "press Confirm", "frames 2", "release Confirm", "frames 2" };
+            foreach (string orb in new[] { "StoneOrb(Clone)(Clone)", "SparkOrb(Clone)(Clone)" })
+            {
+                lines.AddRange(Enumerable.Range(0, 20).Select(peg => "hit " + orb + " Peg" + peg / 5 + peg % 5));
+                lines.Add("enter " + orb + " Bottom");
+            }
+            lines.Add("frames 60");
+            foreach (string shot in new[] { "StoneShot(Clone)", "StoneCritShot(Clone)" })
+            {
+                foreach (string enemy in new[] { "Slime(Clone)", "Bat(Clone)" })
+                {
+                    lines.AddRange(Enumerable.Range(1, 3).Select(i => "enter " + shot + " " + enemy + "#" + i));
+                }
+            }
+            lines.AddRange(new[] { "frames 300", "click TutorialNext", "click TutorialFinish", "frames 30" });
+            return lines;
+        }
+
+        protected void Play(IEnumerable<string> lines)
+        {
+            foreach (string line in lines)
+            {
+                Input(line);
             }
         }
 
