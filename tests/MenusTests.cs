@@ -5,7 +5,6 @@ using Host;
 using I2.Loc;
 using Loading;
 using Peglin.Achievements;
-using Peglin.ClassSystem;
 using PeglinUI.Encirclepedia;
 using Saving;
 using Stats;

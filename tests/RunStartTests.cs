@@ -1,7 +1,6 @@
 using System.Linq;
 using Host;
 using Relics;
-using Saving;
 using ToolBox.Serialization;
 using UnityEngine;
 using UnityEngine.SceneManagement;
