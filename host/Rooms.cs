@@ -235,17 +235,7 @@ namespace Host
         /// <summary>The run's gold and the player's health, as the rooms show them (GoldText, HealthText).</summary>
         private static void RoomHud(Canvas canvas)
         {
-            GameObject hud = RoomObject("PlayerInfo", canvas.transform);
-            hud.AddComponent<Canvas>();
-            var info = hud.AddComponent<PlayerInfoUI>();
-            info.goldText = Ui<TextMeshProUGUI>("GoldText", hud.transform);
-            info.floorText = Ui<TextMeshProUGUI>("FloorText", hud.transform);
-            info.cruciballText = Ui<TextMeshProUGUI>("CruciballText", Ui<RectTransform>("Cruciball", hud.transform));
-            info.mapTitleText = Ui<TextMeshProUGUI>("MapTitleText", hud.transform);
-            info.goldChangeText = Ui<TextMeshProUGUI>("GoldChangeText", hud.transform);
-            info.goldChangeText.gameObject.SetActive(false);
-            info.mapTitle = Ui<RectTransform>("MapTitle", hud.transform).gameObject;
-            hud.SetActive(true);
+            BattleHud(canvas);
 
             GameObject bar = RoomObject("HealthBar", canvas.transform);
             Wire(bar.AddComponent<UpdateSlider>(), "_slider", bar.AddComponent<Slider>());

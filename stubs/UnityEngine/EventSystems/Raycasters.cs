@@ -44,12 +44,6 @@ namespace UnityEngine.EventSystems
     {
         [SerializeField] private int m_EventMask = -1;
 
-        public int eventMask
-        {
-            get => m_EventMask;
-            set => m_EventMask = value;
-        }
-
         /// <summary>The colliders under the point, the nearest to the camera first.</summary>
         internal override IEnumerable<GameObject> Raycast(Vector2 screenPosition)
         {
