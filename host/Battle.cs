@@ -1,5 +1,5 @@
-// The battle scene: the battle controller with its managers, the player, the camera, the pegboard's bottom and its
-// navigation slots, the post-battle rewards and navigation, the game-over screen and the win timeline.
+// The battle scene: the battle controller with its managers, the player, the camera, the ground, the pegboard's bottom
+// and its navigation slots, the post-battle rewards and navigation, the game-over screen and the win timeline.
 using System.Collections;
 using System.Collections.Generic;
 using Battle;
@@ -84,6 +84,7 @@ namespace Host
             Wire(battle, "_enemyInfoManager", EnemyInfo(canvas));
             Wire(battle, "_discardOrbClip", Content.Clip("discard"));
             Wire(battle, "_postBattleController", PostBattle(canvas, player));
+            Wire(battle, "_tossableBombPrefab", Content.TossableBomb);
             BattleHud(canvas);
             battle.OnDeckShuffled = new UnityEvent();
 
@@ -91,6 +92,7 @@ namespace Host
             DiscardButton(battle);
             DeckView(canvas, null, GameObject.Find("DiscardButton"));
             Bottom();
+            Ground();
             BattleTutorial(canvas);
             MapPreview(canvas);
             BattlePointer(canvas);
@@ -264,6 +266,14 @@ namespace Host
             trigger.isTrigger = true;
             trigger.size = new Vector2(20f, 1f);
             bottom.AddComponent<Destroyer>();
+        }
+
+        /// <summary>The ground under the enemies' feet and behind them, where a thrown bomb lands (`hit TossableBomb(Clone) Ground`).</summary>
+        private static void Ground()
+        {
+            var ground = new GameObject("Ground");
+            ground.transform.position = new Vector3(0f, 1.95f, 1f);
+            ground.AddComponent<BoxCollider2D>().size = new Vector2(20f, 0.1f);
         }
 
         private static PostBattleController PostBattle(Canvas canvas, PlayerHealthController player)

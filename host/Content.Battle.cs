@@ -1,6 +1,6 @@
-// The battle's content: orbs with their shots, the navigation orb, the peg prefab, the enemies with their attacks,
-// the pegboard frame, the battles that the map offers and the relics that act in battle, as assets and prefabs of
-// the game's own classes.
+// The battle's content: orbs with their shots, the navigation orb, the peg and bomb prefabs and the thrown bomb, the
+// enemies with their attacks, the pegboard frame, the battles that the map offers and the relics that act in battle,
+// as assets and prefabs of the game's own classes.
 using System.Collections.Generic;
 using Battle.Attacks;
 using Battle.Attacks.AttackBehaviours;
@@ -20,6 +20,7 @@ namespace Host
     public static partial class Content
     {
         private static GameObject _regularPeg;
+        private static GameObject _bombPeg;
 
         public static GameObject RegularPegPrefab => _regularPeg;
 
@@ -37,6 +38,12 @@ namespace Host
 
         public static StatusEffectData StatusEffectData { get; private set; }
         public static PlayerSfx PlayerSfx { get; private set; }
+
+        /// <summary>The board's sounds: the peg hits, the bombs' fuse and explosion, the coins.</summary>
+        public static PegSfx PegSfx { get; private set; }
+
+        /// <summary>The bomb that the battle throws at the enemies for each bomb detonated in a shot.</summary>
+        public static GameObject TossableBomb { get; private set; }
 
         /// <summary>The status effect icon that the player's and the enemies' icon managers show.</summary>
         public static GameObject StatusEffectIcon { get; private set; }
@@ -142,6 +149,14 @@ namespace Host
             PlayerSfx.ArmourBlockSfx = Clip("armour_block");
             PlayerSfx.ArmourBreakSfx = Clip("armour_break");
             PlayerSfx.LootRewardSfx = Clip("loot_reward");
+            PegSfx = Asset<PegSfx>("PegSfx");
+            PegSfx.RegularPegSfx = Clip("PegHit");
+            PegSfx.CritPegSfx = Clip("CritPegHit");
+            PegSfx.ResetPegSfx = Clip("ResetPegHit");
+            PegSfx.BouncerSfx = Clip("BouncerHit");
+            PegSfx.BombBeforeExplosionSfx = Clip("BombFuse");
+            PegSfx.BombExplosionSfx = Clip("BombExplosion");
+            PegSfx.CoinCollectedClips = new[] { Clip("CoinCollected") };
             StatusEffectData = Asset<StatusEffectData>("StatusEffectData");
             FloatingText = Prefab("FloatingText", go =>
             {
@@ -247,6 +262,36 @@ namespace Host
                 Scenes.Wire(peg, "_specialPegCollider", PegCollider(go, false, false));
             }, "RegularPeg");
             return _regularPeg;
+        }
+
+        /// <summary>
+        /// The bomb peg (served as "Bomb", where the pegboard's bombs are loaded from): its first hit lights it, its
+        /// second detonates it, and the battle throws a tossable bomb for each one detonated.
+        /// </summary>
+        private static void BombPeg()
+        {
+            _bombPeg = Prefab("Bomb", go =>
+            {
+                go.tag = "Peg";
+                go.AddComponent<SpriteRenderer>();
+                go.AddComponent<Animator>();
+                go.AddComponent<AudioSource>();
+                go.AddComponent<CircleCollider2D>().radius = 0.3f;
+                var bomb = go.AddComponent<Bomb>();
+                bomb.relicManager = RelicManager;
+                Scenes.Wire(bomb, "_pegSfx", PegSfx);
+                Scenes.Wire(bomb, "_explodeMaterial", new PhysicsMaterial2D { name = "BombExplode", bounciness = 1f });
+                Scenes.Wire(bomb, "_bombDetonationSfx", Clip("BombDetonation"));
+            }, "Bomb");
+            TossableBomb = Prefab("TossableBomb", go =>
+            {
+                go.AddComponent<SpriteRenderer>();
+                go.AddComponent<Animator>();
+                go.AddComponent<AudioSource>();
+                go.AddComponent<Rigidbody2D>();
+                go.AddComponent<CircleCollider2D>().radius = 0.3f;
+                go.AddComponent<BombLob>();
+            });
         }
 
         private static Collider2D PegCollider(GameObject peg, bool trigger, bool enabled)

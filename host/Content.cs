@@ -57,6 +57,7 @@ namespace Host
             AssetCatalogue.Add("Bestiary", bestiary);
             Orbs = new List<GameObject>(MakeOrbs());
             RegularPeg();
+            BombPeg();
             AssetCatalogue.Add("Pegboards/Forest1", Pegboard("Forest1"), "Pegboards");
             FillRun();
             FillBattle();
@@ -127,6 +128,12 @@ namespace Host
                     GameObject copy = Object.Instantiate(peg, new Vector3(column * 1.5f - 3f + (row % 2) * 0.75f, row * 1.2f - 2f), Quaternion.identity, board.transform);
                     copy.name = "Peg" + row + column;
                 }
+            }
+            // Two bombs under the pegs, named apart from them.
+            for (int i = 0; i < 2; i++)
+            {
+                GameObject bomb = Object.Instantiate(_bombPeg, new Vector3(i * 3f - 1.5f, -3.2f), Quaternion.identity, board.transform);
+                bomb.name = "Bomb" + i;
             }
             Directory.CreateDirectory(Path.Combine(Application.dataPath, "Data/Pegboards"));
             new PegboardParser().ParsePegboard(board);

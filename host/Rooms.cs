@@ -120,7 +120,12 @@ namespace Host
             chest.relicManager = Content.RelicManager;
             ChestSounds(chest);
             chest.chestHighlight = RoomObject("ChestHighlight", chest.transform);
+            // The navigation board's bombs, which the chest counts and removes once its area's bonus is had.
             chest.BombContainer = new GameObject("Bombs");
+            foreach (Bomb bomb in Object.FindObjectsOfType<Bomb>())
+            {
+                bomb.transform.SetParent(chest.BombContainer.transform, true);
+            }
             chest.clickTextContainer = Ui<TextMeshProUGUI>("ClickText", canvas.transform).gameObject;
             chest.relicGrantPopup = RoomRelicPopup(canvas);
             chest.navController = nav;

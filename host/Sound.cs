@@ -121,14 +121,7 @@ namespace Host
         private static void PegAudio(GameObject battleController)
         {
             var audio = battleController.AddComponent<PegAudioManager>();
-            var pegSfx = Content.Asset<PegSfx>("PegSfx");
-            pegSfx.RegularPegSfx = Content.Clip("PegHit");
-            pegSfx.CritPegSfx = Content.Clip("CritPegHit");
-            pegSfx.ResetPegSfx = Content.Clip("ResetPegHit");
-            pegSfx.BouncerSfx = Content.Clip("BouncerHit");
-            pegSfx.BombBeforeExplosionSfx = Content.Clip("BombFuse");
-            pegSfx.BombExplosionSfx = Content.Clip("BombExplosion");
-            pegSfx.CoinCollectedClips = new[] { Content.Clip("CoinCollected") };
+            PegSfx pegSfx = Content.PegSfx;
             var slimeSfx = Content.Asset<PegSlimeSfx>("PegSlimeSfx");
             slimeSfx.HealSlimeSfx = Content.Clip("HealSlimePegHit");
             Wire(audio, "_pegSfx", pegSfx);

@@ -111,6 +111,34 @@ namespace Tests
         }
 
         [Fact]
+        public void Bombs_TheSecondHitDetonates_OnlyTheDetonatedBombIsThrown_ItsExplosionHitsEveryEnemy()
+        {
+            BootToTheMenu();
+            ToFirstBattle();
+            Enemy[] enemies = UnityEngine.Object.FindObjectOfType<EnemyManager>().Enemies.ToArray();
+            Press("Confirm");
+            Hit("Bomb0", "Bomb1", "Bomb1");
+            var lit = Commands.Find("Bomb0").GetComponent<Bomb>();
+            var detonated = Commands.Find("Bomb1").GetComponent<Bomb>();
+            Assert.Equal(1, lit.HitCount);
+            Assert.False(lit.detonated);
+            Assert.True(detonated.detonated);
+            Assert.Equal("BombExplosion", LastPlayed("Bomb1"));
+
+            Input("enter " + Ball.name + " Bottom");
+            Input("frames 60");
+            Assert.Single(UnityEngine.Object.FindObjectsOfType<BombLob>());
+            Input("hit TossableBomb(Clone) Ground");
+            Input("frames 300");
+
+            // The bomb's 50 is more than either enemy has: the battle is won, its rewards offered.
+            Assert.All(enemies, enemy => Assert.Equal(0f, enemy.CurrentHealth));
+            Assert.Equal(1, Battle.bombsThrownThisBattleRegular);
+            Assert.Equal(1, lit.HitCount);
+            Assert.NotNull(GameObject.Find("SkipButton"));
+        }
+
+        [Fact]
         public void EnemyTurn_TheSlimeWalksUp_TheBatShoots_ThePlayersHealthFalls()
         {
             BootToTheMenu();

@@ -1,5 +1,4 @@
 using System.Linq;
-using System.Reflection;
 using Coffee.UIEffects;
 using Host;
 using PeglinUI;
@@ -98,9 +97,7 @@ namespace Tests
                 brightest = Mathf.Max(brightest, icon.GetComponent<UIEffect>().colorFactor);
             }
             Assert.Equal(1f, brightest);
-            AudioSource source = Bar.GetComponent<AudioSource>();
-            var played = (AudioClip)typeof(AudioSource).GetField("_lastPlayed", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(source);
-            Assert.Equal("ballwark_start", played.name);
+            Assert.Equal("ballwark_start", LastPlayed(Bar.GetComponent<AudioSource>()));
         }
 
         [Fact]

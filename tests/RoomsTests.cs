@@ -85,6 +85,27 @@ namespace Tests
         }
 
         [Fact]
+        public void Treasure_BothBombsDetonatedByTheNavigationOrb_LoadABonusChestOfARareRelicWithoutBombs()
+        {
+            ToTreasure();
+            Press("UICancel");
+            Input("frames 120");
+            Press("Confirm");
+            foreach (string bomb in new[] { "Bomb0", "Bomb0", "Bomb1", "Bomb1" })
+            {
+                Input("hit NavigationOrb(Clone) " + bomb);
+            }
+            Assert.Equal("BonusChest", LastPlayed("Chest"));
+            Input("frames 300");
+
+            Assert.Equal("Treasure", Scene);
+            Assert.Empty(Object.FindObjectsOfType<Bomb>());
+            Press("UISubmit");
+            Input("frames 60");
+            Assert.Equal(global::Relics.RelicRarity.RARE, Commands.Find("TreasureRelic1").GetComponentInChildren<RelicIcon>().relic.globalRarity);
+        }
+
+        [Fact]
         public void Treasure_SkipLeavesWithoutARelic_ItsShotLeadsToItsOneChild()
         {
             // Root battle -> battle (child 0) -> treasure (child 0) -> elite battle.

@@ -1,4 +1,3 @@
-using System.Reflection;
 using Host;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -13,12 +12,6 @@ namespace Tests
     public class SoundTests : World
     {
         private const string Pegs = "00 01 02 03 04 10 11 12 13 14 20 21 22 23 24 30 31 32 33 34";
-
-        private static readonly FieldInfo LastPlayedField = typeof(AudioSource).GetField("_lastPlayed", BindingFlags.Instance | BindingFlags.NonPublic);
-
-        private static string LastPlayed(AudioSource source) => ((AudioClip)LastPlayedField.GetValue(source))?.name;
-
-        private static string LastPlayed(string name) => LastPlayed(Commands.Find(name).GetComponent<AudioSource>());
 
         private static BGMController Music => BGMController.instance;
 

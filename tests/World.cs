@@ -172,6 +172,13 @@ namespace Tests
         /// <summary>A seed whose map draws the shrine for its first scenario.</summary>
         protected const string ShrineSeed = "1234567812";
 
+        private static readonly FieldInfo LastPlayedField = typeof(AudioSource).GetField("_lastPlayed", BindingFlags.Instance | BindingFlags.NonPublic);
+
+        /// <summary>The clip that the audio source (or the named object's) was last asked to play, as `show` prints it.</summary>
+        protected static string LastPlayed(AudioSource source) => ((AudioClip)LastPlayedField.GetValue(source))?.name;
+
+        protected static string LastPlayed(string name) => LastPlayed(Commands.Find(name).GetComponent<AudioSource>());
+
         protected static string Scene => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name;
 
         /// <summary>A new run of the seed (as the seed editor sets it): its first battle won, the shot into the scenario's slot.</summary>
