@@ -43,6 +43,11 @@ public class AchievementPopupHandler : MonoBehaviour
 
         AchievementManager.OnAchievementUnlocked += SetupMessage;
         CardDropAnimation.OnCardAchievementShouldPop += SetupMessage;
+
+        if (!_animationPlaying && (_queuedUnlocks.Count > 0 || _queuedEnemyUnlocks.Count > 0))
+        {
+            StartCoroutine(WaitAndThenDequeue());
+        }
     }
 
     public bool IsAnimating()
@@ -123,7 +128,18 @@ public class AchievementPopupHandler : MonoBehaviour
                 .Append(_transform.DOLocalMoveY(-60f, .5f))
                 .AppendInterval(endBufferTime)
                 .SetRelative()
-                .OnKill(() => { StartCoroutine(WaitAndThenDequeue()); });
+                .OnKill(() =>
+                {
+                    if (isActiveAndEnabled)
+                    {
+                        StartCoroutine(WaitAndThenDequeue());
+                    }
+                    else
+                    {
+                        _transform.anchoredPosition = _startPos;
+                        _animationPlaying = false;
+                    }
+                });
             _currentSequence.Play();
         }
     }
