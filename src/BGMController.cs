@@ -143,7 +143,7 @@ public class BGMController : MonoBehaviour
             timer += Time.unscaledDeltaTime;
             yield return WaitObjectAllocator.waitForEndOfFrame;
         }
-        StartCoroutine(CrossFadeBGM(newTrack, oneTimeJingleAudioSource, mapAudioSource, 0.25f, 0.25f, false, true));
+        StartCoroutine(CrossFadeBGM(mapAudioSource.clip, oneTimeJingleAudioSource, mapAudioSource, 0.25f, 0.25f, false, true));
     }
     
     IEnumerator SetOneshotAudio(AudioClip newTrack, AudioSource fromSource, AudioSource toSource) {
