@@ -736,7 +736,7 @@ namespace Battle.Attacks
 		{
 			// With the relic, a reducing modifier below 1 is inverted into a bonus. For example,
 			// 0.5 becomes 2.
-			if (_relicManager.AttemptUseRelic(RelicEffect.NO_DAMAGE_REDUCTION) && enemyDamageMod >= 0f && enemyDamageMod < 1f)
+			if (_relicManager.AttemptUseRelic(RelicEffect.NO_DAMAGE_REDUCTION) && enemyDamageMod > 0f && enemyDamageMod < 1f)
 			{
 				return 1f / enemyDamageMod;
 			}
