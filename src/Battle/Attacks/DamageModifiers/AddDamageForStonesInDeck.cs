@@ -20,10 +20,6 @@ namespace Battle.Attacks.DamageModifiers
         public override float GetDamageMod(DeckManager deckManager,
             Relics.RelicManager relicManager, PlayerHealthController healthController, PlayerStatusEffectController sfxCtrl, int critCount = 0)
         {
-            if (deckManager == null)
-            {
-                return 0;
-            }
             float dmg = 0;
 
             // this DeckManager is used during the battle.
@@ -34,7 +30,7 @@ namespace Battle.Attacks.DamageModifiers
             // The battle deck is used only when it is non-empty and has no null entries. Otherwise
             // the static complete deck is counted.
             bool userBattleDeck = true;
-            if (deckManager.battleDeck == null || deckManager.battleDeck.Count == 0)
+            if (deckManager == null || deckManager.battleDeck == null || deckManager.battleDeck.Count == 0)
             {
                 userBattleDeck = false;
             }
