@@ -35,6 +35,14 @@ namespace Battle.Enemies.Attacks
             }
         }
 
+        private void OnDisable()
+        {
+            if (!gameObject.activeSelf && HasHitDestination)
+            {
+                Destroy(gameObject);
+            }
+        }
+
         public void CheckForStatusScaling(int numTurns)
         {
             if (statusEffectScaleByTurn > 0 && appliedStatusEffects.Length > 0)
