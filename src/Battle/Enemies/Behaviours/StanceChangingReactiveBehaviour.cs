@@ -45,11 +45,11 @@ namespace Battle.Enemies.Behaviours
                 // Queues a stance-change animation; StanceAnimationIsFinished dequeues it.
                 _enemy.queuedAnimations.Enqueue(Enemy.AnimationTypes.STANCE_CHANGE);
                 float timer = 0;
-                // Checked once rather than looped, so this waits at most one frame before changing
-                // stance.
+                // Waits frame by frame until this animation is at the front and the enemy is idle,
+                // or the wait times out.
                 if (timer <= 300)
                 {
-                    if (_enemy.CurrentlyActing || _enemy.queuedAnimations.Peek() != Enemy.AnimationTypes.STANCE_CHANGE)
+                    while (timer <= 300 && (_enemy.CurrentlyActing || _enemy.queuedAnimations.Peek() != Enemy.AnimationTypes.STANCE_CHANGE))
                     {
                         timer += Time.deltaTime;
                         yield return WaitObjectAllocator.waitForEndOfFrame;
@@ -73,7 +73,7 @@ namespace Battle.Enemies.Behaviours
                 float timer = 0;
                 if (timer <= 300)
                 {
-                    if (_enemy.CurrentlyActing || _enemy.queuedAnimations.Peek() != Enemy.AnimationTypes.STANCE_CHANGE)
+                    while (timer <= 300 && (_enemy.CurrentlyActing || _enemy.queuedAnimations.Peek() != Enemy.AnimationTypes.STANCE_CHANGE))
                     {
                         timer += Time.deltaTime;
                         yield return WaitObjectAllocator.waitForEndOfFrame;
@@ -105,7 +105,7 @@ namespace Battle.Enemies.Behaviours
                 float timer = 0;
                 if (timer <= 300)
                 {
-                    if (_enemy.CurrentlyActing || _enemy.queuedAnimations.Peek() != Enemy.AnimationTypes.STANCE_CHANGE)
+                    while (timer <= 300 && (_enemy.CurrentlyActing || _enemy.queuedAnimations.Peek() != Enemy.AnimationTypes.STANCE_CHANGE))
                     {
                         timer += Time.deltaTime;
                         yield return WaitObjectAllocator.waitForEndOfFrame;
