@@ -159,7 +159,7 @@ namespace Battle.Enemies
                 yield return null;
             }
 
-            _animationHasFinished = true;
+            _animationHasFinished = false;
         }
 
         private IEnumerator EatFodderEnemy(FodderEnemy enemy)
