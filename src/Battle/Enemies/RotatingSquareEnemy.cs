@@ -106,7 +106,7 @@ namespace Battle.Enemies
             }
 
             isMoving = true;
-            Vector2 targetPos = Vector2.zero;
+            Vector3 targetPos = Vector3.zero;
             switch (_currentRotation)
             {
                 case 0:
