@@ -1051,7 +1051,7 @@ namespace Battle{
             {
                 foreach (var effect in effects)
                 {
-                    ApplyStatusEffect(effect);
+                    ApplyStatusEffect(new StatusEffect(effect));
                 }
             }
 
@@ -1609,9 +1609,9 @@ namespace Battle{
                 GameObject projectileToUse = projectileOverride == null ? this.Projectile : projectileOverride;
 
                 var projectile = Instantiate(projectileToUse, transform.position + ProjectileStartOffset, Quaternion.identity).GetComponent<Projectile>();
-                // Any positive damage overrides the default. Zero or negative damage falls back to
+                // Any damage of zero or more overrides the default. Negative damage falls back to
                 // the ranged damage plus Strength, or 0 on a blind miss.
-                if (damage > 0)
+                if (damage >= 0)
                 {
                     projectile.damage = damage;
                 }
