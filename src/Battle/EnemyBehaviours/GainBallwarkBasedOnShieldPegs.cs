@@ -27,6 +27,10 @@ namespace Battle.EnemyBehaviours
             {
                 _enemy = GetComponent<Enemy>();
             }
+            if (_pegManager == null)
+            {
+                _pegManager = FindObjectOfType<BattleController>().pegManager;
+            }
             
             // Uses the first count from the tuple. For example, 4 shield pegs at a modifier of 5
             // gives 20 Ballwark.
