@@ -96,10 +96,12 @@ public class EnemyInfoManager : MonoBehaviour {
     }
 
     private void UpdatePreviewAndReveal() {
-        // Adds one new icon per finish, even if several were popped in it.
+        // Adds one new icon per popped icon, up to the preview limit.
         if (_upcomingSpawns.Count - 1 > _lastEnemyPreviewedIndex) {
-            _lastEnemyPreviewedIndex++;
-            CreateEnemyInfoElement(_upcomingSpawns[_lastEnemyPreviewedIndex]);
+            while (_enemyInfoElements.Count < _maxPreviewCount && _upcomingSpawns.Count - 1 > _lastEnemyPreviewedIndex) {
+                _lastEnemyPreviewedIndex++;
+                CreateEnemyInfoElement(_upcomingSpawns[_lastEnemyPreviewedIndex]);
+            }
             UpdateMoreUpcomingEnemiesIndicator();
             RevealScroll();
         }
