@@ -35,13 +35,12 @@ namespace Battle.Pachinko.Obstacles
         public void DoUpdate(PhysicsScene2D physicsScene2D)
         {
             // At most 16 colliders are found per step; extra orbs in range are ignored. The buffer
-            // is not cleared first, so slots not overwritten keep earlier results unless nulled
-            // below.
-            physicsScene2D.OverlapCircle(transform.position, gravityRange, _nearbyPachinkoBalls, _pachinkoBallLayer);
+            // is not cleared first, so only the first count slots hold this step's results.
+            int count = physicsScene2D.OverlapCircle(transform.position, gravityRange, _nearbyPachinkoBalls, _pachinkoBallLayer);
 
             if (_nearbyPachinkoBalls.Length != 0)
             {
-                for (int i = 0; i < _nearbyPachinkoBalls.Length; i++)
+                for (int i = 0; i < count; i++)
                 {
                     Collider2D collider = _nearbyPachinkoBalls[i];
                     if (collider != null)
