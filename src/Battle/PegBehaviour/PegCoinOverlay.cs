@@ -32,6 +32,10 @@ namespace Battle.PegBehaviour
         /// </summary>
         public static int ongoingCoinCollections = 0;
 
+        // Coins not yet granted, and collection coroutines still counted, for this overlay.
+        private int _pendingCoins;
+        private int _ongoingHere;
+
         private static readonly WaitForSeconds coinCollectionWait = new WaitForSeconds(_multiCoinCollectionDelay);
 
         private static readonly int NumCoinsParam = Animator.StringToHash("num_coins");
@@ -46,6 +50,19 @@ namespace Battle.PegBehaviour
             _rend.enabled = _numCoins > 0 && !_onSpecialPeg;
 
             UpdateText();
+        }
+
+        private void OnDisable()
+        {
+            // Coroutines stop when the overlay is deactivated, so settle what they left unfinished.
+            ongoingCoinCollections = Mathf.Max(0, ongoingCoinCollections - _ongoingHere);
+            _ongoingHere = 0;
+
+            while (_pendingCoins > 0)
+            {
+                _pendingCoins--;
+                TriggerCoinCollected();
+            }
         }
 
         private void CheckComponents()
@@ -145,14 +162,18 @@ namespace Battle.PegBehaviour
         private IEnumerator CoinCollectionAnimation(int numCoins, int remainingCoins)
         {
             ongoingCoinCollections++;
+            _ongoingHere++;
+            _pendingCoins += numCoins;
 
             for (var i = 0; i < numCoins; i++)
             {
+                _pendingCoins--;
                 TriggerCoinCollected();
                 yield return coinCollectionWait;
             }
 
             ongoingCoinCollections--;
+            _ongoingHere--;
 
             FinishCollectingCoins(remainingCoins);
         }
