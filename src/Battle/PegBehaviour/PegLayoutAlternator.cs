@@ -37,11 +37,11 @@ namespace Battle.PegBehaviour
                 _pegboardB.SetActive(false);
                 yield return WaitObjectAllocator.waitForEndOfFrame;
                 // The lists are filled after a frame, so until then they are empty; board B is
-                // scanned while inactive, which GetComponentsInChildren with no argument skips.
+                // scanned while inactive, so its children are gathered with includeInactive set.
                 _pegboardAPegs   = new List<Peg>      (_pegboardA.GetComponentsInChildren<Peg>    ());
                 _pegboardABombs  = new List<Bomb>     (_pegboardA.GetComponentsInChildren<Bomb>   ());
-                _pegboardBPegs   = new List<Peg>      (_pegboardB.GetComponentsInChildren<Peg>    ());
-                _pegboardBBombs  = new List<Bomb>     (_pegboardB.GetComponentsInChildren<Bomb>   ());
+                _pegboardBPegs   = new List<Peg>      (_pegboardB.GetComponentsInChildren<Peg>    (true));
+                _pegboardBBombs  = new List<Bomb>     (_pegboardB.GetComponentsInChildren<Bomb>   (true));
             }
         }
 
