@@ -250,11 +250,11 @@ namespace Battle.PegBehaviour
                 int cellY = (int)(candidatePoint.y / cellSize);
 
                 int searchStartX = Mathf.Max(0, cellX - 2);
-                // The end bounds are exclusive, so the scan covers cells from two before to one
+                // The end bounds are exclusive, so the scan covers cells from two before to two
                 // after the candidate's cell on each axis.
-                int searchEndX = Mathf.Min(cellX + 2, grid.GetLength(0));
+                int searchEndX = Mathf.Min(cellX + 3, grid.GetLength(0));
                 int searchStartY = Mathf.Max(0, cellY - 2);
-                int searchEndY = Mathf.Min(cellY + 2, grid.GetLength(1));
+                int searchEndY = Mathf.Min(cellY + 3, grid.GetLength(1));
 
                 //Bruteforce check of all points
                 for (int x = searchStartX; x < searchEndX; x++)
