@@ -74,7 +74,7 @@ namespace Battle.PegBehaviour
 
             // Pegs revealed at the start must support RESET. One fewer is revealed because
             // initialPeg already covers one.
-            CreatePegs(Mathf.Max(0, pegCount - 1), true);
+            CreatePegs(Mathf.Max(0, pegsRevealedPerRefresh - 1), true);
         }
 
         private void OnEnable()
