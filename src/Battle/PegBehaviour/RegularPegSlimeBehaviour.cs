@@ -64,18 +64,18 @@ namespace Battle.PegBehaviour
             {
                 _animator.SetTrigger(SlimeOnAnimHash);
                 SetSlimeShine(pegBuffAmount, true);
-                _shineAnimator.gameObject.SetActive(true);
+                if (_shineAnimator != null) _shineAnimator.gameObject.SetActive(true);
             }
             else
             {
-                _shineAnimator.gameObject.SetActive(false);
+                if (_shineAnimator != null) _shineAnimator.gameObject.SetActive(false);
             }
         }
 
         public void StartSlimeDestruction()
         {
             _animator.SetTrigger(SlimeOffAnimHash);
-            _shineAnimator.SetTrigger(SlimeOffAnimHash);
+            if (_shineAnimator != null) _shineAnimator.SetTrigger(SlimeOffAnimHash);
             
             _isDisappearing = true;
         }
@@ -92,6 +92,8 @@ namespace Battle.PegBehaviour
         /// </summary>
         public void SetSlimeShine(int pegBuffAmount, bool puttingSlimeOn = false)
         {
+            if (_shineAnimator == null) return;
+
             if (pegBuffAmount == 0)
             {
                 if (puttingSlimeOn)
