@@ -79,7 +79,7 @@ namespace Battle.StatusEffects
                     currentIcon.SetData(effect.Intensity);
                 }
             }
-            else if (effect.Intensity != 0)
+            else if (effect.Intensity > 0)
             {
                 StatusEffectIcon newEffectIcon = Instantiate(_statusEffectIconPrefab, horizontalContainer).GetComponent<StatusEffectIcon>();
                 newEffectIcon.SetData(EffectData.GetStatusEffectIcon(effect.EffectType), effect.Intensity, effect.EffectType, isOnPlayer);
