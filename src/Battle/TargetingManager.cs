@@ -51,6 +51,9 @@ public class TargetingManager : MonoBehaviour{
     }
 
     void Start(){
+        EnemyInfoElement.OnEnemyInfoElementClicked -= AttemptSetEnemyAsTarget;
+        Battle.Enemies.Enemy.OnEnemyClicked -= AttemptSetEnemyAsTarget;
+        PachinkoBall.OnShotFired -= StopTargetingOnFire;
         EnemyInfoElement.OnEnemyInfoElementClicked += AttemptSetEnemyAsTarget;
         Battle.Enemies.Enemy.OnEnemyClicked += AttemptSetEnemyAsTarget;
         PachinkoBall.OnShotFired += StopTargetingOnFire;
