@@ -271,16 +271,16 @@ public class Bomb : Peg
     }
     else if(pachinko != null && pachinko.IsDummy)
     {
+      int testingHitCount = HitCount + 1;
 		  if(HitCount == 0)
 		  {
 		    if(pachinko.gameObject.GetComponent<Battle.Pachinko.BallBehaviours.DetonateBomb>() || pachinko.gameObject.GetComponent<Battle.Pachinko.Multihit>())
 		    {
-          HitCount = 1;
+          testingHitCount = 2;
 		    }
 		  }
       // Dummy balls only predict the path: they fling the same way but never change the bomb's
       // state or count.
-      int testingHitCount = HitCount + 1;
       if(testingHitCount > 1)
       {
       Vector2 flingDirection = pachinko.transform.position - transform.position;
