@@ -165,10 +165,10 @@ namespace Data.Scenarios
                         break;
 
                     // Passes only when the map controller has ScenarioBossFightData and its list
-                    // is empty. Needs a non-null mapController.
+                    // is not empty. Needs a non-null mapController.
                     case ScenarioPreReq.PreviousBossFightsAvailable:
                         var availableBosses = mapController.GetComponent<ScenarioBossFightData>();
-                        if (availableBosses == null || availableBosses.availableBossFights.Count > 0)
+                        if (availableBosses == null || availableBosses.availableBossFights.Count == 0)
                         {
                             return false;
                         }
