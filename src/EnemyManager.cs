@@ -1078,9 +1078,9 @@ public class EnemyManager : MonoBehaviour
         // Run through slots less than current until you get none, out of bounds, or exceed movement
         for (int i = 0; i <= currentSlot; i++)
         {
-            // Check if they have hit max movement OR the next index is out of bounds
+            // Skip slots beyond max movement OR out of bounds
             if (currentSlot - i > enemyMovementSpeed || currentSlot - i < 0)
-                return currentSlot;
+                continue;
 
             // If there is no enemy at the slot, return that index
             if (slots[i].Enemy == null)
