@@ -125,6 +125,7 @@ namespace Loading.Pegboards
             // The board is built at its stored position first and shifted by the parent position
             // only at the end, so post-processing sees layout-space positions.
             pegboard.transform.position = new Vector3(data.posX, data.posY);
+            _postProcessComponents?.Clear();
             
 
             foreach (var transformData in data.transforms)
@@ -135,9 +136,8 @@ namespace Loading.Pegboards
 
                         if (component is IPostProcessAction postProcessComponent)
                         {
-                            // The list is kept on the instance and never cleared, so actions
-                            // collected by an earlier board run again on every later LoadPegboard
-                            // call.
+                            // The list is kept on the instance and cleared at the start of each
+                            // LoadPegboard call, so only this board's actions run.
                             _postProcessComponents ??= new List<IPostProcessAction>();
                             _postProcessComponents.Add(postProcessComponent);
                         }
