@@ -111,8 +111,8 @@ namespace Loading
         }
         
         /// <summary>
-        /// Does not set isLoading, so repeated calls by id are not blocked by it, and queued
-        /// requests may fire during this load.
+        /// Sets isLoading, so repeated calls are blocked by it, and queued requests wait
+        /// until this load has finished.
         /// </summary>
         public void LoadScene(int sceneId, LoadSceneMode mode = LoadSceneMode.Single)
         {
@@ -120,11 +120,16 @@ namespace Loading
                 return;
             
             PauseMenu.PauseBlock = true;
+            isLoading = true;
             DOTween.Sequence()
                 // Fade window to black
                 .Append(fadePanel.DOFade(1.0f, 0.5f))
                 // Animate spinning window icon
-                .AppendCallback(() => { animatingSprite.SetActive(true); })
+                .AppendCallback(() =>
+                {
+                    if (animatingSprite != null)
+                        animatingSprite.SetActive(true);
+                })
                 .AppendCallback(() => { StartCoroutine(LoadSceneAsync(sceneId, mode)); })
                 .Play();
         }
