@@ -531,6 +531,7 @@ namespace Map
                     // that state becomes the base for the next map.
                     UnityEngine.Random.InitState((int) DateTime.Now.Ticks);
                     StaticGameData.nextMapSeedState = UnityEngine.Random.state;
+                    CreateMapDataLists();
                     rootNode.SetActiveState(RoomState.NEXT, true, true);
                     _firstLoad = true;
                 }
@@ -1432,7 +1433,7 @@ namespace Map
                     }
 
                     // The seeded miniboss is read from the node's seeded data.
-                    var tupleMiniboss = ChooseRandomMiniboss(seededminiBossData.minibossBattle);
+                    var tupleMiniboss = ChooseRandomMiniboss(seededminiBossData?.minibossBattle);
                     randomData = tupleMiniboss.Item1;
                     typeToReturn = tupleMiniboss.Item2;
                     break;
@@ -1903,6 +1904,13 @@ namespace Map
             // Room scenes read the node through StaticGameData, because this object's node fields
             // are not read from there.
             StaticGameData.currentNode = _previousNode;
+            if (data == null)
+            {
+                Debug.LogWarning("Data is null before load, something is wrong.");
+                var tuple = ChooseRandomBattle(null);
+                data = tuple.Item1;
+            }
+
             StaticGameData.dataToLoad = data;
             StaticGameData.activeMapScene = thisScene;
             switch (StaticGameData.dataToLoad)
@@ -1935,13 +1943,6 @@ namespace Map
                     StaticGameData.CurrentRunStats.visitedBosses.Enqueue(
                         ((MapDataBattle) data).bossType);
                 }
-            }
-
-            if (data == null)
-            {
-                Debug.LogWarning("Data is null before load, something is wrong.");
-                var tuple = ChooseRandomBattle(null);
-                data = tuple.Item1;
             }
 
             string sceneOverride = data.GetSceneOverride();
