@@ -541,9 +541,10 @@ namespace Map
                 else
                 {
                     // This line is reached when generateTextData is false. textScenerioData is
-                    // then null, and the print below throws.
+                    // then null, so nothing is printed below.
                     Debug.LogWarning("Should never get here?");
-                    textScenerioData.PrintSeededData();
+                    if (printResult && textScenerioData != null)
+                        textScenerioData.PrintSeededData();
                 }
                 return textScenerioData;
             }
