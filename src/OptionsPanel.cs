@@ -9,11 +9,18 @@ public class OptionsPanel : MonoBehaviour
 
 	private void OnEnable()
 	{
-		// Listeners are added on every enable and never removed, so reopening the panel adds
-		// duplicates.
-		ApplyButton.onClick.AddListener(() => Apply());
-		AcceptButton.onClick.AddListener(() => Apply());
-		CancelButton.onClick.AddListener(() => Revert());
+		// Listeners are added on every enable and removed on disable, so reopening the panel
+		// does not add duplicates.
+		ApplyButton.onClick.AddListener(Apply);
+		AcceptButton.onClick.AddListener(Apply);
+		CancelButton.onClick.AddListener(Revert);
+	}
+
+	private void OnDisable()
+	{
+		ApplyButton.onClick.RemoveListener(Apply);
+		AcceptButton.onClick.RemoveListener(Apply);
+		CancelButton.onClick.RemoveListener(Revert);
 	}
 
 	private void Apply()
