@@ -153,12 +153,12 @@ public abstract class Peg : MonoBehaviour
             
             if (slimeType == SlimeType.DoubleDamageSlime)
             {
-                multiplier *= DOUBLE_DAMAGE_SLIME_MULTIPLIER;
-
-                // For a debuff, the doubled multiplier is multiplied by -2 again, giving 2 × -2 =
-                // -4 instead of 2.
+                // For a debuff, -2 is used in place of the doubling, giving 2 for a buff and -2
+                // for a debuff.
                 if (buffAmount < 0)
                     multiplier *= NEGATIVE_DOUBLE_DAMAGE_SLIME_MULTIPLIER;
+                else
+                    multiplier *= DOUBLE_DAMAGE_SLIME_MULTIPLIER;
             }
 
             return multiplier;
