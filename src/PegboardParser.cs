@@ -641,7 +641,7 @@ public class PegboardParser
 
             BezierMeshGenerator generator = pegGenerator.GetComponent<BezierMeshGenerator>();
 
-            // Any value not listed here, including a saved BothSidesExtraLong, falls back to the
+            // Any value not listed here falls back to the
             // default snap data.
             switch (snapData)
             {
@@ -650,6 +650,9 @@ public class PegboardParser
                     break;
                 case LongPegData.SnapData.BothSides:
                     generator.longPegSnapData = PegLayoutLoader.snapDataAssets[SnapDataRefs[BOTH_SIDES_SNAP].RuntimeKey.ToString()];
+                    break;
+                case LongPegData.SnapData.BothSidesExtraLong:
+                    generator.longPegSnapData = PegLayoutLoader.snapDataAssets[SnapDataRefs[BOTH_SIDES_EXTRA_LONG].RuntimeKey.ToString()];
                     break;
                 case LongPegData.SnapData.Default:
                 default:
@@ -1454,6 +1457,7 @@ public class PegboardParser
             startingCorner = p.startingCorner;
             oppositeCornerOffsetX = p.oppositeCornerOffset.x;
             oppositeCornerOffsetY = p.oppositeCornerOffset.y;
+            edgeMoveSpeed = p.edgeMoveTime;
             cornerDelay = p.cornerDelay;
             enabled = p.enabled;
         }
@@ -1463,6 +1467,8 @@ public class PegboardParser
             PegSquareMovement s = parent.gameObject.AddComponent<PegSquareMovement>();
             s.startingCorner = startingCorner;
             s.oppositeCornerOffset = new Vector2(oppositeCornerOffsetX, oppositeCornerOffsetY);
+            if (edgeMoveSpeed > 0f)
+                s.edgeMoveTime = edgeMoveSpeed;
             s.cornerDelay = cornerDelay;
             // The mover gets a kinematic Rigidbody2D so it can be moved from script without
             // gravity.
