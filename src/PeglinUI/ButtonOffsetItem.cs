@@ -124,10 +124,12 @@ namespace PeglinUI {
 
         private System.Collections.IEnumerator PressDepressController() {
             Offset(XOffsetPress, YOffsetPress);
+            _isPressOffset = true;
             // Realtime wait so the press still releases while the game is paused with timeScale at
             // zero.
             yield return new WaitForSecondsRealtime(0.1f);
             Offset(0f - XOffsetPress, 0f - YOffsetPress);
+            _isPressOffset = false;
         }
     }
 }
