@@ -138,6 +138,7 @@ namespace PeglinUI.Encirclepedia
                 researchSlider.value = (float)data.ResearchProgress / data.ResearchPointTotal;
                     
                 devNotesAnimator.gameObject.SetActive(data.ResearchProgress >= data.ResearchPointTotal);
+                descriptionAnimator.gameObject.SetActive(data.ResearchProgress >= data.ResearchPointTotal / 2f);
                 lootAnimator.gameObject.SetActive(data.LootDrop > 0);
                 killAnimator.gameObject.SetActive(data.Killed > 0);
                 cardAnimator.gameObject.SetActive(cardObtained);
