@@ -86,8 +86,9 @@ namespace PeglinUI.Encirclepedia
                 runSummaryButtons[i].navigation = nav;
             }
             
-            // Expects at least one row; with no buttons the index 0 lookup throws.
-            EventSystem.current.SetSelectedGameObject(runSummaryButtons[0].gameObject);
+            // Selects the first row when there is one.
+            if (runSummaryButtons.Count > 0)
+                EventSystem.current.SetSelectedGameObject(runSummaryButtons[0].gameObject);
             moveCameraButton.onClick.AddListener(MoveCameraToLoadout);
         }
 
