@@ -47,6 +47,11 @@ namespace PeglinUI
             DisplayManager.OnDisplayChanged += UpdateSlider;
         }
 
+        private void OnDisable()
+        {
+            DisplayManager.OnDisplayChanged -= UpdateSlider;
+        }
+
         private void Update()
         {
             // Holding the axis waits one second, then steps the value by 5 every 0.1 s; for
