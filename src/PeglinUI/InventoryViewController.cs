@@ -343,6 +343,7 @@ namespace PeglinUI
         {
             _state = InventoryViewState.Duplicating;
             inventoryGridPopulator.onlyShowUpgrades = false;
+            _skippable = skippable;
             ShowInventory();
             ToggleBackButton(skippable);
         }
