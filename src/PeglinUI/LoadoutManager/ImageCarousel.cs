@@ -501,8 +501,8 @@ namespace PeglinUI.LoadoutManager
                 // Selects the first icon of the current page. With categories, this uses the
                 // previous page's bound as the start index.
                 EventSystem.current.SetSelectedGameObject(currentPage == 0
-                    ? _selectables[0].gameObject
-                    : _selectables[_precalculatedPageHigherBounds[currentPage - 1]].gameObject);
+                    ? Elements[0]
+                    : Elements[_precalculatedPageHigherBounds[currentPage - 1]]);
             }
             else
             {
@@ -634,7 +634,7 @@ namespace PeglinUI.LoadoutManager
             if (_selectableObjectContainer != null)
             {
                 // The container's entry point is the first icon of the page.
-                _selectableObjectContainer.selectableObject = Elements[minElement];
+                _selectableObjectContainer.selectableObject = minElement < Elements.Count ? Elements[minElement] : null;
             }
 
             currentPage = page;
