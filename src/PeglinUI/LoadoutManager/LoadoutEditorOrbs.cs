@@ -209,6 +209,7 @@ namespace PeglinUI.LoadoutManager
 				_selectableObjectContainer.selectableObject = _items[0].gameObject;
 			}
 			startingOrbsCarousel.AddElement(component.gameObject);
+			RebuildItemNavigation(_items);
 		}
 
 		/// <summary>
@@ -259,11 +260,11 @@ namespace PeglinUI.LoadoutManager
 				}
 				EventSystem.current.SetSelectedGameObject(gameObject);
 			}
-			// Navigation is not rebuilt here, so the explicit up/down links of neighbours may
-			// still point at the removed item.
+			// Navigation is rebuilt after removal, so neighbours link past the removed item.
 			_items.Remove(item.gameObject.GetComponent<Selectable>());
 			Object.Destroy(item.gameObject);
 			startingOrbsCarousel.RemoveElement(item.gameObject);
+			RebuildItemNavigation(_items);
 		}
 
 		/// <summary>
