@@ -191,8 +191,8 @@ namespace PeglinUI.LoadoutManager
                     selectedClass = cl;
                     SelectedClassLoadout = c.Loadout;
 
-                    // A custom loadout survives a class switch; only the loadout reference and
-                    // pools change.
+                    // A custom loadout survives a class switch; only the loadout reference, the
+                    // Cancel snapshots and pools change.
                     if (!hasCustomLoadout)
                     {
                         // The lists can be null if nothing serialized them, since they are hidden
@@ -209,6 +209,14 @@ namespace PeglinUI.LoadoutManager
                         StartingRelics.Clear();
                         StartingRelics.AddRange(SelectedClassLoadout.StartingRelics);
                         
+                        _originalStartingRelics.Clear();
+                        _originalStartingRelics.AddRange(SelectedClassLoadout.StartingRelics);
+                    }
+                    else
+                    {
+                        _originalStartingOrbs.Clear();
+                        _originalStartingOrbs.AddRange(SelectedClassLoadout.StartingOrbs);
+
                         _originalStartingRelics.Clear();
                         _originalStartingRelics.AddRange(SelectedClassLoadout.StartingRelics);
                     }
