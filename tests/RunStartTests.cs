@@ -14,6 +14,8 @@ namespace Tests
         public void NewRun_PickARelic_GoesToTheMapWithTheRelicTheClassDeckAndASavedRun()
         {
             OpenRunConfig();
+            // The first class shows as selected from the start.
+            Assert.True(Commands.Find("PeglinHighlight").activeSelf);
             Input("click ClassRight");
             Input("click ClassLeft");
             Input("frames 5");

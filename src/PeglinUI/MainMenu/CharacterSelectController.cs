@@ -238,6 +238,7 @@ namespace PeglinUI.MainMenu
             currentlySelectedClass = _characterSelectInstances[0].characterClass;
             currentlySelectedInstance = _characterSelectInstances[0];
             currentlySelectedInstance.gameObject.SetActive(true);
+            currentlySelectedInstance.SelectCharacter();
             OnSelectedClassChanged?.Invoke(currentlySelectedInstance);
         }
     }
