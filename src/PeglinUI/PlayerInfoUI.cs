@@ -52,9 +52,11 @@ namespace PeglinUI
             CurrencyManager.OnGoldAdded -= ChangeGoldTextAdd;
             CurrencyManager.OnGoldRemoved -= ChangeGoldTextRemove;
             CurrencyManager.OnUpdateGoldTextRequest -= UpdateGoldAddedTextRequest;
+            MapController.OnNodeSelectionEvent -= ChangeFloorText;
             MapPreviewOpenClose.onMapPreviewToggled -= ShowMapTitle;
             PachinkoBall.OnPachinkoBallDestroyed -= HandlePachinkoBallDestroyed;    
             goldColorChangeTween.Kill(false);
+            goldColorChangeTween = null;
         }
         
         private void ChangeGoldTextAdd(int original, int amountChange, bool silent)
@@ -124,6 +126,7 @@ namespace PeglinUI
                 else
                 {
                     goldColorChangeTween.Rewind(true);
+                    goldColorChangeTween.onComplete = null;
                     if( proceedToEnd )
                         goldColorChangeTween.Play().onComplete += EndOfTurnGoldAdd;
                     else
@@ -160,7 +163,8 @@ namespace PeglinUI
         private void ShowMapTitle( bool open )
         {
             floorText.enabled = !open;
-            cruciballText.enabled = !open;
+            if (cruciballText != null)
+                cruciballText.enabled = !open;
             mapTitle.SetActive( open );
         }
         
