@@ -216,8 +216,9 @@ namespace PeglinUI.PostBattle
             _base.itemImage.sprite = pachinkoBall.sprite;
             _base.itemImage.color = pachinkoBall.color;
             
-            // Shown before SetupArrows, so orbInfo is still null or left from a previous orb and
+            // Shown before SetupArrows, so orbInfo is cleared first and
             // the unique-buff preview is skipped on first display.
+            orbInfo = null;
             ShowLevelInfo(orb.GetComponent<Attack>());
 
             SetupArrows(orb);
