@@ -186,7 +186,7 @@ namespace PeglinUI
                 int maxRefreshRate = SettingsManager.GetMaxRefreshRateForResolution(resolution, false);
                 // Skips forward to the entry with the highest refresh rate for this size, which
                 // assumes modes of one size are listed in ascending refresh order.
-                while(resolution.refreshRate < maxRefreshRate){
+                while(resolution.refreshRate < maxRefreshRate && i + 1 < resolutions.Length && AreResolutionsEqual(resolutions[i + 1], resolution)){
                     i++;
                     resolution = resolutions[i];
                 }
