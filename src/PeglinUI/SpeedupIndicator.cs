@@ -22,9 +22,14 @@ namespace PeglinUI
             // Label is filled before being hidden so it is ready when the speedup starts.
             UpdateText();
             Text.enabled = false;
-            // The subscription is made in Start but removed in OnDisable, so it is not restored
+        }
+
+        private void OnEnable()
+        {
+            // The subscription is made in OnEnable and removed in OnDisable, so it is restored
             // after the object is re-enabled.
             SettingsManager.OnSettingsChangedEvent += UpdateText;
+            UpdateText();
         }
 
         private void OnDisable()
