@@ -34,8 +34,10 @@ namespace PeglinUI
             // Controller presses get a timed hop because they produce no pointer-up event to undo
             // the offset.
             Offset(XOffsetPress, YOffsetPress);
+            _isPressOffset = true;
             yield return new WaitForSecondsRealtime(.1f);
             Offset(-XOffsetPress, -YOffsetPress);
+            _isPressOffset = false;
         }
 
         private void OnEnable(){
