@@ -145,8 +145,9 @@ namespace PeglinUI
 			damageText.color = DEFAULT_DAMAGE_COLOR;
 			critText.color = DEFAULT_DAMAGE_COLOR;
 
-			// Clears old notes but leaves the count unchanged, so width and height can still
-			// reserve room for them.
+			// Clears old notes and resets the count, so width and height stop reserving room
+			// for them.
+			_keywordDescCount = 0;
 			GetComponentInChildren<TooltipKeywordDescriptions>().transform.MMDestroyAllChildren(); //destroy any keyword descriptions if there are any
 		}
 
@@ -184,7 +185,7 @@ namespace PeglinUI
 			TooltipKeywordDescriptions componentsInChildren = GetComponentInChildren<TooltipKeywordDescriptions>();
 			if (componentsInChildren != null)
 			{
-				componentsInChildren.UpdateString("none");
+				_keywordDescCount = componentsInChildren.UpdateString("none");
 			}
 		}
 
