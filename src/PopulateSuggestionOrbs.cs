@@ -53,6 +53,8 @@ public class PopulateSuggestionOrbs : MonoBehaviour
         if (relicManager.AttemptUseRelic(Relics.RelicEffect.ADDITIONAL_PEGLIN_CHOICES))
             totalAddables++;
 
+        totalAddables = Mathf.Min(totalAddables, addOrbButtons.Length);
+
         //Find the first active downbutton
         Button firstPotential = null;
         // The add buttons navigate down to the first visible button below them, or to none if none
