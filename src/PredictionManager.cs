@@ -90,8 +90,8 @@ public class PredictionManager : MonoBehaviour
             _bounceIndicatorObjectPool.CreatePool(10, BounceIndicatorPrefab);
         }
 
-        // The destroyed-indicator pool is optional; CreateDestroyedIndicator assumes it exists
-        // once the dummy raises that event.
+        // The destroyed-indicator pool is optional; CreateDestroyedIndicator shows no marker
+        // when it is absent.
         if (_destroyedIndicatorObjectPool == null && DestroyedIndicatorPrefab != null)
         {
             _destroyedIndicatorObjectPool = gameObject.AddComponent<ObjectPool>();
@@ -735,6 +735,8 @@ public class PredictionManager : MonoBehaviour
 
     private void CreateDestroyedIndicator(Vector3 destroyedPos)
     {
+        if (_destroyedIndicatorObjectPool == null)
+            return;
         var poolObject = _destroyedIndicatorObjectPool.GetPooledObject();
 
         poolObject.transform.position = destroyedPos;
