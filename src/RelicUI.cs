@@ -328,6 +328,8 @@ public class RelicUI : MonoBehaviour
     private void HideTooltip(bool onDisable = false)
     {
         TooltipManager.Instance.HideTooltip();
+        if (relicTooltip != null)
+            relicTooltip.gameObject.SetActive(false);
     }
 
     private void ResetRelicsPage()
