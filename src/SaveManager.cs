@@ -129,7 +129,7 @@ public class SaveManager : MonoBehaviour
                 case 1:
                     // We found a lower version. We need to run a migration script
                     Debug.Log("Found save data of an earlier version. Running migration...");
-                    MigrationManager.CheckAndRunMigrations(myVersion);
+                    MigrationManager.CheckAndRunMigrations(incomingVersion);
                     // Stamping the current version only after the migrations keeps an interrupted
                     // migration from being marked as done.
                     SaveCurrentVersion();
