@@ -54,9 +54,20 @@ namespace Saving
             if (loadData == null)
             {
                 Debug.LogWarning("Error loading saved data, cannot init loaded data.");
-                return;
+                AchievementData.InitializeAchievements();
+                foreach (Peglin.ClassSystem.Class c in Enum.GetValues(typeof(Peglin.ClassSystem.Class)))
+                {
+                    CruciballLevels[c] = -1;
+                    _selectedCruciballLevels[c] = 1;
+                }
+                ClobberBestiaryDataWithMemoryValues();
+                AchievementsLoaded = true;
+                OnAchievementsLoaded?.Invoke();
             }
-            Initialize(loadData);
+            else
+            {
+                Initialize(loadData);
+            }
 
             var permanentStatsSaveData = (Stats.PermanentStats.PermanentStatsSaveData)DataSerializer.Load<SaveObjectData>(Stats.PermanentStats.PermanentStatsSaveData.KEY, DataSerializer.SaveType.BASE);
 
@@ -226,11 +237,11 @@ namespace Saving
             }
             else
             {
-                for (int i = 0; i < loadData.SelectedCruciballLevels.Length; i++)
+                for (int i = 0; i < Enum.GetValues(typeof(Peglin.ClassSystem.Class)).Length; i++)
                 {
                     Peglin.ClassSystem.Class thisClass = (Peglin.ClassSystem.Class)i;
                     int maxAllowed = Mathf.Min(CruciballLevels[thisClass] + 1, 16);
-                    int allowed = Mathf.Min(loadData.SelectedCruciballLevels[i], maxAllowed);
+                    int allowed = i < loadData.SelectedCruciballLevels.Length ? Mathf.Min(loadData.SelectedCruciballLevels[i], maxAllowed) : maxAllowed;
 
                     _selectedCruciballLevels[thisClass] = allowed;
                 }
@@ -267,14 +278,11 @@ namespace Saving
                     }
                     _bestiarySaveData.EnemyData = saveEnemyList.ToArray();
                 }
-                else
+                foreach (var enemy in _bestiarySaveData.EnemyData)
                 {
-                    foreach (var enemy in _bestiarySaveData.EnemyData)
+                    if (Loading.AssetLoading.Instance.EnemyDataTable.TryGetValue(enemy.TableKey, out Battle.Enemies.EnemyData enemyInMemory))
                     {
-                        if (Loading.AssetLoading.Instance.EnemyDataTable.TryGetValue(enemy.TableKey, out Battle.Enemies.EnemyData enemyInMemory))
-                        {
-                            enemyInMemory.ImportSaveData(enemy);
-                        }
+                        enemyInMemory.ImportSaveData(enemy);
                     }
                 }
             }
@@ -470,6 +478,7 @@ namespace Saving
             {
                 if (ValidateBaseSave(_cachedData))
                 {
+                    DataSerializer.RestoreBaseFile();
                     DataSerializer.LoadFile(DataSerializer.SaveType.BASE);
                     var loadedData = (PersistentSaveData)DataSerializer.Load<SaveObjectData>(SAVE_KEY, DataSerializer.SaveType.BASE);
                     Initialize(loadedData);
