@@ -128,7 +128,7 @@ namespace Seeding
             foreach (GameObject orb in customOrbPool)
             {
                 OrbRarity[] rarities = _deckManager.GetAllRaritiesForOrb(orb);
-                if (rarities.Contains(orbRarity))
+                if (allOrbs.Contains(orb) && rarities.Contains(orbRarity))
                 {
                     orbQueue.Enqueue(orb);
                 }
