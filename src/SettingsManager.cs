@@ -52,6 +52,7 @@ public class SettingsManager : MonoBehaviour
     float _lastSFXVol; // Last SFX Volume Used
     float _lastBGMVol; // Last BGM Volume Used
     float _lastScreenshakeIntensity;
+    float _lastRumbleIntensity;
     bool _lastSpeedupToggle;
     float _lastSpeedupLevel;
     bool _lastBatterySaveMode;
@@ -400,8 +401,10 @@ public class SettingsManager : MonoBehaviour
         _lastLanguageUsed = Language;
         _lastBGMVol = BgmVol;
         _lastSFXVol = SfxVol;
+        _lastTargetFramerateUsed = TargetFramerate;
         _lastVsyncUsed = Vsync;
         _lastScreenshakeIntensity = ScreenshakeInstensity;
+        _lastRumbleIntensity = RumbleInstensity;
         _lastVignetteIntensity = VignetteIntensity;
         _lastSpeedupLevel = SpeedupLevel;
         _lastSpeedupToggle = SpeedupToggle;
@@ -432,6 +435,7 @@ public class SettingsManager : MonoBehaviour
         SfxVol = _lastSFXVol;
         VignetteIntensity = _lastVignetteIntensity;
         ScreenshakeInstensity = _lastScreenshakeIntensity;
+        RumbleInstensity = _lastRumbleIntensity;
         SpeedupToggle = _lastSpeedupToggle;
         SpeedupLevel = _lastSpeedupLevel;
         BatterySaveMode = _lastBatterySaveMode;
