@@ -74,6 +74,8 @@ public class Spawner : MonoBehaviour
     /// </summary>
     public void Spawn(bool force = false)
     {
+        // A spawn already in progress keeps its data and state.
+        if (IsSpawning()) return;
         _currentSpawnData = null;
         var newTurn = int.MaxValue;
         WaveData missedWave = null;
@@ -122,7 +124,12 @@ public class Spawner : MonoBehaviour
         // One spawn at a time per spawner.
         if (IsSpawning()) return false;
         
-        var enemyObject = AssetLoading.Instance.EnemyPrefabs[spawnData.enemyAssetReference.RuntimeKey.ToString()].GetComponent<Enemy>();
+        var key = spawnData.enemyAssetReference.RuntimeKey.ToString();
+        if (!AssetLoading.Instance.EnemyPrefabs.ContainsKey(key))
+        {
+            AssetLoading.Instance.EnemyPrefabs.Add(key, spawnData.enemyAssetReference.LoadAssetAsync<GameObject>().WaitForCompletion());
+        }
+        var enemyObject = AssetLoading.Instance.EnemyPrefabs[key].GetComponent<Enemy>();
         if (enemyObject != null)
         {
             if (enemyObject.IsFlying && !_enemyManager.IsFlyingSpawnPointClear())
