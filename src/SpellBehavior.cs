@@ -30,8 +30,11 @@ public class SpellBehavior : MonoBehaviour
 
     public void AnimationHit()
     {
-        // Unlike Initialize this does not check AttackSfx for null.
-        _sfxAudioSource?.PlayOneShot(AttackSfx.OnHitClip);
+        // Like Initialize this checks AttackSfx for null.
+        if (AttackSfx != null)
+        {
+            _sfxAudioSource?.PlayOneShot(AttackSfx.OnHitClip);
+        }
         OnSpellHit?.Invoke();
     }
 
