@@ -104,6 +104,7 @@ public class TargetedAttack : Attack
                 return;
             }
             target = tm.currentTarget;
+            _target = target;
         }
 
         // && binds tighter than ||, so a column is aimed at when targetColumn is set, or when
