@@ -520,10 +520,32 @@ namespace Worldmap
                 }
             }
 
-            // Only children 0 and 1 get lines here; a third child gets no line and the middle
-            // renderer is never set, so with three children the right line goes to the middle
-            // child.
-            int i = 1;
+            // With three children, child 1 gets the middle line; the right line always goes to
+            // the last child.
+            int i = _childNodes.Length - 1;
+
+            if (ChildNodes.Length > 2)
+            {
+                endPos = _childNodes[1].transform.position + Vector3.up * lineOffset;
+                _middleRenderer.gameObject.SetActive(true);
+
+                _middleRenderer.SetPosition(0, startPos);
+                _middleRenderer.SetPosition(1, endPos);
+
+                _middleRenderer.startColor = GetUnavailableLineColorByAct();
+                _middleRenderer.endColor = GetUnavailableLineColorByAct();
+                if (_roomStatus == RoomState.NEXT || _roomStatus == RoomState.PREVIOUS)
+                {
+                    if (!_isPreviewingMap)
+                    {
+                        _middleRenderer.startColor = GetColorForNodeType(RoomType);
+
+                        Color middleColor = GetColorForNodeType(_childNodes[1].RoomType);
+                        middleColor.a = _endColorAlpha;
+                        _middleRenderer.endColor = middleColor;
+                    }
+                }
+            }
 
             if (ChildNodes.Length > 1)
             {
@@ -541,7 +563,7 @@ namespace Worldmap
                     {
                         _rightRenderer.startColor = GetColorForNodeType(RoomType);
 
-                        color = GetColorForNodeType(_childNodes[1].RoomType);
+                        color = GetColorForNodeType(_childNodes[i].RoomType);
                         color.a = _endColorAlpha;
                         _rightRenderer.endColor = color;
                     }
