@@ -143,18 +143,18 @@ namespace Battle.Attacks
 		{
 			get
 			{
-				string text = "";
+				string description = "";
 				// Each non-null key adds one bulleted, indented line. The GameObject is passed so
 				// its localization parameters fill in placeholders.
 				for (int i = 0; i < locDescStrings.Length; i++)
 				{
-					string text2 = locDescStrings[i];
-					if (text2 != null)
+					string locDescString = locDescStrings[i];
+					if (locDescString != null)
 					{
-						text = text + "<sprite name=\"BULLET\"><indent=8%>" + LocalizationManager.GetTranslation("Orbs/" + text2, fixForRTL: true, 0, allowLocalizedParameters: true, applyParameters: true, base.gameObject) + "</indent>\n";
+						description = description + "<sprite name=\"BULLET\"><indent=8%>" + LocalizationManager.GetTranslation("Orbs/" + locDescString, fixForRTL: true, 0, allowLocalizedParameters: true, applyParameters: true, base.gameObject) + "</indent>\n";
 					}
 				}
-				return text;
+				return description;
 			}
 		}
 
@@ -162,13 +162,13 @@ namespace Battle.Attacks
 		{
 			get
 			{
-				string text = "";
+				string description = "";
 				for (int i = 0; i < locDescStrings.Length; i++)
 				{
-					string text2 = locDescStrings[i];
-					text = text + "<sprite name=\"BULLET\"><indent=8%>" + LocalizationManager.GetTranslation("Orbs/" + text2, fixForRTL: true, 0, allowLocalizedParameters: true, applyParameters: true, base.gameObject, "English") + "</indent>\n";
+					string locDescString = locDescStrings[i];
+					description = description + "<sprite name=\"BULLET\"><indent=8%>" + LocalizationManager.GetTranslation("Orbs/" + locDescString, fixForRTL: true, 0, allowLocalizedParameters: true, applyParameters: true, base.gameObject, "English") + "</indent>\n";
 				}
-				return text;
+				return description;
 			}
 		}
 
@@ -176,14 +176,14 @@ namespace Battle.Attacks
 		{
 			get
 			{
-				UnlimitedUpgrades component = GetComponent<UnlimitedUpgrades>();
+				UnlimitedUpgrades unlimitedUpgrades = GetComponent<UnlimitedUpgrades>();
 				// Without UnlimitedUpgrades the level is just Level. With it, each extra upgrade
 				// adds one, so Level 2 upgraded 3 times gives 5.
-				if (!(component != null))
+				if (unlimitedUpgrades == null)
 				{
 					return Level;
 				}
-				return Level + component.timesUpgraded;
+				return Level + unlimitedUpgrades.timesUpgraded;
 			}
 		}
 
@@ -329,219 +329,216 @@ namespace Battle.Attacks
 		{
 			// Flags on AttackDamageModifiableRules can make crit or base damage ignore every
 			// modifier below.
-			AttackDamageModifiableRules component = GetComponent<AttackDamageModifiableRules>();
-			if (component != null)
+			AttackDamageModifiableRules modifiableRules = GetComponent<AttackDamageModifiableRules>();
+			if (modifiableRules != null)
 			{
-				if (critCount > 0 && component.critDamageNonMod)
+				if (critCount > 0 && modifiableRules.critDamageNonMod)
 				{
 					return CritDamagePerPeg;
 				}
-				if (critCount <= 0 && component.baseDamageNonMod)
+				if (critCount <= 0 && modifiableRules.baseDamageNonMod)
 				{
 					return DamagePerPeg;
 				}
 			}
-			// num collects the regular-damage offset and num2 the crit offset. Both start from
-			// whatever earlier orbs added this turn.
-			float num = 0f;
-			float num2 = 0f;
-			num += _previousOrbRegularDamageMod;
-			num2 += _previousOrbCritDamageMod;
+			// regularDamageMod collects the regular-damage offset and critDamageMod the crit
+			// offset. Both start from whatever earlier orbs added this turn.
+			float regularDamageMod = 0f;
+			float critDamageMod = 0f;
+			regularDamageMod += _previousOrbRegularDamageMod;
+			critDamageMod += _previousOrbCritDamageMod;
 			if (_relicManager != null)
 			{
 				if (_relicManager.RelicEffectActive(RelicEffect.INCREASE_STRENGTH_SMALL))
 				{
-					num += 1f;
-					num2 += 1f;
+					regularDamageMod += 1f;
+					critDamageMod += 1f;
 				}
 				if (_relicManager.RelicEffectActive(RelicEffect.CONFUSION_RELIC) && _playerStatusEffectController != null && _playerStatusEffectController.HasNegativeStatusEffect())
 				{
-					num += 2f;
-					num2 += 4f;
+					regularDamageMod += 2f;
+					critDamageMod += 4f;
 				}
 				if (_relicManager.RelicEffectActive(RelicEffect.NO_DISCARD))
 				{
-					num += 2f;
-					num2 += 2f;
+					regularDamageMod += 2f;
+					critDamageMod += 2f;
 				}
 				if (_relicManager.RelicEffectActive(RelicEffect.AIM_LIMITER))
 				{
-					num += 2f;
-					num2 += 4f;
+					regularDamageMod += 2f;
+					critDamageMod += 4f;
 				}
 				if (_relicManager.RelicEffectActive(RelicEffect.MATRYOSHKA))
 				{
-					num -= 2f;
-					num2 -= 2f;
+					regularDamageMod -= 2f;
+					critDamageMod -= 2f;
 				}
 				if (_relicManager.RelicEffectActive(RelicEffect.NON_CRIT_BONUS_DMG))
 				{
-					num += 1f;
+					regularDamageMod += 1f;
 				}
 				if (_relicManager.RelicEffectActive(RelicEffect.CRIT_BONUS_DMG))
 				{
-					num2 += 1f;
+					critDamageMod += 1f;
 				}
 				if (IsStone)
 				{
 					if (_relicManager.RelicEffectActive(RelicEffect.BASIC_STONE_BONUS_DAMAGE))
 					{
-						num += 1f;
-						num2 += 2f;
+						regularDamageMod += 1f;
+						critDamageMod += 2f;
 					}
 					// With WeakStones, stone orbs lose 1 crit damage per peg and their regular
 					// damage is unchanged.
 					if (_cruciballManager.WeakStones())
 					{
-						num += 0f;
-						num2 += -1f;
+						regularDamageMod += 0f;
+						critDamageMod += -1f;
 					}
 				}
 				if (_relicManager.RelicEffectActive(RelicEffect.ALL_ORBS_BUFF))
 				{
-					num -= RelicManager.ALL_ORBS_BUFF_DMG_REDUCTION;
-					num2 -= RelicManager.ALL_ORBS_BUFF_CRIT_REDUCTION;
+					regularDamageMod -= RelicManager.ALL_ORBS_BUFF_DMG_REDUCTION;
+					critDamageMod -= RelicManager.ALL_ORBS_BUFF_CRIT_REDUCTION;
 				}
 				if (_relicManager.RelicEffectActive(RelicEffect.REDUCE_CRIT))
 				{
-					num += 2f;
+					regularDamageMod += 2f;
 				}
 				if (_relicManager.RelicEffectActive(RelicEffect.HEDGE_BETS) && _attackManager != null)
 				{
 					// Each crit peg present at shot start adds 2 regular damage. With 3 crit pegs
 					// that is +6.
-					num += (float)(_critPegsOnBoardAtShotStart * 2);
+					regularDamageMod += _critPegsOnBoardAtShotStart * 2;
 				}
 				if (_relicManager.RelicEffectActive(RelicEffect.REDUCE_REFRESH))
 				{
-					num2 += 4f;
+					critDamageMod += 4f;
 				}
 				if (_relicManager.RelicEffectActive(RelicEffect.ALL_IN_RELIC) && _attackManager != null)
 				{
 					// Moves damage from regular to crit, one per crit peg. With 3 crit pegs
 					// regular gets -3 and crit gets +3.
-					int critPegsOnBoardAtShotStart = _critPegsOnBoardAtShotStart;
-					num -= (float)critPegsOnBoardAtShotStart;
-					num2 += (float)critPegsOnBoardAtShotStart;
+					regularDamageMod -= _critPegsOnBoardAtShotStart;
+					critDamageMod += _critPegsOnBoardAtShotStart;
 				}
 				if (_relicManager.RelicEffectActive(RelicEffect.ADJACENCY_BONUS) && BattleController.BattleActive)
 				{
 					// Counts copies with the same name sitting directly after this orb in the
 					// shuffled deck. The count stops at the first different orb. Each copy adds +1
 					// regular and +2 crit.
-					int num3 = 0;
-					GameObject[] array = _deckManager.shuffledDeck.ToArray();
-					int num4 = 0;
-					for (int i = 0; i < array.Length; i++)
+					int adjacentCopies = 0;
+					GameObject[] shuffledDeck = _deckManager.shuffledDeck.ToArray();
+					int ownIndex = 0;
+					for (int i = 0; i < shuffledDeck.Length; i++)
 					{
-						if (array[i].GetComponent<Attack>().instanceID == instanceID)
+						if (shuffledDeck[i].GetComponent<Attack>().instanceID == instanceID)
 						{
-							num4 = i;
+							ownIndex = i;
 							break;
 						}
 					}
-					for (int j = num4; j < array.Length; j++)
+					for (int j = ownIndex; j < shuffledDeck.Length; j++)
 					{
-						Attack component2 = array[j].GetComponent<Attack>();
-						if (component2.instanceID != instanceID)
+						Attack deckAttack = shuffledDeck[j].GetComponent<Attack>();
+						if (deckAttack.instanceID != instanceID)
 						{
-							if (component2.locNameString != locNameString)
+							if (deckAttack.locNameString != locNameString)
 							{
 								break;
 							}
-							num3++;
+							adjacentCopies++;
 						}
 					}
-					num += (float)num3;
-					num2 += (float)(num3 * 2);
+					regularDamageMod += adjacentCopies;
+					critDamageMod += adjacentCopies * 2;
 				}
 				if (_relicManager.RelicEffectActive(RelicEffect.RANDOMLY_ROLL_DAMAGE) && BattleController.BattleActive)
 				{
-					num += (float)_randomDmgMod;
-					num2 += (float)_randomCritMod;
+					regularDamageMod += _randomDmgMod;
+					critDamageMod += _randomCritMod;
 				}
 				if (applyUniqueBuff)
 				{
-					num += 1f;
-					num2 += 2f;
+					regularDamageMod += 1f;
+					critDamageMod += 2f;
 				}
 			}
 			if (_playerStatusEffectController != null)
 			{
 				// Booster multipliers scale how much of each status applies to this orb. When
 				// several boosters target the same status, the last one wins. The default is 1.
-				StatusEffectDamageBooster[] components = GetComponents<StatusEffectDamageBooster>();
-				float num5 = 1f;
-				float num6 = 1f;
-				float num7 = 1f;
-				if (components != null && components.Length != 0)
+				StatusEffectDamageBooster[] boosters = GetComponents<StatusEffectDamageBooster>();
+				float strengthMultiplier = 1f;
+				float finesseMultiplier = 1f;
+				float balanceMultiplier = 1f;
+				if (boosters != null && boosters.Length != 0)
 				{
-					StatusEffectDamageBooster[] array2 = components;
-					foreach (StatusEffectDamageBooster statusEffectDamageBooster in array2)
+					foreach (StatusEffectDamageBooster statusEffectDamageBooster in boosters)
 					{
 						switch (statusEffectDamageBooster.typeToBoost)
 						{
 						case StatusEffectType.Strength:
-							num5 = statusEffectDamageBooster.multiplier;
+							strengthMultiplier = statusEffectDamageBooster.multiplier;
 							break;
 						case StatusEffectType.Finesse:
-							num6 = statusEffectDamageBooster.multiplier;
+							finesseMultiplier = statusEffectDamageBooster.multiplier;
 							break;
 						case StatusEffectType.Balance:
-							num7 = statusEffectDamageBooster.multiplier;
+							balanceMultiplier = statusEffectDamageBooster.multiplier;
 							break;
 						}
 					}
 				}
-				num += _playerStatusEffectController.EffectStrength(StatusEffectType.Strength) * num5;
-				num2 += _playerStatusEffectController.EffectStrength(StatusEffectType.Finesse) * num6;
+				regularDamageMod += _playerStatusEffectController.EffectStrength(StatusEffectType.Strength) * strengthMultiplier;
+				critDamageMod += _playerStatusEffectController.EffectStrength(StatusEffectType.Finesse) * finesseMultiplier;
 				// Balance adds the same amount to both regular and crit.
-				float num8 = _playerStatusEffectController.EffectStrength(StatusEffectType.Balance) * num7;
-				num += num8;
-				num2 += num8;
+				float balance = _playerStatusEffectController.EffectStrength(StatusEffectType.Balance) * balanceMultiplier;
+				regularDamageMod += balance;
+				critDamageMod += balance;
 			}
 			if (base.gameObject != null)
 			{
-				AttackBaseDamageModifier[] components2 = GetComponents<AttackBaseDamageModifier>();
-				if (components2 != null && components2.Length != 0)
+				AttackBaseDamageModifier[] damageModifiers = GetComponents<AttackBaseDamageModifier>();
+				if (damageModifiers != null && damageModifiers.Length != 0)
 				{
-					AttackBaseDamageModifier[] array3 = components2;
-					foreach (AttackBaseDamageModifier attackBaseDamageModifier in array3)
+					foreach (AttackBaseDamageModifier attackBaseDamageModifier in damageModifiers)
 					{
-						num += attackBaseDamageModifier.GetDamageMod(_deckManager, _relicManager, _playerHealthController, _playerStatusEffectController);
-						num2 += attackBaseDamageModifier.GetDamageMod(_deckManager, _relicManager, _playerHealthController, _playerStatusEffectController, 1);
+						regularDamageMod += attackBaseDamageModifier.GetDamageMod(_deckManager, _relicManager, _playerHealthController, _playerStatusEffectController);
+						critDamageMod += attackBaseDamageModifier.GetDamageMod(_deckManager, _relicManager, _playerHealthController, _playerStatusEffectController, 1);
 					}
 				}
 			}
-			if (component != null)
+			if (modifiableRules != null)
 			{
 				// Takes the crit offset before any cross-transfer, so crit-to-regular uses the
 				// pre-transfer value. Only positive offsets carry over.
-				float num9 = num2;
-				if (component.regularBoostAppliesToCrit && num > 0f)
+				float critDamageModBeforeTransfer = critDamageMod;
+				if (modifiableRules.regularBoostAppliesToCrit && regularDamageMod > 0f)
 				{
-					num2 += num;
+					critDamageMod += regularDamageMod;
 				}
-				if (component.critBoostAppliesToRegular && num9 > 0f)
+				if (modifiableRules.critBoostAppliesToRegular && critDamageModBeforeTransfer > 0f)
 				{
-					num += num9;
+					regularDamageMod += critDamageModBeforeTransfer;
 				}
 			}
 			// Regular damage per peg is kept between 0 and 999. Crit has a floor of 0, and the cap
 			// of 999 is applied after stacking.
-			float num10 = Mathf.Clamp(DamagePerPeg + num, 0f, 999f);
+			float regularDamage = Mathf.Clamp(DamagePerPeg + regularDamageMod, 0f, 999f);
 			if (critCount > 0)
 			{
-				float num11 = Mathf.Max(CritDamagePerPeg + num2, 0f);
+				float critDamage = Mathf.Max(CritDamagePerPeg + critDamageMod, 0f);
 				if (critCount > 1 && _relicManager != null && _relicManager.RelicEffectActive(RelicEffect.CRITS_STACK))
 				{
 					// Each crit past the first adds the crit-over-regular gap again. Regular 5 and
 					// crit 8 with 3 crits gives 8 + 3*2 = 14. A negative gap adds nothing.
-					num11 += Mathf.Max((num11 - num10) * (float)(critCount - 1), 0f);
+					critDamage += Mathf.Max((critDamage - regularDamage) * (critCount - 1), 0f);
 				}
-				return Mathf.Min(num11, 999f);
+				return Mathf.Min(critDamage, 999f);
 			}
-			return num10;
+			return regularDamage;
 		}
 
 		public void CopyValuesFromDeckAttack(Attack attack)
@@ -558,12 +555,12 @@ namespace Battle.Attacks
 		{
 			// The downward roll is limited by current damage, at most 3. Random.Range with ints
 			// excludes the max, so damage of 2 rolls -2..3.
-			int num = Mathf.Min(Mathf.RoundToInt(GetModifiedDamagePerPeg()), 3);
+			int rollLimit = Mathf.Min(Mathf.RoundToInt(GetModifiedDamagePerPeg()), 3);
 			// The roll reads GetModifiedDamagePerPeg, which adds the current _randomDmgMod when
 			// RANDOMLY_ROLL_DAMAGE is active. So the limit depends on the previous roll.
-			_randomDmgMod = UnityEngine.Random.Range(-num, 4);
-			num = Mathf.Min(Mathf.RoundToInt(GetModifiedDamagePerPeg(1)), 3);
-			_randomCritMod = UnityEngine.Random.Range(-num, 4);
+			_randomDmgMod = UnityEngine.Random.Range(-rollLimit, 4);
+			rollLimit = Mathf.Min(Mathf.RoundToInt(GetModifiedDamagePerPeg(1)), 3);
+			_randomCritMod = UnityEngine.Random.Range(-rollLimit, 4);
 		}
 
 		public void ResetPreviousOrbDamageModifier()
@@ -634,14 +631,14 @@ namespace Battle.Attacks
 		public string GetNameWithLevel()
 		{
 			string text = Name;
-			UnlimitedUpgrades component = GetComponent<UnlimitedUpgrades>();
+			UnlimitedUpgrades unlimitedUpgrades = GetComponent<UnlimitedUpgrades>();
 			if (!_hideOrbLevel)
 			{
 				// The shown level includes unlimited upgrades. _hideOrbLevel suppresses the suffix
 				// completely.
-				if (Level > 0 && component != null)
+				if (Level > 0 && unlimitedUpgrades != null)
 				{
-					text = text + " (" + LocalizationManager.GetTranslation("Orbs/level_short").Replace("{[ORB_LEVEL]}", (Level + component.timesUpgraded).ToString()) + ")";
+					text = text + " (" + LocalizationManager.GetTranslation("Orbs/level_short").Replace("{[ORB_LEVEL]}", (Level + unlimitedUpgrades.timesUpgraded).ToString()) + ")";
 				}
 				else if (Level > 0)
 				{
@@ -677,11 +674,11 @@ namespace Battle.Attacks
 			{
 				return false;
 			}
-			AttackDamagesSelf component = A.GetComponent<AttackDamagesSelf>();
-			if (component != null)
+			AttackDamagesSelf selfDamageA = A.GetComponent<AttackDamagesSelf>();
+			if (selfDamageA != null)
 			{
-				AttackDamagesSelf component2 = B.GetComponent<AttackDamagesSelf>();
-				if (component2 != null && component2.selfDamage != component.selfDamage)
+				AttackDamagesSelf selfDamageB = B.GetComponent<AttackDamagesSelf>();
+				if (selfDamageB != null && selfDamageB.selfDamage != selfDamageA.selfDamage)
 				{
 					return false;
 				}
@@ -694,42 +691,41 @@ namespace Battle.Attacks
 			// Order matters: echo and per-peg sums come first, then the fleece multiplier, then
 			// the flat bonus, then dmgMult, then floor. Each peg rounds up separately. With 1.5
 			// pegs at 3 damage, each gives ceil(4.5) = 5.
-			float num = bonus;
+			float damage = bonus;
 			if (_relicManager.RelicEffectActive(RelicEffect.ALL_ATTACKS_ECHO))
 			{
 				// Echo adds the stated percentage of the last shot's damage, rounded down.
-				num += Mathf.FloorToInt(AttackManager.PreviousAttackDamage * RelicManager.ECHO_CHAMBER_PERCENT);
+				damage += Mathf.FloorToInt(AttackManager.PreviousAttackDamage * RelicManager.ECHO_CHAMBER_PERCENT);
 			}
 			float modifiedDamagePerPeg = GetModifiedDamagePerPeg(critCount);
-			float[] array = dmgValues;
-			foreach (float num2 in array)
+			foreach (float dmgValue in dmgValues)
 			{
-				num += Mathf.Ceil(num2 * modifiedDamagePerPeg);
+				damage += Mathf.Ceil(dmgValue * modifiedDamagePerPeg);
 			}
 			if (critCount > 1 && _relicManager.RelicEffectActive(RelicEffect.ANCIENT_FLEECE))
 			{
 				// Each crit past the first multiplies by 1.3. 3 crits give about 1.69x.
-				num *= Mathf.Pow(1.3f, (float)(critCount - 1));
+				damage *= Mathf.Pow(1.3f, critCount - 1);
 			}
-			num += GetFlatDamageBonus();
-			num *= dmgMult;
-			num = Mathf.FloorToInt(num);
+			damage += GetFlatDamageBonus();
+			damage *= dmgMult;
+			damage = Mathf.FloorToInt(damage);
 			if (displayNegative)
 			{
-				return num;
+				return damage;
 			}
 			// Without displayNegative the result never goes below 0.
-			return Mathf.Max(num, 0f);
+			return Mathf.Max(damage, 0f);
 		}
 
 		public float GetFlatDamageBonus()
 		{
-			AttackFlatDamageModifier component = GetComponent<AttackFlatDamageModifier>();
-			if (!(component != null))
+			AttackFlatDamageModifier flatDamageModifier = GetComponent<AttackFlatDamageModifier>();
+			if (flatDamageModifier == null)
 			{
 				return 0f;
 			}
-			return component.GetFlatDamageMod(_deckManager, _relicManager);
+			return flatDamageModifier.GetFlatDamageMod(_deckManager, _relicManager);
 		}
 
 		protected float GetDamageMod(float enemyDamageMod)
