@@ -524,14 +524,13 @@ namespace Map
             baseChanceOfTreasure -= (chanceOfMiniboss / 3);
             // The same stored roll always gives the same result for the same flags, so calling
             // this again does not draw anything new.
-            float num = typeRoll;
-            if (num < baseChanceOfText)
+            if (typeRoll < baseChanceOfText)
             {
                 if (printResult)
                     treasureData.PrintSeededData();
                 return treasureData;
             }
-            else if (num < baseChanceOfShop + baseChanceOfText)
+            else if (typeRoll < baseChanceOfShop + baseChanceOfText)
             {
                 if (generateTextData)
                 {
@@ -548,13 +547,13 @@ namespace Map
                 }
                 return textScenerioData;
             }
-            else if (num < baseChanceOfTreasure + baseChanceOfShop + baseChanceOfText)
+            else if (typeRoll < baseChanceOfTreasure + baseChanceOfShop + baseChanceOfText)
             {
                 if (printResult)
                     shopData.PrintSeededData();
                 return shopData;
             }
-            else if (num < chanceOfMiniboss + baseChanceOfTreasure + baseChanceOfShop + baseChanceOfText)
+            else if (typeRoll < chanceOfMiniboss + baseChanceOfTreasure + baseChanceOfShop + baseChanceOfText)
             {
                 if (printResult)
                 {

@@ -95,22 +95,22 @@ namespace PeglinUI.PostBattle
 					float x = _specifiedOrb.GetComponentInChildren<SpriteRenderer>().transform.localScale.x;
 					orbDisplayImage.transform.localScale = new Vector3(x, x, 1f);
 				}
-				int num = _attack.Level;
+				int displayLevel = _attack.Level;
 				AssemballAttack assemballAttack = _attack as AssemballAttack;
 				if (assemballAttack != null)
 				{
 					// Assemball orbs show a display level of their own instead of Level.
-					num = assemballAttack.GetAssemballDisplayLevel();
+					displayLevel = assemballAttack.GetAssemballDisplayLevel();
 				}
 				// Only orbs on an upgrade chain get a level background; levels other than 2 or 3
 				// keep the existing sprite.
-				if (num > 1 || _attack.NextLevelPrefab != null)
+				if (displayLevel > 1 || _attack.NextLevelPrefab != null)
 				{
-					if (num == 2 && _orbLevel2Sprite != null)
+					if (displayLevel == 2 && _orbLevel2Sprite != null)
 					{
 						_orbBackgroundImage.sprite = _orbLevel2Sprite;
 					}
-					else if (num == 3 && _orbLevel3Sprite != null)
+					else if (displayLevel == 3 && _orbLevel3Sprite != null)
 					{
 						_orbBackgroundImage.sprite = _orbLevel3Sprite;
 					}
