@@ -112,16 +112,16 @@ namespace PeglinUI.LoadoutManager
 		private void CreateOrbCatalog(DeckManager deckManager)
 		{
 			orbCatalogCarousel.ClearCategories();
-			List<GameObject> list = CreateIconsFromOrbPool(deckManager.CommonOrbPool);
-			List<GameObject> list2 = CreateIconsFromOrbPool(deckManager.UncommonOrbPool);
-			List<GameObject> list3 = CreateIconsFromOrbPool(deckManager.RareOrbPool);
-			List<GameObject> list4 = CreateIconsFromOrbPool(deckManager.SpecialOrbPool);
-			List<GameObject> list5 = CreateIconsFromOrbPool(deckManager.UnavailableOrbPool);
-			orbCatalogCarousel.CreateCategory(list, LocalizationManager.GetTranslation("Menu/common_orbs_label"));
-			orbCatalogCarousel.CreateCategory(list2, LocalizationManager.GetTranslation("Menu/uncommon_orbs_label"));
-			orbCatalogCarousel.CreateCategory(list3, LocalizationManager.GetTranslation("Menu/rare_orbs_label"));
-			orbCatalogCarousel.CreateCategory(list4, LocalizationManager.GetTranslation("Menu/scenario_only_orbs_label"));
-			orbCatalogCarousel.CreateCategory(list5, LocalizationManager.GetTranslation("Menu/unavailable_orbs_label"));
+			List<GameObject> commonIcons = CreateIconsFromOrbPool(deckManager.CommonOrbPool);
+			List<GameObject> uncommonIcons = CreateIconsFromOrbPool(deckManager.UncommonOrbPool);
+			List<GameObject> rareIcons = CreateIconsFromOrbPool(deckManager.RareOrbPool);
+			List<GameObject> specialIcons = CreateIconsFromOrbPool(deckManager.SpecialOrbPool);
+			List<GameObject> unavailableIcons = CreateIconsFromOrbPool(deckManager.UnavailableOrbPool);
+			orbCatalogCarousel.CreateCategory(commonIcons, LocalizationManager.GetTranslation("Menu/common_orbs_label"));
+			orbCatalogCarousel.CreateCategory(uncommonIcons, LocalizationManager.GetTranslation("Menu/uncommon_orbs_label"));
+			orbCatalogCarousel.CreateCategory(rareIcons, LocalizationManager.GetTranslation("Menu/rare_orbs_label"));
+			orbCatalogCarousel.CreateCategory(specialIcons, LocalizationManager.GetTranslation("Menu/scenario_only_orbs_label"));
+			orbCatalogCarousel.CreateCategory(unavailableIcons, LocalizationManager.GetTranslation("Menu/unavailable_orbs_label"));
 			orbCatalogCarousel.BuildNavigationPreprocessedPages();
 			orbCatalogCarousel.SelectFirstVisibleObject();
 		}
@@ -132,39 +132,39 @@ namespace PeglinUI.LoadoutManager
 		/// </summary>
 		private List<GameObject> CreateIconsFromOrbPool(List<GameObject> orbPool)
 		{
-			List<GameObject> list = new List<GameObject>();
+			List<GameObject> icons = new List<GameObject>();
 			foreach (GameObject orb in orbPool)
 			{
-				GameObject gameObject = Object.Instantiate(orbCatalogIconPrefab, orbCatalogContainer.transform);
-				LoadoutIcon componentInChildren = gameObject.GetComponentInChildren<LoadoutIcon>();
-				componentInChildren.InitializeOrb(orb, 0);
-				componentInChildren.OnOrbIconClicked += AddToStartingOrbs;
-				componentInChildren.SetupTooltipEventsOrb();
-				list.Add(gameObject);
-				gameObject.GetComponentInChildren<ArrowSelection>().rewiredEventSystem = _rewiredEventSystem;
+				GameObject iconObject = Object.Instantiate(orbCatalogIconPrefab, orbCatalogContainer.transform);
+				LoadoutIcon icon = iconObject.GetComponentInChildren<LoadoutIcon>();
+				icon.InitializeOrb(orb, 0);
+				icon.OnOrbIconClicked += AddToStartingOrbs;
+				icon.SetupTooltipEventsOrb();
+				icons.Add(iconObject);
+				iconObject.GetComponentInChildren<ArrowSelection>().rewiredEventSystem = _rewiredEventSystem;
 			}
-			return list;
+			return icons;
 		}
 
 		private void CreateStartingOrbs(List<LoadoutOrbData> startingOrbs)
 		{
-			List<GameObject> list = new List<GameObject>();
+			List<GameObject> items = new List<GameObject>();
 			foreach (LoadoutOrbData startingOrb in startingOrbs)
 			{
-				LoadoutEditorOrbItem component = Object.Instantiate(orbDeckItemPrefab, orbDeckContainer.transform).GetComponent<LoadoutEditorOrbItem>();
+				LoadoutEditorOrbItem orbItem = Object.Instantiate(orbDeckItemPrefab, orbDeckContainer.transform).GetComponent<LoadoutEditorOrbItem>();
 				// Awake may not have run yet if Initialize is called on an inactive object, so the
 				// event system is looked up again here.
 				if (_rewiredEventSystem == null)
 				{
 					_rewiredEventSystem = GameObject.FindGameObjectWithTag("InputSystem").GetComponent<RewiredEventSystem>();
 				}
-				component.gameObject.GetComponentInChildren<ArrowSelection>().rewiredEventSystem = _rewiredEventSystem;
-				_items.Add(component.gameObject.GetComponent<Selectable>());
-				component.Initialize(startingOrb);
-				component.OnDeleteButtonClicked += DeleteOrbItem;
-				list.Add(component.gameObject);
+				orbItem.gameObject.GetComponentInChildren<ArrowSelection>().rewiredEventSystem = _rewiredEventSystem;
+				_items.Add(orbItem.gameObject.GetComponent<Selectable>());
+				orbItem.Initialize(startingOrb);
+				orbItem.OnDeleteButtonClicked += DeleteOrbItem;
+				items.Add(orbItem.gameObject);
 			}
-			startingOrbsCarousel.Initialize(list);
+			startingOrbsCarousel.Initialize(items);
 		}
 
 		public void SaveOrbLoadout()
@@ -195,12 +195,12 @@ namespace PeglinUI.LoadoutManager
 					return;
 				}
 			}
-			LoadoutEditorOrbItem component = Object.Instantiate(orbDeckItemPrefab, orbDeckContainer.transform).GetComponent<LoadoutEditorOrbItem>();
+			LoadoutEditorOrbItem orbItem = Object.Instantiate(orbDeckItemPrefab, orbDeckContainer.transform).GetComponent<LoadoutEditorOrbItem>();
 			LoadoutOrbData loadoutOrbData = new LoadoutOrbData(prefab, 1);
-			component.Initialize(loadoutOrbData);
-			component.OnDeleteButtonClicked += DeleteOrbItem;
-			component.gameObject.GetComponentInChildren<ArrowSelection>().rewiredEventSystem = _rewiredEventSystem;
-			_items.Add(component.gameObject.GetComponent<Selectable>());
+			orbItem.Initialize(loadoutOrbData);
+			orbItem.OnDeleteButtonClicked += DeleteOrbItem;
+			orbItem.gameObject.GetComponentInChildren<ArrowSelection>().rewiredEventSystem = _rewiredEventSystem;
+			_items.Add(orbItem.gameObject.GetComponent<Selectable>());
 			selectedStartingOrbs.Add(loadoutOrbData);
 			// This is always true after the Add above. It points gamepad focus at the first item,
 			// not at the one just added.
@@ -208,7 +208,7 @@ namespace PeglinUI.LoadoutManager
 			{
 				_selectableObjectContainer.selectableObject = _items[0].gameObject;
 			}
-			startingOrbsCarousel.AddElement(component.gameObject);
+			startingOrbsCarousel.AddElement(orbItem.gameObject);
 			RebuildItemNavigation(_items);
 		}
 
@@ -219,46 +219,46 @@ namespace PeglinUI.LoadoutManager
 		private void DeleteOrbItem(LoadoutEditorOrbItem item)
 		{
 			item.OnDeleteButtonClicked -= DeleteOrbItem;
-			List<LoadoutOrbData> list = new List<LoadoutOrbData>();
+			List<LoadoutOrbData> matchingOrbs = new List<LoadoutOrbData>();
 			foreach (LoadoutOrbData selectedStartingOrb in selectedStartingOrbs)
 			{
 				if (item.OrbData.orbPrefab == selectedStartingOrb.orbPrefab)
 				{
-					list.Add(selectedStartingOrb);
+					matchingOrbs.Add(selectedStartingOrb);
 				}
 			}
-			foreach (LoadoutOrbData item2 in list)
+			foreach (LoadoutOrbData orbData in matchingOrbs)
 			{
-				selectedStartingOrbs.Remove(item2);
+				selectedStartingOrbs.Remove(orbData);
 			}
 			// If the deleted item had focus, focus moves to a neighbour. Normally that is the
 			// sibling just before it. If it was the first child, focus goes to the next one. If it
 			// was the only child, focus goes to null.
 			if (EventSystem.current.currentSelectedGameObject == item.gameObject)
 			{
-				GameObject gameObject = null;
-				int num = -1;
-				bool flag = false;
-				foreach (Transform item3 in orbDeckContainer.transform)
+				GameObject newSelection = null;
+				int childIndex = -1;
+				bool deletedWasFirst = false;
+				foreach (Transform child in orbDeckContainer.transform)
 				{
-					num++;
-					if (item3.gameObject == item.gameObject)
+					childIndex++;
+					if (child.gameObject == item.gameObject)
 					{
-						if (num != 0)
+						if (childIndex != 0)
 						{
 							break;
 						}
-						flag = true;
+						deletedWasFirst = true;
 						continue;
 					}
-					if (flag)
+					if (deletedWasFirst)
 					{
-						gameObject = item3.gameObject;
+						newSelection = child.gameObject;
 						break;
 					}
-					gameObject = item3.gameObject;
+					newSelection = child.gameObject;
 				}
-				EventSystem.current.SetSelectedGameObject(gameObject);
+				EventSystem.current.SetSelectedGameObject(newSelection);
 			}
 			// Navigation is rebuilt after removal, so neighbours link past the removed item.
 			_items.Remove(item.gameObject.GetComponent<Selectable>());

@@ -113,33 +113,33 @@ namespace PeglinUI.LoadoutManager
 			{
 				Object.Destroy(item.gameObject);
 			}
-			foreach (Transform item2 in startingRelicsContainer.transform)
+			foreach (Transform item in startingRelicsContainer.transform)
 			{
-				Object.Destroy(item2.gameObject);
+				Object.Destroy(item.gameObject);
 			}
 			relicLibraryCarousel.ClearCategories();
 			relicLibraryCarousel.CreateCategory(CreateRelicPoolIcons(_relicManager.CommonRelicPool), LocalizationManager.GetTranslation("Menu/common_relics_label"));
 			relicLibraryCarousel.CreateCategory(CreateRelicPoolIcons(_relicManager.RareRelicPool), LocalizationManager.GetTranslation("Menu/rare_relics_label"));
 			relicLibraryCarousel.CreateCategory(CreateRelicPoolIcons(_relicManager.BossRelicPool), LocalizationManager.GetTranslation("Menu/boss_relics_label"));
 			relicLibraryCarousel.CreateCategory(CreateRelicPoolIcons(_relicManager.RareScenarioRelicPool), LocalizationManager.GetTranslation("Menu/scenario_relics_label"));
-			List<Relic> list = new List<Relic>();
-			List<Relic> list2 = new List<Relic>();
+			List<Relic> unavailableRelics = new List<Relic>();
+			List<Relic> otherClassRelics = new List<Relic>();
 			// A relic goes to the unavailable category if it is truly unavailable and not a class
 			// relic, or if it belongs to the selected class. All other relics are listed under
 			// other classes.
-			foreach (Relic item3 in _relicManager.UnavailableRelicPool)
+			foreach (Relic relic in _relicManager.UnavailableRelicPool)
 			{
-				if ((item3.globalRarity == RelicRarity.UNAVAILABLE && !_classRelics.Contains(item3.effect)) || selectedClass.StartingRelics.Contains(item3))
+				if ((relic.globalRarity == RelicRarity.UNAVAILABLE && !_classRelics.Contains(relic.effect)) || selectedClass.StartingRelics.Contains(relic))
 				{
-					list.Add(item3);
+					unavailableRelics.Add(relic);
 				}
 				else
 				{
-					list2.Add(item3);
+					otherClassRelics.Add(relic);
 				}
 			}
-			relicLibraryCarousel.CreateCategory(CreateRelicPoolIcons(list2), LocalizationManager.GetTranslation("Menu/other_classes_relics_label"));
-			relicLibraryCarousel.CreateCategory(CreateRelicPoolIcons(list), LocalizationManager.GetTranslation("Menu/unavailable_relics_label"));
+			relicLibraryCarousel.CreateCategory(CreateRelicPoolIcons(otherClassRelics), LocalizationManager.GetTranslation("Menu/other_classes_relics_label"));
+			relicLibraryCarousel.CreateCategory(CreateRelicPoolIcons(unavailableRelics), LocalizationManager.GetTranslation("Menu/unavailable_relics_label"));
 			relicLibraryCarousel.BuildNavigationPreprocessedPages();
 			relicLibraryCarousel.SelectFirstVisibleObject();
 			// The starting carousel starts empty. Entries are added one at a time by the loop
@@ -147,9 +147,9 @@ namespace PeglinUI.LoadoutManager
 			startingRelicsCarousel.Initialize(null);
 			// Each relic must appear in one of the pools above, or the _iconDict lookup in
 			// AddRelicToLoadout throws. Duplicate entries in the list are skipped.
-			foreach (Relic item4 in startingRelics)
+			foreach (Relic relic in startingRelics)
 			{
-				AddRelicToLoadout(item4);
+				AddRelicToLoadout(relic);
 			}
 		}
 
@@ -168,21 +168,21 @@ namespace PeglinUI.LoadoutManager
 		/// </summary>
 		private List<GameObject> CreateRelicPoolIcons(List<Relic> relicPool)
 		{
-			List<GameObject> list = new List<GameObject>();
+			List<GameObject> icons = new List<GameObject>();
 			foreach (Relic relic in relicPool)
 			{
-				GameObject gameObject = Object.Instantiate(relicIcon, relicPoolContainer.transform);
-				LoadoutIcon componentInChildren = gameObject.GetComponentInChildren<LoadoutIcon>();
-				componentInChildren.InitializeRelic(relic);
-				list.Add(componentInChildren.gameObject);
+				GameObject iconObject = Object.Instantiate(relicIcon, relicPoolContainer.transform);
+				LoadoutIcon icon = iconObject.GetComponentInChildren<LoadoutIcon>();
+				icon.InitializeRelic(relic);
+				icons.Add(icon.gameObject);
 				LoadoutIcon.RelicIconClicked relicIconClicked = AddRelicToLoadout;
-				componentInChildren.OnRelicIconClicked += relicIconClicked;
-				onIconClickDict.Add(componentInChildren, relicIconClicked);
-				componentInChildren.SetupTooltipEventsRelic();
-				gameObject.GetComponentInChildren<ArrowSelection>().rewiredEventSystem = _rewiredEventSystem;
-				_iconDict.Add(relic, componentInChildren);
+				icon.OnRelicIconClicked += relicIconClicked;
+				onIconClickDict.Add(icon, relicIconClicked);
+				icon.SetupTooltipEventsRelic();
+				iconObject.GetComponentInChildren<ArrowSelection>().rewiredEventSystem = _rewiredEventSystem;
+				_iconDict.Add(relic, icon);
 			}
-			return list;
+			return icons;
 		}
 
 		private void AddRelicToLoadout(Relic relic)
@@ -192,18 +192,18 @@ namespace PeglinUI.LoadoutManager
 				return;
 			}
 			selectedStartingRelics.Add(relic);
-			LoadoutEditorRelicItem component = Object.Instantiate(relicLoadoutItem, startingRelicsContainer.transform).GetComponent<LoadoutEditorRelicItem>();
-			component.Initialize(relic);
-			component.OnDeleteButtonClicked += RemoveRelicFromLoadout;
-			component.gameObject.GetComponentInChildren<ArrowSelection>().rewiredEventSystem = _rewiredEventSystem;
-			_items.Add(component.gameObject.GetComponent<Selectable>());
+			LoadoutEditorRelicItem relicItem = Object.Instantiate(relicLoadoutItem, startingRelicsContainer.transform).GetComponent<LoadoutEditorRelicItem>();
+			relicItem.Initialize(relic);
+			relicItem.OnDeleteButtonClicked += RemoveRelicFromLoadout;
+			relicItem.gameObject.GetComponentInChildren<ArrowSelection>().rewiredEventSystem = _rewiredEventSystem;
+			_items.Add(relicItem.gameObject.GetComponent<Selectable>());
 			// Gamepad focus goes to the first relic added to an empty loadout. Later additions
 			// leave it unchanged.
 			if (selectedStartingRelics.Count == 1)
 			{
-				_selectableObjectContainer.selectableObject = component.gameObject;
+				_selectableObjectContainer.selectableObject = relicItem.gameObject;
 			}
-			startingRelicsCarousel.AddElement(component.gameObject);
+			startingRelicsCarousel.AddElement(relicItem.gameObject);
 			_iconDict[relic].SetUsed(on: true);
 		}
 
@@ -219,29 +219,29 @@ namespace PeglinUI.LoadoutManager
 			// the next one if the deleted row was first, or to null if it was the only row.
 			if (EventSystem.current.currentSelectedGameObject == relicItem.gameObject)
 			{
-				GameObject gameObject = null;
-				int num = -1;
-				bool flag = false;
+				GameObject newSelection = null;
+				int childIndex = -1;
+				bool deletedWasFirst = false;
 				foreach (Transform item in startingRelicsContainer.transform)
 				{
-					num++;
+					childIndex++;
 					if (item.gameObject == relicItem.gameObject)
 					{
-						if (num != 0)
+						if (childIndex != 0)
 						{
 							break;
 						}
-						flag = true;
+						deletedWasFirst = true;
 						continue;
 					}
-					if (flag)
+					if (deletedWasFirst)
 					{
-						gameObject = item.gameObject;
+						newSelection = item.gameObject;
 						break;
 					}
-					gameObject = item.gameObject;
+					newSelection = item.gameObject;
 				}
-				EventSystem.current.SetSelectedGameObject(gameObject);
+				EventSystem.current.SetSelectedGameObject(newSelection);
 			}
 			_items.Remove(relicItem.gameObject.GetComponent<Selectable>());
 			startingRelicsCarousel.RemoveElement(relicItem.gameObject);
