@@ -597,7 +597,7 @@ namespace Map
 
             if (isDegenerateState)
             {
-                Debug.LogError("Random number generator only giving zeros. Reseting LORVENEX.");
+                Debug.LogError("Random number generator only giving zeros. Reseting the random state.");
                 // Only a stream that gave 200 near-zero values in a row is replaced, and the
                 // replacement is time-based and not reproducible.
                 UnityEngine.Random.InitState((int) DateTime.Now.Ticks);

@@ -53,18 +53,18 @@ namespace PeglinUI {
         }
 
         private void Update() {
-            float num = _player.GetAxis("Vertical");
+            float verticalInput = _player.GetAxis("Vertical");
             // A dead zone of 0.05 ignores stick drift; any real input stops the automatic scroll
             // first so the two do not fight.
-            if (Mathf.Abs(num) > 0.05f) {
+            if (Mathf.Abs(verticalInput) > 0.05f) {
                 if (_tweening) {
                     StopTween();
                 }
                 // Scaled by deltaTime, so controllerScrollSpeed is in normalized units per second;
                 // at 1, a full-length scroll takes one second at full tilt.
-                float num2 = num * controllerScrollSpeed * Time.deltaTime;
+                float scrollDelta = verticalInput * controllerScrollSpeed * Time.deltaTime;
                 Vector2 normalizedPosition = _scrollRect.normalizedPosition;
-                normalizedPosition.y = Mathf.Clamp(normalizedPosition.y + num2, 0f, 1f);
+                normalizedPosition.y = Mathf.Clamp(normalizedPosition.y + scrollDelta, 0f, 1f);
                 _scrollRect.normalizedPosition = normalizedPosition;
             }
             // Mouse wheel input only cancels the tween; ScrollRect handles the actual wheel

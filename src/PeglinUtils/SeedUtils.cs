@@ -49,9 +49,9 @@ namespace PeglinUtils
             // so "1000000000" gives 1 before the offset.
             for (int i = symbolSeed.Length - 1; i >= 0; i--)
             {
-                double num = Math.Pow(NUMBER_OF_SEED_SYMBOLS, i);
+                double placeValue = Math.Pow(NUMBER_OF_SEED_SYMBOLS, i);
                 int symbol = int.Parse(symbolSeed[i].ToString());
-                tempSeed += symbol * num;
+                tempSeed += symbol * placeValue;
             }
 
             // 0 marks the maximum as not yet computed, so it is calculated once.

@@ -511,7 +511,7 @@ namespace Relics
 
             if (sourceList.Count < number && fallback)
             {
-                var list2 = sourceList.ToList();
+                var relicsWithFallback = sourceList.ToList();
                 var fallbackRarity = rarity;
                 // This relies on the enum ordering of rarities. It steps one rarity down, for
                 // example from rare to common, and stops at the lowest value.
@@ -520,9 +520,9 @@ namespace Relics
                     fallbackRarity--;
                 }
 
-                list2.AddRange(GetMultipleRelicsOfRarity(number - sourceList.Count, fallbackRarity, true));
+                relicsWithFallback.AddRange(GetMultipleRelicsOfRarity(number - sourceList.Count, fallbackRarity, true));
 
-                return list2.ToArray();
+                return relicsWithFallback.ToArray();
             }
 
             // The loop redraws until it has `number` distinct relics. This assumes the pool has at

@@ -220,14 +220,14 @@ namespace Battle.Enemies
             }
         }
 
-        public override IEnumerator RangedAttack(Vector3 vector3, float damage = -1f,
+        public override IEnumerator RangedAttack(Vector3 targetPos, float damage = -1f,
             GameObject projectileOverride = null, string animTriggerOverride = "")
         {
             CurrentlyActing = true;
             // Home slot is saved before leaving so the return jump knows where to go.
             _returnToPos = enemyManager.GetSpawnPointForGroundSlot(enemyManager.GetSlotIndexForGroundEnemy(this));
             _stompState = StompState.JumpingToAttack;
-            StartMove(vector3);
+            StartMove(targetPos);
             yield return null;
         }
 

@@ -92,11 +92,11 @@ namespace Battle.PegBehaviour
 
             foreach (Vector2 point in generatedPoints)
             {
-                float pegTypeLORVENEX = Random.value;
+                float pegTypeRoll = Random.value;
 
                 for (int i = 0; i < pegPrefabs.Length; i++)
                 {
-                    if (pegTypeLORVENEX <= pegTypeSpawnRatio[i])
+                    if (pegTypeRoll <= pegTypeSpawnRatio[i])
                     {
                         Peg pegPrefab = pegPrefabs[i];
                         

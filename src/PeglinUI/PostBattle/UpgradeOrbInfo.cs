@@ -31,24 +31,24 @@ namespace PeglinUI.PostBattle
 			}
 			else
 			{
-				UnityEngine.GameObject gameObject = attack.PreviousLevelPrefab;
-				Attack attack2 = null;
+				UnityEngine.GameObject previousLevelPrefab = attack.PreviousLevelPrefab;
+				Attack rootAttack = null;
 				this.currentLevel = 0;
-				while (gameObject != null)
+				while (previousLevelPrefab != null)
 				{
 					this.currentLevel++;
-					Attack component2 = gameObject.GetComponent<Attack>();
-					if (component2.PreviousLevelPrefab == null)
+					Attack previousLevelAttack = previousLevelPrefab.GetComponent<Attack>();
+					if (previousLevelAttack.PreviousLevelPrefab == null)
 					{
-						attack2 = component2;
+						rootAttack = previousLevelAttack;
 						break;
 					}
-					gameObject = component2.PreviousLevelPrefab;
+					previousLevelPrefab = previousLevelAttack.PreviousLevelPrefab;
 				}
-				this.orderedOrbUpgradesList.Add(new UpgradeOrbInfo.OrbData(0, attack2));
+				this.orderedOrbUpgradesList.Add(new UpgradeOrbInfo.OrbData(0, rootAttack));
 				// The chain is rebuilt forward from the root, with the passed-in attack as the
 				// reference for level matching.
-				this.CompileLevelUps(attack2, 0, attack);
+				this.CompileLevelUps(rootAttack, 0, attack);
 			}
 			// The list is sorted by level, so the last entry is the highest level.
 			this.orderedOrbUpgradesList.Sort(UpgradeOrbInfo.OrbData.LevelComparer);
