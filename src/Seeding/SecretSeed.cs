@@ -3,6 +3,7 @@ using Relics;
 using System.Collections.Generic;
 using ToolBox.Serialization;
 using System.Linq;
+using PeglinUtils;
 
 namespace Seeding
 {
@@ -49,9 +50,9 @@ namespace Seeding
         protected virtual void Awake()
         {
             // A wrong length is only logged; the symbols are still checked below.
-            if (seed.Length != 10)
+            if (seed.Length != SeedUtils.NUMBER_OF_DIGITS_IN_SEED)
             {
-                Debug.LogError(string.Format("Secret seed {0} not of correct length. {1} instead of {2}", name, seed.Length, 10));
+                Debug.LogError(string.Format("Secret seed {0} not of correct length. {1} instead of {2}", name, seed.Length, SeedUtils.NUMBER_OF_DIGITS_IN_SEED));
             }
 
             for (int i = 0; i < seed.Length; i++)
@@ -59,7 +60,7 @@ namespace Seeding
                 // int.Parse throws on a non-digit, so any such character stops Awake at that
                 // point.
                 int seedValue = int.Parse(seed.Substring(i, 1));
-                if (seedValue < 0 || seedValue >= 9)
+                if (seedValue < 0 || seedValue >= SeedUtils.NUMBER_OF_SEED_SYMBOLS)
                 {
                     Debug.LogError(string.Format("{0} is not a valid seed symbol index in {1}.", seedValue, name));
                 }
