@@ -1656,7 +1656,7 @@ public class BattleController : MonoBehaviour
         float durationStagger = 1f;
         if(_enemyManager.Enemies.Count > 0)
         {
-            durationStagger = 1f / (float)_enemyManager.Enemies.Count;
+            durationStagger = 1f / _enemyManager.Enemies.Count;
         }
 
         float bombDamage = GetBombDamage(bomb.isRigged);

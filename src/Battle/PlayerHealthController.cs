@@ -780,7 +780,7 @@ namespace Battle
 
         private void UpdateHealthBar()
         {
-            _barScript.UpdateSize((float)_playerHealth.Value / (float)_maxPlayerHealth.Value);
+            _barScript.UpdateSize(_playerHealth.Value / _maxPlayerHealth.Value);
             _healthText.text = _playerHealth.Value + "/" + _maxPlayerHealth.Value;
         }
 

@@ -182,7 +182,7 @@ namespace Utils
                 return (float)mid / (arcLengths.Length - 1);
             }
 
-            return ((float)mid + (targetLength - lengthBefore) / (arcLengths[mid + 1] - lengthBefore)) / (float)(arcLengths.Length - 1);
+            return (mid + (targetLength - lengthBefore) / (arcLengths[mid + 1] - lengthBefore)) / (arcLengths.Length - 1);
         }
 
         public static Vector3 GetFirstDerivative(Vector3 p0, Vector3 p1, Vector3 p2, Vector3 p3, float t)

@@ -63,7 +63,7 @@ namespace Battle.Enemies
                 if (_anim.MMHasParameterOfType(CHARGE_COUNT_ANIMATION_STATE, AnimatorControllerParameterType.Int))
                     _anim.SetInteger(CHARGE_COUNT_ANIMATION_STATE, currentChargeTime);
                 // Drag Peglin towards dragons mouth (no backing down)
-                _player.DOMoveX(Mathf.Lerp(_playerInitialPosition, _playerTargetPosition, ((float)currentChargeTime / (float)AttackChargeLength)), 0.65F);
+                _player.DOMoveX(Mathf.Lerp(_playerInitialPosition, _playerTargetPosition, ((float)currentChargeTime / AttackChargeLength)), 0.65F);
                 if (currentChargeTime >= AttackChargeLength)
                 {
                     _anim.SetTrigger("charge_to_fire");
