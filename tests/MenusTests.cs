@@ -192,13 +192,7 @@ namespace Tests
         public void LoadoutEditor_ChangesTheStartingOrbsAndRelics_TheRunStartsWithThemAndWithoutAchievements()
         {
             // The custom loadout opens for a class once a run with it is won.
-            BootToTheMenu();
-            WinARunToTheMenu();
-            Input("click PlayButton");
-            Input("frames 200");
-            Input("click CruciballToggle");
-            Input("click CustomLoadoutButton");
-            Input("frames 60");
+            OpenTheLoadoutAfterAWonRun();
             Input("click EditOrbsButton");
             Assert.Equal("x3", Text("OrbItemAmount"));
             Input("click OrbItemAdd");

@@ -145,13 +145,7 @@ namespace Tests
         public void Achievement_InARunWithACustomSeed_IsNotUnlocked()
         {
             // A player who has won a run with the class: the loadout screen with its seed editor is open to him.
-            BootToTheMenu();
-            WinARunToTheMenu();
-            Input("click PlayButton");
-            Input("frames 200");
-            Input("click CruciballToggle");
-            Input("click CustomLoadoutButton");
-            Input("frames 60");
+            OpenTheLoadoutAfterAWonRun();
             Input("click SeedButton");
             Input("frames 2");
             Input("click SeedUp1");

@@ -254,6 +254,14 @@ namespace Tests
             Assert.Equal("MainMenu", Scene);
         }
 
+        /// <summary>A run won with the class, then its run configuration's custom loadout, which the win opens.</summary>
+        protected void OpenTheLoadoutAfterAWonRun()
+        {
+            BootToTheMenu();
+            WinARunToTheMenu();
+            Play(new[] { "click PlayButton", "frames 200", "click CruciballToggle", "click CustomLoadoutButton", "frames 60" });
+        }
+
         /// <summary>From the act's first battle, its map won to the act's win scene.</summary>
         private void WinTheAct()
         {
