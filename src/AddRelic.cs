@@ -13,10 +13,10 @@ public class AddRelic : ModifyStateAction
     [Header("Random Parameters")]
     public RelicRarity rarity;
     /// <summary>
-    /// Reports ADD_BALL, so the executor casts this to AddBallAction; that cast yields null here.
+    /// The executor has no case for ADD_RELIC: it warns and goes on with the next action.
     /// </summary>
     public override ActionType GetActionType()
     {
-        return ActionType.ADD_BALL;
+        return ActionType.ADD_RELIC;
     }
 }

@@ -13,6 +13,7 @@ public abstract class ModifyStateAction : ScriptableObject
         REMOVE_BALL, 
         UPGRADE_BALL,
         OFFER_ORB,
+        ADD_RELIC,
     }
 
     public abstract ActionType GetActionType();
