@@ -591,10 +591,7 @@ namespace Battle
             if (source == DamageSource.ORB_SELF && _relicManager.AttemptUseRelic(Relics.RelicEffect.REDUCE_ORB_SELF_DAMAGE))
                 damage = Mathf.Floor(damage * 0.5f);
 
-            // Blockable self damage is added here and again inside Damage, so it counts twice
-            // toward the battle total. Unblockable self damage also counts twice through
-            // DealUnblockableDamage.
-            _totalDamageTakenThisBattle += damage;
+            // Damage and DealUnblockableDamage add the self damage to the battle total.
             if (blockable)
             {
                 // This estimate uses the cached _armour from before Damage runs and ignores relic
