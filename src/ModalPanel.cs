@@ -35,8 +35,9 @@ public class ModalPanel : MonoBehaviour
 
         // Clearing listeners first stops callbacks from earlier dialogs firing again.
         _yesButton.onClick.RemoveAllListeners();
-        _yesButton.onClick.AddListener(yesCallback);
+        // The panel closes before yesCallback runs, so the callback can open a new dialog.
         _yesButton.onClick.AddListener(ClosePanel);
+        _yesButton.onClick.AddListener(yesCallback);
 
         // Lets the controller hookup restore focus to the yes button.
         _controllerMenuHookup.LastSelected = _yesButton.gameObject;
