@@ -204,13 +204,13 @@ namespace PeglinUI.RunSummary
                     var assemballData = stat as RunStats.AssemballPlayData;
                     // Copies still in the deck are amountInDeck minus timesRemoved; for example 3
                     // added and 1 removed gives 2 icons.
+                    // Each copy takes one of each component still counted, so the copies share
+                    // the components out. For each index with a count above zero, one flag is
+                    // OR-ed in.
+                    var counts = (int[]) assemballData.types.Clone();
                     for (int j = 0; j < assemballData.amountInDeck - assemballData.timesRemoved; j++)
                     {
                         var type = AssemballType.NONE;
-                        // The clone is made for each copy, so every copy gets the same combined
-                        // type. For each component index with a count above zero, one flag is
-                        // OR-ed in.
-                        var counts = (int[]) assemballData.types.Clone();
                         for (int i = 0; i < assemballData.types.Length; i++)
                         {
                             if(counts[i] > 0)
