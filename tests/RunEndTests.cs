@@ -234,6 +234,28 @@ namespace Tests
         }
 
         [Fact]
+        public void Enemies_OfAnEndedRun_AreCountedInThePermanentStats_AndKeptForTheNextStart()
+        {
+            // The program as the user starts it: a run abandoned in its first battle (a loss), a new run to its map
+            // (which saves the permanent stats), then quit.
+            string[] toTheMap = { "frames 120", "click PlayButton", "frames 200", "click StartRunButton", "frames 120", "click SkipRelicButton" };
+            RunTheProgram(null, toTheMap.Concat(new[] { "frames 900", "click TutorialNext", "click TutorialFinish", "frames 30",
+                "press Pause", "frames 2", "release Pause", "frames 1", "click AbandonRunButton", "frames 200" })
+                .Concat(toTheMap).Concat(new[] { "frames 200", "quit" }).ToArray());
+
+            BootToTheMenu();
+            var history = (RunStats.RunStatsHistory)(object)DataSerializer.Load<SaveObjectData>(RunStats.RunStatsHistory.KEY, DataSerializer.SaveType.STATS);
+            RunStats.RunStatsSaveData run = history.runsHistory.Single();
+            var enemies = PersistentPlayerData.Instance.PermanentStats.historicEnemyPlayData;
+            Assert.NotEmpty(enemies);
+            Assert.Equal(run.enemyNames.OrderBy(n => n), enemies.Keys.OrderBy(n => n));
+            for (int i = 0; i < run.enemyNames.Length; i++)
+            {
+                Assert.Equal(run.enemyStats[i].amountFought, enemies[run.enemyNames[i]].amountFought);
+            }
+        }
+
+        [Fact]
         public void Win_OfTheLastMapsBoss_GoesThroughTheWinSceneToTheSummaryOfAWonRun()
         {
             // The forest and the castle won, then the mines' map to its boss, won.

@@ -97,6 +97,7 @@ namespace Stats
             public int[] runsPerClass;
             public int[] winsPerClass;
             public RunStats.OrbPlayData[] historicOrbPlayData;
+            public string[] historicEnemyNames;
             public HistoricEnemyPlayData[] historicEnemyPlayData;
             public int[] historicStatusEffectData;
             public int[] historicRelicData;
@@ -133,8 +134,8 @@ namespace Stats
                 totalBombsCreatedRigged = stats.totalBombsCreatedrigged;
 
                 int i = 0;
-                // Dictionaries are flattened to arrays and the string keys are not kept. Orbs are
-                // re-keyed on load from OrbPlayData.id.
+                // Dictionaries are flattened to arrays. Orbs are re-keyed on load from
+                // OrbPlayData.id; enemies from the names kept beside their figures.
                 historicOrbPlayData = new RunStats.OrbPlayData[stats.historicOrbPlayData.Count];
                 foreach (var key in stats.historicOrbPlayData.Keys)
                 {
@@ -142,10 +143,12 @@ namespace Stats
                     i++;
                 }
                 
+                historicEnemyNames = new string[stats.historicEnemyPlayData.Count];
                 historicEnemyPlayData = new HistoricEnemyPlayData[stats.historicEnemyPlayData.Count];
                 i = 0;
                 foreach (var key in stats.historicEnemyPlayData.Keys)
                 {
+                    historicEnemyNames[i] = key;
                     historicEnemyPlayData[i] = stats.historicEnemyPlayData[key];
                     i++;
                 }
@@ -281,6 +284,11 @@ namespace Stats
                     historicOrbPlayData.Add(orbData.id, orbData);
             }
 
+            for (var i = 0; i < data.historicEnemyPlayData.Length; i++)
+            {
+                historicEnemyPlayData.Add(data.historicEnemyNames[i], data.historicEnemyPlayData[i]);
+            }
+
             for (var i = 0; i < data.historicRelicData.Length; i++)
             {
                 // Array index i is read back as the enum value i, matching how the arrays were
@@ -345,6 +353,8 @@ namespace Stats
             }
             
             historicOrbPlayData.Clear();
+
+            historicEnemyPlayData.Clear();
            
             historicRelicData.Clear();
             
@@ -436,6 +446,8 @@ namespace Stats
             UpdateOrbs(stats.orbStats);
 
             UpdateRelics(stats.relics);
+
+            UpdateEnemies(stats.enemyStats);
             
             UpdateRooms(stats.visitedRooms);
         }
