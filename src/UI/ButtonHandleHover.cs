@@ -47,6 +47,8 @@ namespace UI
             // An object tagged "InputSystem" with a RewiredEventSystem must exist when Awake runs.
             _eventSystem = GameObject.FindWithTag("InputSystem").GetComponent<RewiredEventSystem>();
             _animator = GetComponentInChildren<Animator>();
+            // The scale at rest, which UnHighlight returns to.
+            initialScale = transform.localScale;
 
             // Pauses the animator until highlight and keeps its speed for resuming. If the
             // animator was disabled here, the cached speed stays 0.
@@ -151,8 +153,6 @@ namespace UI
             // A hoverScale of one disables scaling in both directions.
             if (hoverScale != Vector2.one)
             {
-                // The scale at the start of each highlight is what UnHighlight returns to.
-                initialScale = transform.localScale;
                 transform.DOScale(hoverScale, .2f);
             }
 
