@@ -48,11 +48,12 @@ namespace Saving
             int count = 0;
             foreach (var obj in results)
             {
-                // Only objects flagged to be deleted on a lost run are removed from the base file.
+                // Only objects flagged to be deleted on a lost run are removed from the base file,
+                // whatever store their own save type names.
                 if (obj != null && obj.DeleteOnLose)
                 {
                     count++;
-                    obj.Delete();
+                    DataSerializer.DeleteKey(obj.Name, DataSerializer.SaveType.BASE);
                 }
             }
             Debug.Log($"Deleted {count} objects from the base save file!");
