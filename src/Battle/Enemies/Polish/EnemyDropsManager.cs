@@ -18,10 +18,12 @@ namespace Battle.Enemies.Polish
                 // Pool is created once with 8 XP popups and kept across disable and enable.
                 _xpPopupObjectPool.CreatePool(8, xpPopupPrefab);
             }
+            Enemy.OnEnemyDestroyed += HandleEnemyDrops;
         }
 
         private void OnDisable()
         {
+            Enemy.OnEnemyDestroyed -= HandleEnemyDrops;
         }
 
         private void HandleEnemyDrops(Enemy enemy)
