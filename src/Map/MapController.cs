@@ -641,7 +641,10 @@ namespace Map
                 RemainingNodesSaveData seededVisitedScenariosSaveData = (RemainingNodesSaveData)DataSerializer.Load<SaveObjectData>(RemainingNodesSaveData.REMAINING_NODES_SAVE_KEY + SEEDED_VISITED_SCENARIOS_SAVE_KEY, DataSerializer.SaveType.RUN);
                 // Seeded visited names are restored along with the visited list, so seeded picks
                 // on a new map skip scenarios already seen this run.
-                _seededVisitedScenarioNames = seededVisitedScenariosSaveData.MapNameList;
+                if (seededVisitedScenariosSaveData != null)
+                {
+                    _seededVisitedScenarioNames = seededVisitedScenariosSaveData.MapNameList;
+                }
             }
         }
 
@@ -2267,9 +2270,16 @@ namespace Map
         /// <param name="saveData"> array of remaining node saves </param>
         private void LoadRemaningScenarios(RemainingNodesSaveData[] saveData)
         {
+            // A pool whose entry is missing stays whole, as on a new map.
+            _remainingEasyBattles = new List<MapDataBattle>(_potentialEasyBattles);
+            _remainingRandomBattles = new List<MapDataBattle>(_potentialRandomBattles);
+            _remainingRandomScenarios = new List<MapDataScenario>(_potentialRandomScenarios);
             foreach (var data in saveData)
             {
-                PopulateRemainingMapDataFromSave(data.MapNameList, data.MapType);
+                if (data != null)
+                {
+                    PopulateRemainingMapDataFromSave(data.MapNameList, data.MapType);
+                }
             }
         }
 
